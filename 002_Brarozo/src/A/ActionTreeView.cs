@@ -1,0 +1,51 @@
+using System;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using Brarozo.Shell.ViewModels;
+
+namespace A
+{
+	class ActionTreeView : XmlTreeView
+	{
+		static ActionTreeView()
+		{
+            // Uses a style keyed to ActionTreeView rather than XmlTreeView's.
+            DefaultStyleKeyProperty.OverrideMetadata(typeof(ActionTreeView), new FrameworkPropertyMetadata(typeof(ActionTreeView)));
+        }
+
+        protected override DependencyObject GetContainerForItemOverride()
+        {
+            return new ActionTreeViewItem();
+        }
+
+        protected override bool IsItemItsOwnContainerOverride(object item)
+        {
+            return item is ActionTreeViewItem;
+        }
+
+        public ActionViewModel Action { get { return (DataContext as ActionViewModel); } }
+
+		protected override void D()
+		{
+			if (A != null)
+			{
+                // The description goes to Undo before base.D(), and only when A is set.
+                Brarozo.Shell.App.Global.Undo.B(Action, () => Action.ActionDescription);
+			    base.D();
+			}
+		}
+
+        protected override void OnMouseDown(MouseButtonEventArgs e)
+        {
+            base.OnMouseDown(e);
+
+            if (Action != null)
+            {
+                // IsActive is set after the grandparent call so the clicked group ends active.
+                Action.Parent.Parent.A(false);
+                Action.Parent.IsActive = true;
+            }
+        }
+    }
+}

@@ -1,0 +1,22 @@
+using System.Collections.Generic;
+
+namespace A
+{
+    class FogBugzFormatUpgrade: JB
+    {
+        protected List<JB> _availableUpgrades = new List<JB>()
+        {
+            new FogBugzLegacySettingsUpgrade()
+        };
+
+        public Dictionary<string, string> Upgrade(string publisherUniqueName, Dictionary<string, string> settings)
+        {
+            foreach (JB upgrade in _availableUpgrades)
+            {
+                settings = upgrade.Upgrade(publisherUniqueName, settings);
+            }
+
+           return settings;
+        }
+    }
+}

@@ -1,0 +1,18 @@
+using System;
+using System.Collections.Generic;
+
+namespace A {
+    internal interface ISettingsPage {
+        void Load();
+        void Save();
+        void Reset();
+        /// <summary>
+        /// ApplySettings takes a dictionary of the same shape that CollectSettings returns, keyed
+        /// by string.
+        /// </summary>
+        void ApplySettings(IDictionary<string, object> settings);
+        IDictionary<string, object> CollectSettings(Y source);
+
+        event EventHandler Changed;
+    }
+}

@@ -1,0 +1,6 @@
+namespace A {
+    /// <summary>
+    /// Handlers take one argument and return nothing.
+    /// </summary>
+    internal delegate void LicenseInfoHandler(KF licenseInfo);
+}

@@ -1,0 +1,12 @@
+using System;
+
+namespace solreVan.Publishing.Tfs
+{
+    public class AssemblyInfoAttribute : Attribute
+    {
+        public AssemblyInfoAttribute(String str)
+        {
+
+        }
+    }
+}
