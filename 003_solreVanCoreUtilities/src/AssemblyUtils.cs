@@ -7,7 +7,7 @@ namespace solreVan.Core.Utilities
   /// Values come from the entry assembly, which is the process's startup executable, not from the
   /// assembly that holds this class.
   /// </summary>
-  internal static class AssemblyUtils
+  public static class AssemblyUtils
   {
     /// <summary>
     /// Each value is read on first access and then cached for the rest of the process.

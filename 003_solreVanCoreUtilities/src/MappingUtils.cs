@@ -11,7 +11,7 @@ namespace solreVan.Core.Utilities
   /// Both ends are matched by property name through Fasterflect's MapProperties. The receiver of
   /// MapProperties is always the source.
   /// </summary>
-  internal static class MappingUtils
+  public static class MappingUtils
   {
     /// <summary>
     /// Fills the given view model in place and returns the same instance, so calls can be chained.

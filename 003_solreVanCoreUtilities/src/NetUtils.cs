@@ -9,7 +9,7 @@ namespace solreVan.Core.Utilities
   /// <summary>
   /// Provides utilities for working with <see cref="System.Net"/> constructs.
   /// </summary>
-  internal static class NetUtils
+  public static class NetUtils
   {
     /// <summary>
     /// Creates and configures an instance of <see cref="WebClient"/>.

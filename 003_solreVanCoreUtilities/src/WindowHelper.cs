@@ -2,7 +2,7 @@ using System.Windows;
 
 namespace solreVan.Core.Utilities
 {
-  internal static class WindowHelper
+  public static class WindowHelper
   {
     /// <summary>
     /// Shrinks the window to nothing rather than closing it, so it stays open behind the modal.
