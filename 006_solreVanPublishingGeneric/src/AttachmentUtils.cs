@@ -8,7 +8,7 @@ using IOPath = System.IO.Path;
 
 namespace solreVan.Publishing.Generic {
     public static class AttachmentUtils {
-        public static string ToEmbeddedLinks( List<Attachment> attachments, bool htmlEncode = false ) {
+        public static string ToEmbeddedLinks( this List<Attachment> attachments, bool htmlEncode = false ) {
             // Only attachments marked to attach as a link go into the text; with none of them the
             // result is an empty string with no heading.
             var linkAttachments = attachments.Where( x => x.AttachAsLink ).ToList();

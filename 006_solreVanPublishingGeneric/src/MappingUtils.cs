@@ -4,7 +4,7 @@ using solreVan.Core.Utilities;
 using solreVan.Publishing.Contracts.Adapter;
 
 namespace solreVan.Publishing.Generic {
-    public static class MappingUtils {
+    internal static class MappingUtils {
         /// <summary>
         /// The accepted values are copied into a new collection so that edits in the view model
         /// never change the list of the source field.
