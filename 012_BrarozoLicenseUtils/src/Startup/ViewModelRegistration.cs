@@ -22,7 +22,7 @@ namespace Brarozo.LicenseUtils.Startup
             // its only registration.
             kernel.Register(
                 // Register all view model
-                AllTypes.FromThisAssembly()
+                Classes.FromThisAssembly()
                     .IncludeNonPublicTypes()
                     .Where(t => ViewModelNamespaces.Contains(t.Namespace) && !SkipAutoRegistration.Contains(t))
                     .WithService.FirstInterfaceOnClass()

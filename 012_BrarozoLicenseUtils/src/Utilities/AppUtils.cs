@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using solreVan.Core.Utilities;
 
 namespace Brarozo.LicenseUtils.Utilities
 {
@@ -18,5 +19,9 @@ namespace Brarozo.LicenseUtils.Utilities
         /// Values are computed once, on first use of this class.
         /// </summary>
         public static readonly string TempFolder = Path.Combine(AppFolder, "Temp");
+
+        // The explicit static constructor keeps that first use the moment the values are computed
+        // (without it a runtime may compute them as soon as a method naming them is compiled).
+        static AppUtils() { }
     }
 }

@@ -2,6 +2,7 @@ using System.Threading.Tasks;
 using Caliburn.PresentationFramework;
 using Caliburn.PresentationFramework.ViewModels;
 using Brarozo.LicenseUtils.Models;
+using Brarozo.LicenseUtils.Factories;
 
 namespace Brarozo.LicenseUtils.ViewModels
 {

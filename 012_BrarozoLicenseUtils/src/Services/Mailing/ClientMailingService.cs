@@ -41,7 +41,7 @@ namespace Brarozo.LicenseUtils.Services.Mailing
 
             // Any failure reported by the MAPI call is turned into an exception carrying its
             // message text, so callers see one error path.
-            MapiMailMessage.Create(
+            A.MapiMail.Send(
                 toAddress, subject, body, attachFiles, (s) =>
                 {
                     throw new Exception(s);
