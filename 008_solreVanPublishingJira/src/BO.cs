@@ -6,7 +6,7 @@ using System.Linq;
 using System.Net;
 using System.Threading.Tasks;
 using solreVan.Publishing.Contracts;
-using solreVan.Publishing.Contracts.Adapter;
+using Attachment = solreVan.Publishing.Contracts.Adapter.Attachment;
 using solreVan.Publishing.Generic;
 using solreVan.Publishing.Jira.com.atlassian.jira;
 using solreVan.Publishing.Jira.Models;
@@ -91,7 +91,7 @@ namespace solreVan.Publishing.Jira
             }
         }
 
-        public Project LoadProjectDetails(string projectId, string projectKey, string projectName, DOCollection cache)
+        public Project LoadProjectDetails(string projectId, string projectKey, string projectName, ProjectDataAdapter cache)
         {
             Project result;
 
@@ -185,43 +185,43 @@ namespace solreVan.Publishing.Jira
             var priority = selectedFields.SingleOrDefault(_ => _.FieldId == "priority" && _.IsShowed);
             if (priority != null && priority.Value != null)
             {
-                issue.priority = priority.Value.ID;
+                issue.priority = ((NameIDValue)priority.Value).ID;
             }
 
             var environment = selectedFields.SingleOrDefault(_ => _.FieldId == "environment" && _.IsShowed);
             if (environment != null && environment.Value != null)
             {
-                issue.environment = environment.Value;
+                issue.environment = environment.Value.ToString();
             }
 
             var duedate = selectedFields.SingleOrDefault(_ => _.FieldId == "duedate" && _.IsShowed);
             if (duedate != null && duedate.Value != null)
             {
-                issue.duedate = duedate.Value;
+                issue.duedate = Convert.ToDateTime(duedate.Value);
             }
 
             var additionalProjects = selectedFields.SingleOrDefault(_ => _.FieldId == "components" && _.IsShowed);
             if (additionalProjects != null && additionalProjects.Value != null)
             {
-                issue.components = new[] { new RemoteComponent { id = additionalProjects.Value.ID } };
+                issue.components = new[] { new RemoteComponent { id = ((NameIDValue)additionalProjects.Value).ID } };
             }
 
             var affectsVersion = selectedFields.SingleOrDefault(_ => _.FieldId == "versions" && _.IsShowed);
             if (affectsVersion != null && affectsVersion.Value != null)
             {
-                issue.affectsVersions = new[] { new RemoteVersion { id = affectsVersion.Value.ID } };
+                issue.affectsVersions = new[] { new RemoteVersion { id = ((NameIDValue)affectsVersion.Value).ID } };
             }
 
             var fixVersion = selectedFields.SingleOrDefault(_ => _.FieldId == "fixVersions" && _.IsShowed);
             if (fixVersion != null && fixVersion.Value != null)
             {
-                issue.fixVersions = new[] { new RemoteVersion { id = fixVersion.Value.ID } };
+                issue.fixVersions = new[] { new RemoteVersion { id = ((NameIDValue)fixVersion.Value).ID } };
             }
 
             var assignee = selectedFields.SingleOrDefault(_ => _.FieldId == "assignee" && _.IsShowed);
             if (assignee != null && assignee.Value != null)
             {
-                issue.assignee = assignee.Value;
+                issue.assignee = assignee.Value.ToString();
             }
 
             // Custom fields
@@ -236,11 +236,11 @@ namespace solreVan.Publishing.Jira
 
                 if (item.Value is DateTime)
                 {
-                    fieldValues = new string[] { item.Value.ToString("yyyy-MM-dd") };
+                    fieldValues = new string[] { ((DateTime)item.Value).ToString("yyyy-MM-dd") };
                 }
                 else
                 {
-                    fieldValues = new string[] { item.Value };
+                    fieldValues = new string[] { item.Value.ToString() };
                 }
 
                 customFields.Add(new RemoteCustomFieldValue { customfieldId = item.FieldId, values = fieldValues });
@@ -306,10 +306,10 @@ namespace solreVan.Publishing.Jira
         /// saved visibility and values are kept, while accepted values are refreshed from the live
         /// lists. Without a cached entry, a fixed default set of seven built-in fields is returned.
         /// </summary>
-        public Collection<Field> GetFields(string projectId, string projectKey, IssueType issueType, DOCollection cache)
+        public Collection<Field> GetFields(string projectId, string projectKey, IssueType issueType, ProjectDataAdapter cache)
         {
             var result = new Collection<Field>();
-            var project = cache.Get(projectId);
+            var project = cache.GetProject(projectId);
             IssueType cachedIssueType = null;
 
             if (project != null)
@@ -406,7 +406,7 @@ namespace solreVan.Publishing.Jira
                 result.Add(new Field()
                 {
                     FieldId = "assignee",
-                    FieldName = "Окружение",
+                    FieldName = "Исполнитель",
                     Type = FieldType.Text,
                     IsCustomField = false,
                     IsShowed = true
@@ -415,7 +415,7 @@ namespace solreVan.Publishing.Jira
                 result.Add(new Field()
                 {
                     FieldId = "environment",
-                    FieldName = "Описание",
+                    FieldName = "Окружение",
                     Type = FieldType.TextArea,
                     IsCustomField = false,
                     IsShowed = true

@@ -30,8 +30,8 @@ namespace solreVan.Publishing.Jira.ViewModels
 
         public JiraManageFieldsViewModel(
             IPublishingContext context,
-            IAgent agent,
-            ISetting setting,
+            BO agent,
+            ProjectDataAdapter setting,
             Project project,
             IssueType issueType)
         {
@@ -54,9 +54,9 @@ namespace solreVan.Publishing.Jira.ViewModels
         private Size originalWndHeaderSize;
         private Project project;
         private IssueType issueType;
-        private IAgent agent;
+        private BO agent;
         private ObservableCollection<FieldViewModel> fields;
-        private ISetting setting;
+        private ProjectDataAdapter setting;
         private IPublishingContext context;
         private Project projectSetting;
         private ICommand editFieldCommand;
@@ -66,7 +66,7 @@ namespace solreVan.Publishing.Jira.ViewModels
 
         #region Properties
 
-        private ISetting Setting
+        private ProjectDataAdapter Setting
         {
             get { return this.setting; }
             set { this.setting = value; }
@@ -118,7 +118,7 @@ namespace solreVan.Publishing.Jira.ViewModels
             }
         }
 
-        private IAgent Agent
+        private BO Agent
         {
             get
             {
@@ -241,9 +241,9 @@ namespace solreVan.Publishing.Jira.ViewModels
             yield return loadSettingAction;
         }
 
-        private ObservableCollection<FieldViewModel> PopulateFields(string projectID, Collection<Field> fields, ISetting setting)
+        private ObservableCollection<FieldViewModel> PopulateFields(string projectID, Collection<Field> fields, ProjectDataAdapter setting)
         {
-            var project = setting.GetProjectWithName(projectID);
+            var project = setting.GetProject(projectID);
             IssueType issueTypeSetting = null;
             if (project != null && project.IssueTypes != null)
             {
@@ -266,7 +266,7 @@ namespace solreVan.Publishing.Jira.ViewModels
                     // For a field with accepted values the saved value is matched by its string
                     // form against each accepted value, so a saved value with no match leaves the
                     // field empty rather than keeping a stale entry.
-                    field.Value = fSetting != null && fSetting.Value != null ? field.AcceptedValues.FirstOrDefault(v => v.Value == fSetting.Value.ToString()) : null;
+                    field.Value = fSetting != null && fSetting.Value != null ? field.AcceptedValues.FirstOrDefault(v => v.ID == ((NameIDValue)fSetting.Value).ID) : null;
                 }
                 else
                 {
@@ -387,7 +387,7 @@ namespace solreVan.Publishing.Jira.ViewModels
                 {
                     // The project setting is written only after serialization finished without
                     // error, and the dialog closes with a true result.
-                    this.Setting.UpdateProject((Project)writeSettingAction.Output);
+                    this.Setting.AddProject((Project)writeSettingAction.Output);
                     this.TryClose(true);
                 }
             };

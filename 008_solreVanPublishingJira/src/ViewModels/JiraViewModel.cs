@@ -45,8 +45,8 @@ namespace solreVan.Publishing.Jira.ViewModels
         #endregion
 
         #region Private properties
-        JiraSettings JiraSetting { get; set; }
-        JiraAgent Agent { get; set; }
+        ProjectDataAdapter JiraSetting { get; set; }
+        BO Agent { get; set; }
         #endregion
 
         #region mandatory constructor
@@ -62,10 +62,10 @@ namespace solreVan.Publishing.Jira.ViewModels
                         
             // Settings are built from the additional publisher values; EnsureDefaults fills in any
             // missing entries before the MRU IDs are read.
-            JiraSetting = new JiraSettings(publisherSettings.AdditionalSettingsValues);
-            JiraSetting.EnsureDefaults();
+            JiraSetting = new ProjectDataAdapter(publisherSettings.AdditionalSettingsValues);
+            JiraSetting.LoadProjects();
 
-            Agent = new JiraAgent(publisherSettings);
+            Agent = new BO(publisherSettings);
         }
 		static readonly ILog m_log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
 		#endregion
@@ -253,14 +253,14 @@ namespace solreVan.Publishing.Jira.ViewModels
                 if (Projects.Count > 0)
                 {
                     //Select project based on MRU.
-                    var project = Projects.FirstOrDefault(t => { return t.ID == JiraSetting.LastProjectID; }) ??
+                    var project = Projects.FirstOrDefault(t => { return t.ID == JiraSetting.SelectedProjectID; }) ??
                         Projects.First();
 
                     ProjectViewModel projectModel = project;
                     // Only the preselected project gets its issue types and fields loaded here;
                     // projects picked later are loaded through LoadProjectDetails once
                     // m_OnViewLoadedAttached is set.
-                    var projectDetails = Agent.EnumerateDefects(projectModel.ID, projectModel.ProjectKey, projectModel.Name, JiraSetting);
+                    var projectDetails = Agent.LoadProjectDetails(projectModel.ID, projectModel.ProjectKey, projectModel.Name, JiraSetting);
                     projectModel.CopyFromModel(projectDetails);
 
                     // Setup User Interface
@@ -268,7 +268,7 @@ namespace solreVan.Publishing.Jira.ViewModels
                     if (projectModel.IssueTypes.Count > 0)
                     {
                         //Select issue type based on MRU.
-                        selectedIssueType = projectModel.IssueTypes.FirstOrDefault(i => { return i.ID == JiraSetting.LastIssueTypeId; }) ??
+                        selectedIssueType = projectModel.IssueTypes.FirstOrDefault(i => { return i.ID == JiraSetting.SelectedIssueTypeID; }) ??
                             projectModel.IssueTypes.First();                        
                     }
 
@@ -320,8 +320,8 @@ namespace solreVan.Publishing.Jira.ViewModels
                 if (e.Error == null)
 				{
 					// These IDs drive the MRU preselection the next time the dialog opens.
-					JiraSetting.LastProjectID = SelectedProject.ID;
-					JiraSetting.LastIssueTypeId = SelectedIssueType.ID;
+					JiraSetting.SelectedProjectID = SelectedProject.ID;
+					JiraSetting.SelectedIssueTypeID = SelectedIssueType.ID;
 					// Output holds the value returned by CreateDefect, cast here to
 					// PublishingResult.
 					PublishingResult = (PublishingResult)submitDefectAction.Output;
@@ -483,8 +483,8 @@ namespace solreVan.Publishing.Jira.ViewModels
         private object EnumerateProject(ResultExecutionContext ctx)
         {
             // Step 1: Get Projects
-            Agent.EnsureInitialized();
-            return Agent.EnumerateProject();
+            Agent.Login();
+            return Agent.LoadProjects();
         }
 
         /// <summary>
@@ -495,7 +495,7 @@ namespace solreVan.Publishing.Jira.ViewModels
         private object CreateDefect(ResultExecutionContext ctx)
         {
             // Create a Defect
-            return Agent.CreateDefect(PublishingRecord,
+            return Agent.Publish(PublishingRecord,
                 SelectedProject.ToModel(),
                 SelectedIssueType.ToModel(),
                 Fields.Select(vm => vm.ToModel()).ToList(),
@@ -511,7 +511,7 @@ namespace solreVan.Publishing.Jira.ViewModels
         /// <returns></returns>
         private object EnumerateModel(ResultExecutionContext ctx)
         {
-            return Agent.EnumerateDefects(SelectedProject.ID, SelectedProject.ProjectKey, SelectedProject.Name, JiraSetting);
+            return Agent.LoadProjectDetails(SelectedProject.ID, SelectedProject.ProjectKey, SelectedProject.Name, JiraSetting);
         }
         #endregion
     }

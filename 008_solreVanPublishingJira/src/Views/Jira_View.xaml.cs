@@ -7,6 +7,9 @@ namespace solreVan.Publishing.Jira.Views {
             InitializeComponent();
             // With SizeToContent, the window grows until 70% of the virtual screen height.
             this.MaxHeight = SystemParameters.VirtualScreenHeight*70.0/100.0;
+            // A project or issue type picked by the user reloads its details through the view model.
+            Projects.SelectionChanged += (s, e) => (DataContext as ViewModels.JiraViewModel)?.LoadProjectDetails();
+            IssueTypes.SelectionChanged += (s, e) => (DataContext as ViewModels.JiraViewModel)?.LoadIssueTypeDetails();
         }
     }
 }
