@@ -200,9 +200,16 @@ namespace solreVan.Publishing.Bugzilla
     {
       try
       {
+        // A fresh instance has no fields yet, and they map the chosen ids to the values sent.
+        if (this.fieldsWithAcceptedValueArray == null)
+        {
+          this.GetIndependentFields(settings);
+          this.GetDependentFields(settings, BugzillaMetadata.ProductFieldName, fieldsValues[BugzillaMetadata.ProductFieldName][0]);
+        }
+
         // The URL and user name are trimmed but the password is not, so spaces in it are kept.
         string loginUrl = String.Format(
-            BugzillaMetadata.LoginUrl,
+            BugzillaMetadata.BugUrl,
             settings.Url.Trim(),
             settings.UserName.Trim(),
             settings.Password);
@@ -313,7 +320,7 @@ namespace solreVan.Publishing.Bugzilla
 
         var result = new PublishingResult();
 
-        int idIndex = responseHeader.LastIndexOf("id=") + 1;
+        int idIndex = responseHeader.LastIndexOf("id=") + 3;
         result.RecordId = responseHeader.Substring(idIndex, responseHeader.Length - idIndex);
 
         // Attachments marked AttachAsLink are never uploaded.
@@ -322,8 +329,8 @@ namespace solreVan.Publishing.Bugzilla
           string path = attachment.Location;
           byte[] content = attachment.Content;
           loginUrl = String.Format(
-            BugzillaMetadata.RestUrl + "/bug/{0}/attachment?username={1}&password={2}"
-            , responseHeader, settings.UserName.Trim(), settings.Password);
+            BugzillaMetadata.RestUrl + "/bug/{1}/attachment?login={2}&password={3}"
+            , settings.Url.Trim(), result.RecordId, settings.UserName.Trim(), settings.Password);
           string headerValue = NetUtils.GetMimeType(path);
           var xAttachment =
             new XDocument(
@@ -604,7 +611,7 @@ namespace solreVan.Publishing.Bugzilla
 
       // Both custom fields are read from the same metadata object, each under its own name. Their
       // lists do not depend on the chosen product.
-      var metadata = this.FieldsMetadata[BugzillaMetadata.CustomFoundInBuildNumberFieldName] as JObject;
+      var metadata = this.FieldsMetadata[BugzillaMetadata.FieldsKey] as JObject;
       var properties = metadata.Value<JObject>(BugzillaMetadata.CustomFoundInFieldName)
                                .Value<JArray>(BugzillaMetadata.DefaultFieldValuesKey);
       foreach (JToken p in properties)
@@ -640,7 +647,7 @@ namespace solreVan.Publishing.Bugzilla
         ParentFieldValue = parentFieldValue
       };
 
-      var metadata = this.FieldsMetadata[BugzillaMetadata.CustomFoundInBuildNumberFieldName] as JObject;
+      var metadata = this.FieldsMetadata[BugzillaMetadata.FieldsKey] as JObject;
       var properties = metadata.Value<JObject>(BugzillaMetadata.CustomFoundInBuildNumberFieldName)
                                .Value<JArray>(BugzillaMetadata.DefaultFieldValuesKey);
       foreach (JToken p in properties)
@@ -673,7 +680,7 @@ namespace solreVan.Publishing.Bugzilla
       list.Add(GetVersionsField(selectedParentValue.Value));
       list.Add(GetFoundInField(selectedParentValue.Value));
       list.Add(GetBuildNumberField(selectedParentValue.Value));
-      var metadata = this.FieldsMetadata[BugzillaMetadata.CustomFoundInBuildNumberFieldName] as JObject;
+      var metadata = this.FieldsMetadata[BugzillaMetadata.FieldsKey] as JObject;
         // Custom fields are numbered from 6, after the five fixed fields in orders 1 to 5.
         int displayOrder = 6;
 

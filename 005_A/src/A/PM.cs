@@ -28,10 +28,10 @@ namespace A
             Correspondent = new Field() { FieldType = FieldType.MultiValueTextbox, Name = "sEmailCC", DisplayName = "Correspondent", DisplayOrder = 60, ShowInSubmissionScreen = this.ShowInSubmissionScreenFields.Contains("sEmailCC") };
             ParentCase = new Field() { FieldType = FieldType.MultiValueTextbox, Name = "ixBugParent", DisplayName = "Parent Case ID", DisplayOrder = 70, ShowInSubmissionScreen = this.ShowInSubmissionScreenFields.Contains("ixBugParent") };
             Subcases = new Field() { FieldType = FieldType.MultiValueTextbox, Name = "ixBugChildren", DisplayName = "SubCases", DisplayOrder = 80, ShowInSubmissionScreen = this.ShowInSubmissionScreenFields.Contains("ixBugChildren") };
-            DueDate = new Field() { FieldType = FieldType.Date, Name = "dtDue", DisplayName = "Due date", DisplayOrder = 90, ShowInSubmissionScreen = this.ShowInSubmissionScreenFields.Contains("dtDue") };
+            DueDate = new Field() { FieldType = FieldType.Date, Name = "dt", DisplayName = "Due date", DisplayOrder = 90, ShowInSubmissionScreen = this.ShowInSubmissionScreenFields.Contains("dt") };
             // DueTime reuses the DueDate pairing idea: the date comes from dtDue and the time of
             // day from one of these tick-valued choices.
-            DueTime = new Field() { FieldType = FieldType.Dropdownlist, Name = "hrsDue", DisplayName = "Due time", AcceptedValues = this.GetTimeAcceptedValues(), DisplayOrder = 100, ShowInSubmissionScreen = this.ShowInSubmissionScreenFields.Contains("hrsDue") };
+            DueTime = new Field() { FieldType = FieldType.Dropdownlist, Name = "dtDueTime", DisplayName = "Due time", AcceptedValues = this.GetTimeAcceptedValues(), DisplayOrder = 100, ShowInSubmissionScreen = this.ShowInSubmissionScreenFields.Contains("dtDueTime") };
             Estimate = new Field() { FieldType = FieldType.MultiValueTextbox, Name = "hrsOrigEst", DisplayName = "Estimate (Hours)", DisplayOrder = 110, ShowInSubmissionScreen = this.ShowInSubmissionScreenFields.Contains("hrsOrigEst") };
             Tag = new Field() { FieldType = FieldType.MultiValueTextbox, Name = "ixTag", DisplayName = "Tags", DisplayOrder = 120, ShowInSubmissionScreen = this.ShowInSubmissionScreenFields.Contains("ixTag") };
             Version = new Field() { FieldType = FieldType.MultiValueTextbox, Name = "sVersion", DisplayName = "Version", DisplayOrder = 130, ShowInSubmissionScreen = this.ShowInSubmissionScreenFields.Contains("sVersion") };

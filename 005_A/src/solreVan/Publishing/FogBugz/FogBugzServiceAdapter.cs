@@ -33,7 +33,7 @@ namespace solreVan.Publishing.FogBugz
         /// Filled by GetIndependentFields and read by GetDependentFields. While it is null,
         /// GetDependentFields returns null, so callers must ask for independent fields first.
         /// </summary>
-        private FogBugzIncidentInfo _incidentFields;
+        private A.PM _incidentFields;
         /// <summary>
         /// Project chosen by the last "ixProject" dependent-field call. The "ixCategory" branch
         /// uses it, so the project must be picked before the category.
@@ -85,13 +85,12 @@ namespace solreVan.Publishing.FogBugz
         /// <returns></returns>
         public List<Field> GetIndependentFields(PublisherSettings settings)
         {
-            // PrepareSettings trims the URL, removes the trailing slash and URL-encodes the user
-            // name and password in place. This changes the caller's settings object too, so later
-            // calls compare against the encoded values.
+            // PrepareSettings trims the URL and removes the trailing slash in place, which changes
+            // the caller's settings object too. LogOn encodes the user name and password itself.
             settings = PrepareSettings(settings);
             // Starts a fresh set of fields for every call, which throws away any category, area or
             // assignee state left over from an earlier pass.
-            _incidentFields = new FogBugzIncidentInfo();
+            _incidentFields = new A.PM();
             // get FogBugz Authenticate token
             var token = GetAuthToken(settings);
             // This runs before the parallel tasks because it fills ProjectOwners and
@@ -152,7 +151,7 @@ namespace solreVan.Publishing.FogBugz
         /// <param name="settings"></param>
         /// <param name="token"></param>
         /// <returns></returns>
-        private void GetProjects(FogBugzIncidentInfo fbInfo, PublisherSettings settings, string token)
+        private void GetProjects(A.PM fbInfo, PublisherSettings settings, string token)
         {
             // fWrite=1 asks for only the projects this user can write cases to.
             var requestUri = new Uri(settings.Url + "/api.asp?token=" + token + "&cmd=listProjects&fWrite=1");
@@ -167,7 +166,7 @@ namespace solreVan.Publishing.FogBugz
             }
 
             // init accepted and compose { projectId => owner } dictionary
-            IDictionary<string, List<UserMapping>> projectUserMappingDictionary = new Dictionary<string, List<UserMapping>>();
+            IDictionary<string, List<A.UM>> projectUserMappingDictionary = new Dictionary<string, List<A.UM>>();
             foreach (XElement xnode in errorNode.Descendants("project"))
             {
                 fbInfo.Project.AcceptedValues.Add(new AcceptedValue
@@ -179,7 +178,7 @@ namespace solreVan.Publishing.FogBugz
                 // Dictionary.Add throws if the response lists the same project id twice.
                 fbInfo.ProjectOwners.Add(xnode.Element("ixProject").Value, xnode.Element("ixPersonOwner").Value);
                 // generate workflow[projectId] => WorkflowModel
-                List<UserMapping> workflowModel = GetWorkflowModel(projectUserMappingDictionary, xnode.Element("ixWorkflow").Value,
+                List<A.UM> workflowModel = GetWorkflowModel(projectUserMappingDictionary, xnode.Element("ixWorkflow").Value,
                     settings, token);
                 // Projects with no usable workflow get no rules entry.
                 // GetStatusMappingWorkflowInfo then returns null for them, and the assignee falls
@@ -201,7 +200,7 @@ namespace solreVan.Publishing.FogBugz
         /// <param name="token"></param>
         /// <param name="settings"></param>
         /// <returns></returns>
-        private List<UserMapping> GetWorkflowModel(IDictionary<string, List<UserMapping>> projectUserMappingDictionary,
+        private List<A.UM> GetWorkflowModel(IDictionary<string, List<A.UM>> projectUserMappingDictionary,
             string workflowId, PublisherSettings settings, string token)
         {
             int workflowIdValue = 0;
@@ -246,7 +245,7 @@ namespace solreVan.Publishing.FogBugz
                     var result =
                         errorNode.Descendants("rule").Select(
                             xml =>
-                            new UserMapping
+                            new A.UM
                                 {
                                     WorkflowRuleId = xml.Element("ixBugEventOrModification").Value,
                                     WorkflowId = xml.Element("ixWorkflow").Value,
@@ -457,7 +456,7 @@ namespace solreVan.Publishing.FogBugz
             return result;
         }
 
-        private UserMapping GetStatusMappingWorkflowInfo(string projectId, string status)
+        private A.UM GetStatusMappingWorkflowInfo(string projectId, string status)
         {
             if (!_incidentFields.ProjectWorkflowRules.ContainsKey(projectId))
                 return null;
@@ -476,7 +475,7 @@ namespace solreVan.Publishing.FogBugz
         /// rule, AssignTo is checked only for absence; a present AssignTo does not return here, so
         /// the code moves on to PersonAssignTo.
         /// </summary>
-        private string GetDefaultAssignToValue(UserMapping incFbInfo, string projectId, Field field)
+        private string GetDefaultAssignToValue(A.UM incFbInfo, string projectId, Field field)
         {
             var ownerId = _incidentFields.ProjectOwners.ContainsKey(projectId) ? _incidentFields.ProjectOwners[projectId] : string.Empty;
             if (incFbInfo != null)
@@ -513,10 +512,8 @@ namespace solreVan.Publishing.FogBugz
 
         public string LogOn(PublisherSettings settings)
         {
-            // User name and password go into the query string as they are. This relies on
-            // PrepareSettings having URL-encoded them, but Verify calls this method without that
-            // step.
-            var requestUri = new Uri(settings.Url + "/api.asp?cmd=logon&email=" + settings.UserName + "&password=" + settings.Password);
+            // User name and password are URL-encoded here, so every caller sends them the same way.
+            var requestUri = new Uri(settings.Url + "/api.asp?cmd=logon&email=" + HttpUtility.UrlEncode(settings.UserName) + "&password=" + HttpUtility.UrlEncode(settings.Password));
             var request = this.CreateFbHttpWebRequest(settings, requestUri);
             XDocument responseXml = null;
             try
@@ -810,8 +807,6 @@ namespace solreVan.Publishing.FogBugz
         private PublisherSettings PrepareSettings(PublisherSettings settings)
         {
             settings.Url = settings.Url.Trim().TrimEnd('/');
-            settings.UserName = HttpUtility.UrlEncode(settings.UserName);
-            settings.Password = HttpUtility.UrlEncode(settings.Password);
             return settings;
         }
 
