@@ -18,13 +18,13 @@ namespace solreVan.Publishing.Generic
 
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            // An unchecked button returns null so that it does not overwrite the option chosen by
-            // another button.
+            // An unchecked button returns DoNothing (a null would set the first option) so that it
+            // does not overwrite the option chosen by another button.
             if ((bool)value)
             {
                 return (AttachmentOptionEnum) parameter;
             }
-            return null;
+            return Binding.DoNothing;
         }
     }
 }

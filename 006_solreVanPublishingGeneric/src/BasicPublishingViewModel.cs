@@ -278,7 +278,7 @@ namespace solreVan.Publishing.Generic
                     return null;
                 }, true);
 
-                populateFieldsAction.Completed += (s, args) => Context.HideProgressIndicator();
+                populateFieldsAction.Completed += (s, args) => Context.HideProgressIndicator(View);
 
                 Executor.Execute(new[] { prepareForPopulateFields, populateFieldsAction },
                     OnError);
@@ -603,7 +603,7 @@ namespace solreVan.Publishing.Generic
             var submitAction = new ActionResult(CreateSubmitDefectAction(), true);
             submitAction.Completed += (sender, e) =>
                                            {
-                                               Context.HideProgressIndicator();
+                                               Context.HideProgressIndicator(View);
                                                if (e.Error == null)
                                                {
                                                    // Choices are saved only after a successful publish,

@@ -1,4 +1,6 @@
 using System;
+using System.Linq;
+using System.Reflection;
 using System.Windows.Data;
 using solreVan.Publishing.Contracts.Adapter;
 
@@ -18,7 +20,9 @@ namespace solreVan.Publishing.Generic
             {
                 return "SingleSelect";
             }
-            return fieldView.FieldType.ToString();
+            // Kinds share values under several names, where ToString may give any of them; the first
+            // declared name of the kind is shown.
+            return typeof(FieldType).GetFields(BindingFlags.Public | BindingFlags.Static).First(f => (FieldType)f.GetValue(null) == fieldView.FieldType).Name;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)

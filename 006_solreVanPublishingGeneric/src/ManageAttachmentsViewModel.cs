@@ -240,7 +240,7 @@ namespace solreVan.Publishing.Generic
                     var files = _exportAttachmentsFunc(path, imageQuality: imageQuality.ToEnum<AttachmentImageQuality>());
                     Executor.OnUIThread(() =>
                     {
-                        Context.HideProgressIndicator();
+                        Context.HideProgressIndicator(View);
                         if (files != null && files.Length > 0)
                         {
                             solreVanOutputFiles.Clear();
@@ -402,7 +402,7 @@ namespace solreVan.Publishing.Generic
         /// </summary>
         private void HandleException(Exception ex)
         {
-            Context.HideProgressIndicator();
+            Context.HideProgressIndicator(View);
             if (ex is DropboxException)
             {
                 var dropBoxEx = (DropboxException)ex;
