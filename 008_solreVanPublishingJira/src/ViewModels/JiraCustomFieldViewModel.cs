@@ -224,7 +224,7 @@ namespace solreVan.Publishing.Jira.ViewModels
             {
                 if (e.Error == null)
                 {
-                    Context.HideProgressIndicator(null);
+                    Context.HideProgressIndicator(w);
                     var id = (string)saveCustomFieldResult.Output;
                     // An empty id from the tracker means the field was not created; the dialog
                     // stays open with an error instead of closing.
@@ -292,7 +292,7 @@ namespace solreVan.Publishing.Jira.ViewModels
         public void OnError(Exception exception)
         {
             // Closes with false so the caller treats a failed save like a cancel.
-            Context.HideProgressIndicator(null);
+            Context.HideProgressIndicator(w);
             Context.Error(exception.Message);
             log.Error(exception);
             TryClose(false);

@@ -225,7 +225,7 @@ namespace solreVan.Publishing.Jira.ViewModels
             // project list; the cast assumes the agent returned a Collection<Project>, otherwise
             // an InvalidCastException reaches OnError and the dialog closes.
             yield return new ActionResult(CreateDataBindingAction((Collection<solreVan.Publishing.Jira.Models.Project>)enumerateAction.Output), false);
-            Context.HideProgressIndicator(null);
+            Context.HideProgressIndicator(View);
         }
 
         /// <summary>
@@ -325,7 +325,7 @@ namespace solreVan.Publishing.Jira.ViewModels
 					// Output holds the value returned by CreateDefect, cast here to
 					// PublishingResult.
 					PublishingResult = (PublishingResult)submitDefectAction.Output;
-					Context.HideProgressIndicator(null);
+					Context.HideProgressIndicator(View);
 					TryClose(true);
 				}
             };
@@ -403,7 +403,7 @@ namespace solreVan.Publishing.Jira.ViewModels
         IEnumerable<IResult> CreateLoadingProjectDetailActions()
         {
             //Hide progress indicator while selecting new project.
-            Context.HideProgressIndicator(null);
+            Context.HideProgressIndicator(View);
             Context.ShowProgressIndicator(View, string.Format(A.HO.A(7212), SelectedProject.Name));
             var searchAction = new ActionResult(EnumerateModel, true);
             yield return searchAction;
@@ -411,7 +411,7 @@ namespace solreVan.Publishing.Jira.ViewModels
             // The "as" cast yields null when the agent returns something else, and CopyFromModel
             // then receives null.
             yield return new ActionResult(CreateBindingProjectDetailAction(searchAction.Output as solreVan.Publishing.Jira.Models.Project), true);
-            Context.HideProgressIndicator(null);
+            Context.HideProgressIndicator(View);
         }
 
         /// <summary>
