@@ -10,7 +10,6 @@ using System.Net;
 
 using Microsoft.TeamFoundation;
 using Microsoft.TeamFoundation.Client;
-using Microsoft.TeamFoundation.Common;
 using Microsoft.TeamFoundation.Framework.Client;
 using Microsoft.TeamFoundation.Framework.Common;
 using Microsoft.TeamFoundation.WorkItemTracking.Client;
@@ -51,7 +50,7 @@ namespace solreVan.Publishing.Tfs {
         private const string SystemInfoFieldName = "System Info";
         private const string TitleFieldName = "Title";
 
-        private const string ProjectCollectionFieldName = "Project Collection";
+        private const string ProjectCollectionFieldName = "ProjectCollection";
         private const string ProjectFieldName =  "Project";
         private const string AreaFieldName =  "Area Path";
         private const string IterationFieldName = "Iteration Path";
@@ -68,7 +67,7 @@ namespace solreVan.Publishing.Tfs {
         /// Fields named here are never offered on the submission screen, and none of them is a
         /// target for values the record supplies.
         /// </summary>
-        protected override string[] ExcludedFields {
+        protected override string[] FieldsToExclude {
             get {
                 return new string[] {
                     "Changed By",
@@ -82,7 +81,6 @@ namespace solreVan.Publishing.Tfs {
                     StateFieldName,
                     "Related Links",
                     ReasonFieldName,
-                    SeverityFieldName,
                     "Board Column",
                     "Board Column Done",
                     "Committed",
@@ -104,7 +102,7 @@ namespace solreVan.Publishing.Tfs {
         /// Publish fills these from the record or uses them to pick the project. They are left out
         /// of the field list, and user values under these names are ignored.
         /// </summary>
-        protected override string[] ExcludedRequiredFields {
+        protected override string[] FieldsToHide {
             get {
                 return new string[] {
                     DescriptionFieldName,
@@ -120,7 +118,7 @@ namespace solreVan.Publishing.Tfs {
         /// A listed field gets ShowInSubmissionScreen = true. Other listed fields are still
         /// returned but not shown.
         /// </summary>
-        protected override string[] RequiredFields {
+        protected override string[] NonEditableFields {
             get {
                 return new string[] {
                     "Title",
@@ -176,7 +174,7 @@ namespace solreVan.Publishing.Tfs {
 
                 Field projectCollectionField = new Field {
                     Name = ProjectCollectionFieldName,
-                    DisplayName = ProjectCollectionFieldName,
+                    DisplayName = "Project Collection",
                     ShowInSubmissionScreen = true,
                     IsFoundationField = true,
                     DisplayOrder = 1,
@@ -274,8 +272,8 @@ namespace solreVan.Publishing.Tfs {
                             // 5.
                             foreach (FieldDefinition fieldDefinition in bugType.FieldDefinitions) {
                                 // A field in either exclusion list is skipped entirely.
-                                if (this.ExcludedFields.Contains(fieldDefinition.Name) ||
-                                    this.ExcludedRequiredFields.Contains(fieldDefinition.Name)) {
+                                if (this.FieldsToExclude.Contains(fieldDefinition.Name) ||
+                                    this.FieldsToHide.Contains(fieldDefinition.Name)) {
                                     continue;
                                 }
 
@@ -291,8 +289,8 @@ namespace solreVan.Publishing.Tfs {
                                     IsFoundationField = false,
                                     DefaultValue = string.Empty,
                                     FieldType = fieldDefinition.AllowedValues.Count > 0 ?
-                                        FieldType.DropDownWithMandatoryValue : this.GetFieldType(fieldDefinition.FieldType),
-                                    ShowInSubmissionScreen = this.RequiredFields.Contains(fieldDefinition.Name)
+                                        FieldType.DropDownWithMandatoryValue : this.ConvertFieldType(fieldDefinition.FieldType),
+                                    ShowInSubmissionScreen = this.NonEditableFields.Contains(fieldDefinition.Name)
                                 };
 
                                 // Id and Value are the same string, so the chosen Id can be
@@ -327,7 +325,7 @@ namespace solreVan.Publishing.Tfs {
             catch (Exception ex) {
                 // Every failure, including connection and login errors, leaves through
                 // GetPublishingException.
-                throw this.GetPublishingException(ex);
+                throw this.HandleException(ex);
             }
 
             return this._independentFields;
@@ -470,7 +468,7 @@ namespace solreVan.Publishing.Tfs {
                         string description = record.Description ?? string.Empty;
 
                         string attachmentUrls =
-                            AttachmentUtils.ToEmbeddedLinks(attachments, false).ToMultipleSlashes();
+                            AttachmentUtils.ToEmbeddedLinks(attachments, false).FormatForTfs();
 
                         // With a Repro Steps field, the steps go there as HTML, so "a" NewLine "b"
                         // becomes "<div>a<br />b</div>". Without one, the steps are appended to
@@ -480,11 +478,11 @@ namespace solreVan.Publishing.Tfs {
 
                             workItem.Fields[ReproductionStepsFieldName].Value =
                                 string.Format("<div>{0}</div>",
-                                record.TraceSteps.ToMultipleSlashes().Replace(Environment.NewLine, "<br />"));
+                                record.TraceSteps.FormatForTfs().Replace(Environment.NewLine, "<br />"));
                         }
                         else {
                             workItem.Fields[DescriptionFieldName].Value =
-                                (description + Environment.NewLine + record.TraceSteps).ToMultipleSlashes() +
+                                (description + Environment.NewLine + record.TraceSteps).FormatForTfs() +
                                 attachmentUrls;
                         }
 
@@ -494,7 +492,7 @@ namespace solreVan.Publishing.Tfs {
                             if (!string.IsNullOrEmpty(record.EnvironmentInformation)) {
                                 workItem.Fields[SystemInfoFieldName].Value =
                                     string.Format("<div>{0}</div>",
-                                    record.EnvironmentInformation.ToMultipleSlashes().Replace(Environment.NewLine, "<br />"));
+                                    record.EnvironmentInformation.FormatForTfs().Replace(Environment.NewLine, "<br />"));
                             }
                         }
                         else {
@@ -503,8 +501,7 @@ namespace solreVan.Publishing.Tfs {
                             if (!string.IsNullOrEmpty(record.EnvironmentInformation))
                             {
                                 workItem.Fields[DescriptionFieldName].Value +=
-                                    (Environment.NewLine + record.EnvironmentInformation).ToMultipleSlashes() +
-                                                    attachmentUrls;
+                                    (Environment.NewLine + record.EnvironmentInformation).FormatForTfs();
                             }
                         }
                         
@@ -522,7 +519,7 @@ namespace solreVan.Publishing.Tfs {
                         foreach (KeyValuePair<String, String[]> field in fieldsValues) {
                             // Record-derived fields and the project cannot be overridden by user
                             // values.
-                            if (this.ExcludedRequiredFields.Contains(field.Key)) {
+                            if (this.FieldsToHide.Contains(field.Key)) {
 
                                 continue;
                             }
@@ -560,10 +557,10 @@ namespace solreVan.Publishing.Tfs {
                 throw new PublishingException("Publishing Failed.", ex);
             }
             catch (PublishingException ex) {
-                throw this.GetPublishingException(ex);
+                throw this.HandleException(ex);
             }
             catch (TypeInitializationException ex) {
-                throw this.GetPublishingException(ex);
+                throw this.HandleException(ex);
             }
             catch (Microsoft.TeamFoundation.WorkItemTracking.Client.ValidationException ex) {
                 // Save threw, so Validate is run again to find which field failed. The first
@@ -644,7 +641,7 @@ namespace solreVan.Publishing.Tfs {
                 return tfsServer;
             }
             catch (Exception ex) {
-                throw this.GetPublishingException(ex);
+                throw this.HandleException(ex);
             }
         }
 
