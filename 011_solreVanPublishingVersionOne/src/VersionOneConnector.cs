@@ -15,7 +15,9 @@ using solreVan.Publishing.VersionOne.ViewModels;
 using solreVan.Publishing.VersionOne.Views;
 using VersionOne.SDK.APIClient;
 using VersionOne.SDK.ObjectModel;
-using VersionOne.SDK.ObjectModel.Filters;
+using Field = solreVan.Publishing.VersionOne.Models.Field;
+using AcceptedValue = solreVan.Publishing.VersionOne.Models.AcceptedValue;
+using Attachment = solreVan.Publishing.Contracts.Adapter.Attachment;
 
 #endregion
 
@@ -132,13 +134,13 @@ namespace solreVan.Publishing.VersionOne
         /// Gets a list of Priorities from VersionOne.
         /// </summary>
         /// <returns></returns>
-        public ObservableCollection<YO> GetVersionOnePriorities()
+        public ObservableCollection<ArtifactType> GetVersionOnePriorities()
         {
-            ObservableCollection<YO> list;
+            ObservableCollection<ArtifactType> list;
 
             try
             {
-                list = new ObservableCollection<YO>();
+                list = new ObservableCollection<ArtifactType>();
 
                 // Get a dynamically resolved IAssetType
                 IAssetType priorityType = metaModel.GetAssetType("Priority");
@@ -154,7 +156,7 @@ namespace solreVan.Publishing.VersionOne
                 // Add each Asset in the result to the save list
                 foreach (var asset in result.Assets)
                 {
-                    list.Add(new YO()
+                    list.Add(new ArtifactType()
                     {
                         Id = asset.Oid.Token,
                         Name = asset.GetAttribute(nameAttribute).Value.ToString()

@@ -18,7 +18,7 @@ namespace solreVan.Publishing.VersionOne.ViewModels
     {
         #region Private fields
 
-        private VersionOneAdapter _versionOneAdapter;
+        private VersionOneConnector _versionOneAdapter;
         private Window _window;
         private EditMode _editMode;
         private FieldViewModel _fieldViewModel;
@@ -44,7 +44,7 @@ namespace solreVan.Publishing.VersionOne.ViewModels
         /// this dialog never changes it.
         /// </summary>
         public CustomFieldViewModel(IPublishingContext context, 
-                                    VersionOneAdapter versionOneAdapter,
+                                    VersionOneConnector versionOneAdapter,
                                     ObservableCollection<FieldViewModel> fields)
         {
             DisplayName = Messages.CustomFieldViewModel_Title_AddField;
@@ -63,7 +63,7 @@ namespace solreVan.Publishing.VersionOne.ViewModels
         /// the mode ends up as Edit.
         /// </summary>
         public CustomFieldViewModel(IPublishingContext context,
-                                    VersionOneAdapter versionOneAdapter,
+                                    VersionOneConnector versionOneAdapter,
                                     ObservableCollection<FieldViewModel> fields,
                                     FieldViewModel field) : this(context, versionOneAdapter, fields)
         {
@@ -306,7 +306,7 @@ namespace solreVan.Publishing.VersionOne.ViewModels
             ErrorMessage = string.Empty;
             try
             {
-                AcceptedValues = new ObservableCollection<AcceptedValue>(_versionOneAdapter.GetAcceptedValue(ListType));
+                AcceptedValues = new ObservableCollection<AcceptedValue>(_versionOneAdapter.GetAcceptedValues(ListType));
             }
             catch (Exception ex)
             {

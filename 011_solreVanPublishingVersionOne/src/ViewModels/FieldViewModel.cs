@@ -153,6 +153,16 @@ namespace solreVan.Publishing.VersionOne.ViewModels
         }
         #endregion
 
+        /// <summary>
+        /// Maps a stored field onto a new view model; its accepted values become an observable copy.
+        /// </summary>
+        public static FieldViewModel GetViewModel(Field field)
+        {
+            var viewModel = new FieldViewModel().FromModel(field);
+            viewModel.AcceptedValues = new ObservableCollection<AcceptedValue>(field.AcceptedValues ?? new AcceptedValue[0]);
+            return viewModel;
+        }
+
         #region INotifyPropertyChanged Members
 
         public event PropertyChangedEventHandler PropertyChanged;

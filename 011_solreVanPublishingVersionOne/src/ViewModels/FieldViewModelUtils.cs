@@ -5,7 +5,6 @@ using System.IO;
 using solreVan.Core.Utilities;
 using solreVan.Publishing.Contracts;
 using solreVan.Publishing.VersionOne.Models;
-using solreVan.Publishing.VersionOne.Adapters;
 
 namespace solreVan.Publishing.VersionOne.ViewModels
 {
@@ -17,7 +16,7 @@ namespace solreVan.Publishing.VersionOne.ViewModels
         /// <param name="project">Requested project</param>
         /// <param name="account">Account of that project</param>
         /// <param name="settings">Stored settings holding the field definitions</param>
-        public static IEnumerable<FieldViewModel> BuildFieldViewModels(VersionOneProject project, PublisherSettings account, Dictionary<string, string> settings, string defaultConfigPath, bool? isDisplayable = null)
+        public static IEnumerable<FieldViewModel> BuildFieldViewModels(ProjectItem project, PublisherSettings account, Dictionary<string, string> settings, string defaultConfigPath, bool? isDisplayable = null)
         {
             // Key is per server URL and project, e.g. Url "srv" and Id "Scope:1001" give
             // "VersionOne_srv_Scope:1001_Fields".
@@ -41,9 +40,9 @@ namespace solreVan.Publishing.VersionOne.ViewModels
         public static bool IsLoadedForUrl(IDictionary<string, string> settings, string url)
         {
             return settings.ContainsKey(LoadedUrlEndpoint) &&
+                   settings.ContainsKey(DefaultFieldsSettingsEndpoint) &&
                    !string.IsNullOrEmpty(settings[DefaultFieldsSettingsEndpoint]) &&
-                   settings[LoadedUrlEndpoint].ToLower() == url.ToLower() &&
-                   settings.ContainsKey(DefaultFieldsSettingsEndpoint);
+                   settings[LoadedUrlEndpoint].ToLower() == url.ToLower();
         }
 
         public static void CleanSetting(IDictionary<string, string> settings)

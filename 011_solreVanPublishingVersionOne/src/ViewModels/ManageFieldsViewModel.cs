@@ -22,8 +22,8 @@ namespace solreVan.Publishing.VersionOne.ViewModels
     {
         #region Private Fields
 
-        private VersionOneAdapter _versionOneAdapter;
-        private Project _project;
+        private VersionOneConnector _versionOneAdapter;
+        private ProjectItem _project;
         private ObservableCollection<FieldViewModel> _fields;
         private ICommand _reloadCommand;
         private ICommand _editCommand;
@@ -38,8 +38,8 @@ namespace solreVan.Publishing.VersionOne.ViewModels
         /// PublishingException.
         /// </summary>
         public ManageFieldsViewModel(IPublishingContext context,
-                                     VersionOneAdapter versionOneAdapter, 
-                                     Project project, 
+                                     VersionOneConnector versionOneAdapter, 
+                                     ProjectItem project, 
                                      Dictionary<string, string> settings)
         {
             _project = project;
@@ -131,7 +131,7 @@ namespace solreVan.Publishing.VersionOne.ViewModels
                         // The wait cursor is cleared only on success. If GetAcceptedValue throws,
                         // the override stays set after the error box.
                         Mouse.OverrideCursor = Cursors.Wait;
-                        field.AcceptedValues = new ObservableCollection<AcceptedValue>(_versionOneAdapter.GetAcceptedValue(field.ListType));
+                        field.AcceptedValues = new ObservableCollection<AcceptedValue>(_versionOneAdapter.GetAcceptedValues(field.ListType));
                         Mouse.OverrideCursor = null;
 
                         MessageBoxResult result = Context.Inform(string.Format(Messages.Reload_LoadingComplete, field.Name));
@@ -241,7 +241,7 @@ namespace solreVan.Publishing.VersionOne.ViewModels
         {
             string fieldSettings = MappingUtils.ToXml(Fields.Select(f => f.ToModel<Field>()).ToList());
 
-            Settings[string.Format(Messages.ManageFieldsViewModel_Settings_Key, _versionOneAdapter.Url, _project.Id)] = fieldSettings;
+            Settings[string.Format(Messages.ManageFieldsViewModel_Settings_Key, _versionOneAdapter.Settings.Url, _project.Id)] = fieldSettings;
             
             TryClose(true);
         }
@@ -267,7 +267,7 @@ namespace solreVan.Publishing.VersionOne.ViewModels
         {
             try
             {
-                Fields = new ObservableCollection<FieldViewModel>(FieldViewModelUtils.BuildFieldViewModels(_project, _versionOneAdapter, Settings));
+                Fields = new ObservableCollection<FieldViewModel>(FieldViewModelUtils.BuildFieldViewModels(_project, _versionOneAdapter.Settings, Settings, FieldViewModelUtils.DefaultConfigPath));
             }
             catch (Exception exception)
             {

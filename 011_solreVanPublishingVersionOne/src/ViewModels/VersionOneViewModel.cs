@@ -8,7 +8,6 @@ using solreVan.Publishing.Generic;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Windows;
-using solreVan.Publishing.VersionOne.Adapters;
 using Caliburn.PresentationFramework.RoutedMessaging;
 using Caliburn.PresentationFramework.Filters;
 using solreVan.Publishing.VersionOne.Models;
@@ -27,6 +26,10 @@ namespace solreVan.Publishing.VersionOne.ViewModels
         /// clears it.
         /// </summary>
         private const string VERSIONONE_LASTSELECTEDPROJECTID_KEY = "VersionOne_SelectedProjectId";
+        /// <summary>
+        /// The default field whose value (a member's token) becomes the defect's owner.
+        /// </summary>
+        public const string OwnerFieldName = "Owner";
         private static readonly ILog log = log4net.LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
         /// <summary>
         /// A single lock for Adapter, SelectedProject and Settings. The SelectedProject setter
@@ -35,11 +38,11 @@ namespace solreVan.Publishing.VersionOne.ViewModels
         /// </summary>
         private readonly object propertyLock = new object();
 
-        private VersionOneAdapter _adapter;
+        private VersionOneConnector _adapter;
         /// <summary>
         /// The adapter to VersionOne
         /// </summary>
-        private VersionOneAdapter Adapter
+        private VersionOneConnector Adapter
         {
             get { lock (propertyLock) { return _adapter; } }
             set { lock (propertyLock) { _adapter = value; } }
@@ -53,8 +56,8 @@ namespace solreVan.Publishing.VersionOne.ViewModels
         private bool canClose;
 
 
-        private ObservableCollection<VersionOneProject> _projects = new ObservableCollection<VersionOneProject>();
-        public ObservableCollection<VersionOneProject> Projects
+        private ObservableCollection<ProjectItem> _projects = new ObservableCollection<ProjectItem>();
+        public ObservableCollection<ProjectItem> Projects
         {
             get { return _projects; }
             set
@@ -83,8 +86,8 @@ namespace solreVan.Publishing.VersionOne.ViewModels
             get { return _fields; }
         }
 
-        private VersionOneProject _selectedProject;
-        public VersionOneProject SelectedProject
+        private ProjectItem _selectedProject;
+        public ProjectItem SelectedProject
         {
             get { lock (propertyLock) return _selectedProject; }
             set
@@ -120,7 +123,7 @@ namespace solreVan.Publishing.VersionOne.ViewModels
             : base(context, publisherInfo, publisherSettings, record, exportAttachmentsFunc)
         {
             DisplayName = "Publisher to VersionOne";
-            Adapter = new VersionOneAdapter(PublisherSettings);
+            Adapter = new VersionOneConnector(PublisherSettings);
         }
 
         /// <summary>
@@ -171,7 +174,7 @@ namespace solreVan.Publishing.VersionOne.ViewModels
             {
                 // Field values are converted to models when the action runs, not when it is
                 // created.
-                return Adapter.CreateIssue(PublishingRecord, Attachments, SelectedProject, Fields.ToList().Select(f => f.ToModel<Field>()).ToList());
+                return Adapter.PublishIssue(PublishingRecord, Attachments, SelectedProject, Fields.ToList().Select(f => f.ToModel<Field>()).ToList());
 
             };
         }
@@ -247,7 +250,7 @@ namespace solreVan.Publishing.VersionOne.ViewModels
                 }
 
                 // An empty list leaves SelectedProject null, which disables submit.
-                Projects = Adapter.GetProjects();
+                Projects = Adapter.GetVersionOneProjects();
 
                 return null;
             };
