@@ -159,7 +159,7 @@ namespace solreVan.Publishing.VersionOne.ViewModels
                     // Save settings for the next loading
                     Settings[VERSIONONE_LASTSELECTEDPROJECTID_KEY] = SelectedProject.Id;
                     PublishingResult = (PublishingResult)submitDefect.Output;
-                    Context.HideProgressIndicator();
+                    Context.HideProgressIndicator(View);
                     TryClose(true);
                 }
             };
@@ -233,7 +233,7 @@ namespace solreVan.Publishing.VersionOne.ViewModels
             // shown, and the progress indicator is hidden last.
             yield return new ActionResult(CreateDataBindingAction(), false);
 
-            Context.HideProgressIndicator();
+            Context.HideProgressIndicator(View);
 
         }
 
