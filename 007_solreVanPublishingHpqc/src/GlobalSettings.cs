@@ -101,7 +101,7 @@ namespace solreVan.Publishing.Hpqc
                     {
                         // On failure the out parameter may be left null, which the null check on
                         // the return line below covers.
-                        bool isConverted = MappingUtils.TryToObject(projects, out _projects, typeof(NameIDValue));
+                        bool isConverted = MappingUtils.TryToObject(projects, out _projects, new[] { typeof(NameIDValue) });
                         // Eğer işlem başarısız olduysa projeleri boş ata 
                         if (!isConverted)
                         {
@@ -139,7 +139,7 @@ namespace solreVan.Publishing.Hpqc
                 // The whole map is serialized back on every change so the cache always mirrors the
                 // in-memory projects; NameIDValue is passed as an extra type because field values
                 // may hold it.
-                this.sessionCacheValues[ProjectsKey] = MappingUtils.ToXml(_projects, typeof(NameIDValue));
+                this.sessionCacheValues[ProjectsKey] = MappingUtils.ToXml(_projects, new[] { typeof(NameIDValue) });
             }
             finally
             {
@@ -220,9 +220,9 @@ namespace solreVan.Publishing.Hpqc
 
         private Collection<Field> GetProjectDefectCollection(XNamespace namespaceName, XElement projectValue)
         {
-            // Every DefectFields descendant under the project becomes one field, in document
+            // Every element under the project's DefectFields becomes one field, in document
             // order.
-            Collection<Field> fields = new Collection<Field>(projectValue.Descendants(namespaceName + "DefectFields")
+            Collection<Field> fields = new Collection<Field>(projectValue.Descendants(namespaceName + "DefectFields").Elements()
                 .Select(x => GetField(namespaceName, x)).ToList());
 
             return fields;

@@ -118,7 +118,7 @@ namespace solreVan.Publishing.Hpqc.ViewModels
                 // highlight it. If there are no choices, no stored value, or no choice with that
                 // ID, Value is null rather than the stored object.
                 result.Value = result.AcceptedValues != null && model.Value != null
-                                   ? result.AcceptedValues.FirstOrDefault(v => v.ID == model.Value.ID)
+                                   ? result.AcceptedValues.FirstOrDefault(v => v.ID == ((NameIDValue)model.Value).ID)
                                    : null;
             }
             else

@@ -25,12 +25,12 @@ namespace solreVan.Publishing.Hpqc.ViewModels
         private static readonly ILog _logger = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
         private ObservableCollection<FieldViewModel> _fields;
         private Project _project;
-        private solreVan.Publishing.Hpqc.Settings _settings;
+        private solreVan.Publishing.Hpqc.GlobalSettings _settings;
         private Collection<DependenceRule> _dependenceRules;
         private IPublishingContext _context;
         private Project _projectSetting;
 
-        public HpqcManageFieldsViewModel(IPublishingContext context, solreVan.Publishing.Hpqc.Settings settings, Project project)
+        public HpqcManageFieldsViewModel(IPublishingContext context, solreVan.Publishing.Hpqc.GlobalSettings settings, Project project)
         {
             DisplayName = "Manage Fields";
             _settings = settings;
@@ -46,7 +46,7 @@ namespace solreVan.Publishing.Hpqc.ViewModels
             set { _project = value; }
         }
 
-        private solreVan.Publishing.Hpqc.Settings Settings
+        private solreVan.Publishing.Hpqc.GlobalSettings Settings
         {
             get { return _settings; }
             set { _settings = value; }
@@ -124,9 +124,9 @@ namespace solreVan.Publishing.Hpqc.ViewModels
             yield return loadFieldSettingsAction;
         }
 
-        private ObservableCollection<FieldViewModel> PopulateFields(string projectID, Collection<Field> fields, solreVan.Publishing.Hpqc.Settings setting)
+        private ObservableCollection<FieldViewModel> PopulateFields(string projectID, Collection<Field> fields, solreVan.Publishing.Hpqc.GlobalSettings setting)
         {
-            var fieldSettings = setting.GetProjectFieldSettings(projectID);
+            var fieldSettings = setting.GetDefectFieldsOfProject(projectID);
             var result = new Collection<Field>();
             foreach (var field in fields)
             {
@@ -198,14 +198,14 @@ namespace solreVan.Publishing.Hpqc.ViewModels
                 DefectFields = new Collection<Field>(this.Fields.Select(fvm => fvm.ToModel()).ToList())
             };
 
-            Settings.SaveProjectSetting(ProjectSetting);
+            Settings.SetProject(ProjectSetting);
             // Closing with true signals a save; ProjectSetting holds what was written.
             TryClose(true);
         }
 
         public void RunDependenceRule(FieldViewModel dataContext)
         {
-            solreVan.Publishing.Hpqc.Converters.FieldValueConverter.RuleSourcePropertyValueChanged(dataContext, this.DependenceRules, this.Fields, Settings.GetProjectFieldSettings(Project.Id));
+            FieldModel.SetRuleFields(dataContext, this.DependenceRules, this.Fields, Settings.GetDefectFieldsOfProject(Project.Id));
         }
 
         public void ShowManageDependencyRules()
@@ -223,7 +223,7 @@ namespace solreVan.Publishing.Hpqc.ViewModels
                 {
                     // A list field that no longer depends on any rule goes back to its original
                     // list; if that list is no longer available its accepted values become null.
-                    if (!solreVan.Publishing.Hpqc.Converters.FieldValueConverter.IsDependentedField(listField, this.DependenceRules))
+                    if (!FieldModel.IsDependentField(listField, this.DependenceRules))
                     {
                         if (listField.OriginalID != listField.ListID)
                         {

@@ -54,9 +54,9 @@ namespace solreVan.Publishing.Hpqc.ViewModels
 
         #region recall setting
 
-        private A.GN _hpqcSetting;
+        private solreVan.Publishing.Hpqc.GlobalSettings _hpqcSetting;
 
-        private A.GN HpqcSetting
+        private solreVan.Publishing.Hpqc.GlobalSettings HpqcSetting
         {
             get { return _hpqcSetting; }
             set { _hpqcSetting = value; }
@@ -155,8 +155,8 @@ namespace solreVan.Publishing.Hpqc.ViewModels
         {
             DisplayName = A.TN.A(3749);
 
-            HpqcSetting = new A.GN(publisherSettings.AdditionalSettingsValues);
-            HpqcSetting.A();
+            HpqcSetting = new solreVan.Publishing.Hpqc.GlobalSettings(publisherSettings.AdditionalSettingsValues);
+            HpqcSetting.NormalizeComplexCacheValue();
 
             HpqcAgent = new A.EN(publisherSettings);
         }
@@ -225,7 +225,7 @@ namespace solreVan.Publishing.Hpqc.ViewModels
                 if (domains != null && domains.Count > 0)
                 {
                     // find domain
-                    var domain = domains.FirstOrDefault(e => e.Id == HpqcSetting.A) ?? domains[0];
+                    var domain = domains.FirstOrDefault(e => e.Id == HpqcSetting.DomainId) ?? domains[0];
                     if (domain != null)
                     {
                         if (domain.Projects != null)
@@ -233,7 +233,7 @@ namespace solreVan.Publishing.Hpqc.ViewModels
                             if (domain.Projects.Count > 0)
                             {
                                 // find project
-                                var project = domain.Projects.FirstOrDefault(e => e.Id == HpqcSetting.B) ?? domain.Projects[0];
+                                var project = domain.Projects.FirstOrDefault(e => e.Id == HpqcSetting.ProjectId) ?? domain.Projects[0];
                                 if (project != null)
                                 {
                                     // Only the preselected project gets its full details fetched
@@ -278,14 +278,14 @@ namespace solreVan.Publishing.Hpqc.ViewModels
                 // domain
                 if (Domains.Count > 0)
                 {
-                    SelectedDomain = Domains.FirstOrDefault(e => e.Id == HpqcSetting.A) ?? Domains[0];
+                    SelectedDomain = Domains.FirstOrDefault(e => e.Id == HpqcSetting.DomainId) ?? Domains[0];
 
                     // A domain whose model has null Projects would already have failed in the
                     // Select above. This check covers only the empty case.
                     if (SelectedDomain.Projects.Count > 0)
                     {
                         SelectedProject =
-                            SelectedDomain.Projects.FirstOrDefault(p => p.Id == HpqcSetting.B) ?? SelectedDomain.Projects[0];
+                            SelectedDomain.Projects.FirstOrDefault(p => p.Id == HpqcSetting.ProjectId) ?? SelectedDomain.Projects[0];
 
                         // When the chosen domain has no projects, SelectedProject and Fields stay
                         // unset and CanSubmit remains false.
@@ -345,7 +345,7 @@ namespace solreVan.Publishing.Hpqc.ViewModels
                         // SingleOrDefault throws if two available lists share the same id.
                         LookupList list = SelectedProject.AvailableLists.SingleOrDefault(l => l.ListId == f.OriginalID);
 
-                        f.AcceptedValues = list != null ? new ObservableCollection<NameIDValue>(A.NN.ToNameIDValueCollection(list)) : null;
+                        f.AcceptedValues = list != null ? new ObservableCollection<NameIDValue>(LookupListExtension.ToNameIDValueCollection(list)) : null;
                     }
 
                     // Dependence rules are rerun for every lookup-list field after its values are
@@ -359,7 +359,7 @@ namespace solreVan.Publishing.Hpqc.ViewModels
 
         public void RunDependenceRule(FieldViewModel dataContext)
         {
-            A.MN.A(dataContext, SelectedProject.DependenceRules, SelectedProject.DefectFields, HpqcSetting.jt(SelectedProject.Id));
+            FieldModel.SetRuleFields(dataContext, SelectedProject.DependenceRules, SelectedProject.DefectFields, HpqcSetting.GetDefectFieldsOfProject(SelectedProject.Id));
         }
 
         public void LoadProjectDetails()
@@ -420,8 +420,8 @@ namespace solreVan.Publishing.Hpqc.ViewModels
                         {
                             // Storing the ids means the next time this dialog opens, these will be
                             // the preselected domain and project.
-                            HpqcSetting.B = SelectedProject.Id;
-                            HpqcSetting.A = SelectedDomain.Id;
+                            HpqcSetting.ProjectId = SelectedProject.Id;
+                            HpqcSetting.DomainId = SelectedDomain.Id;
 
                             PublishingResult = (PublishingResult)action.Output;
 

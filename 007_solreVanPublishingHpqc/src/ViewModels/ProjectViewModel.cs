@@ -153,7 +153,7 @@ namespace solreVan.Publishing.Hpqc.ViewModels
                     // same ID so the selector shows it selected; no matching ID gives null.
                     fvm.Value = fvm.AcceptedValues == null
                                     ? f.Value
-                                    : (f.Value == null ? null : fvm.AcceptedValues.SingleOrDefault(v => v.ID == f.Value.ID));
+                                    : (f.Value == null ? null : fvm.AcceptedValues.SingleOrDefault(v => v.ID == ((NameIDValue)f.Value).ID));
                     defectFields.Add(fvm);
                 }
 
