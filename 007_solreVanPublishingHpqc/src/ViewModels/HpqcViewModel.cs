@@ -207,7 +207,7 @@ namespace solreVan.Publishing.Hpqc.ViewModels
             yield return new ActionResult(
                 CreateDataBindingAction((Collection<Domain>)action.Output), false);
 
-            Context.HideProgressIndicator(null);
+            Context.HideProgressIndicator(View);
         }
 
         private Func<ResultExecutionContext, object> CreateGetMetadataAction()
@@ -375,7 +375,7 @@ namespace solreVan.Publishing.Hpqc.ViewModels
         IEnumerable<IResult> CreateLoadingProjectDetailActions()
         {
             // An indicator left over from an earlier step is cleared first, so only one is shown.
-            Context.HideProgressIndicator(null);
+            Context.HideProgressIndicator(View);
             Context.ShowProgressIndicator(View, string.Format(A.TN.A(4374), SelectedProject.Name));
 
             var action = new ActionResult(
@@ -390,7 +390,7 @@ namespace solreVan.Publishing.Hpqc.ViewModels
             yield return new ActionResult(
                 CreateBindingProjectDetailAction(action.Output as Project), true);
 
-            Context.HideProgressIndicator(null);
+            Context.HideProgressIndicator(View);
 
         }
 
@@ -425,7 +425,7 @@ namespace solreVan.Publishing.Hpqc.ViewModels
 
                             PublishingResult = (PublishingResult)action.Output;
 
-                            Context.HideProgressIndicator(null);
+                            Context.HideProgressIndicator(View);
 
                             TryClose(true);
                         }
