@@ -9,6 +9,7 @@ using solreVan.Publishing.Rally.Models;
 using Rally;
 using Rally.RestApi;
 using Attachment = solreVan.Publishing.Contracts.Adapter.Attachment;
+using Field = solreVan.Publishing.Rally.Models.Field;
 
 namespace solreVan.Publishing.Rally
 {

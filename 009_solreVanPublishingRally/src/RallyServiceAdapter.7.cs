@@ -7,10 +7,11 @@ using System.Net;
 using solreVan.Core.Utilities;
 using solreVan.Publishing.Contracts;
 using solreVan.Publishing.Contracts.Adapter;
-using solreVan.Publishing.Rally.Configuration;
 using solreVan.Publishing.Rally.Models;
 using Rally.RestApi;
 using Rally.RestApi.Response;
+using Field = solreVan.Publishing.Rally.Models.Field;
+using FieldType = solreVan.Publishing.Rally.Models.FieldType;
 
 namespace solreVan.Publishing.Rally
 {
@@ -81,7 +82,7 @@ namespace solreVan.Publishing.Rally
             return refValues;
         }
 
-        private static RallyRestApi GetRestApi()
+        private RallyRestApi GetRestApi()
         {
             // A null Url throws here, because Trim is called before any check.
             string url = _publisherSettings.Url.Trim();
@@ -128,7 +129,7 @@ namespace solreVan.Publishing.Rally
                 case FieldType.Decimal:
                     // AllowDecimalPoint admits no sign or thousands separator, so "-1" or "1,000"
                     // throws a FormatException.
-                    fieldValue = decimal.Parse(field.Value, NumberStyles.AllowDecimalPoint, null).ToString();
+                    fieldValue = decimal.Parse(field.Value.ToString(), NumberStyles.AllowDecimalPoint, null).ToString();
                     break;
 
                 case FieldType.WebLink:

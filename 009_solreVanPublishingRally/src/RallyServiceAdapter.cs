@@ -1,9 +1,8 @@
 using solreVan.Publishing.Contracts;
 using solreVan.Publishing.Contracts.Adapter;
-using solreVan.Publishing.Contracts.Extensions;
-using solreVan.Publishing.Rally.Extensions;
 using solreVan.Publishing.Rally.Models;
 using Rally.RestApi;
+using Field = solreVan.Publishing.Rally.Models.Field;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -15,10 +14,9 @@ namespace solreVan.Publishing.Rally
 	internal partial class RallyServiceAdapter
 	{
 		/// <summary>
-		/// Static, so constructing any adapter replaces the settings used by every instance,
-		/// including PageSize in queries already in flight.
+		/// One per adapter, so constructing an adapter leaves the settings of the others alone.
 		/// </summary>
-		private static PublisherSettings _publisherSettings;
+		private PublisherSettings _publisherSettings;
 
 		public RallyServiceAdapter(PublisherSettings publisherSettings)
 		{
@@ -101,24 +99,22 @@ namespace solreVan.Publishing.Rally
 				Collection<Field> fields = null;
 				DynamicJsonObject fetchedProject = null;
 
-				var tasks = new[]
+				var tasks = new Task[]
 				            {
 					            Task.Factory.StartNew(
 						            () =>
-						            tags = GetRefValues(api.Query(Tag.REF, workspaceRef, 
-															NameOrder, "", fetch, 
-															"", _publisherSettings.PageSize))),
+						            tags = GetTags(api, workspaceRef)),
 					            Task.Factory.StartNew(
-						            () => users = GetRefValues(api.Query(User.REF, workspaceRef, "DisplayName", "", fetch, "", _publisherSettings.PageSize))),
+						            () => users = GetUsers(api)),
 					            Task.Factory.StartNew(
 						            () =>
-						            fields = GetAllFields(api.Query(Field.REF, workspaceRef, "Name", "ValueCount asc", fetch,"",_publisherSettings.PageSize), projectRef)),
+						            fields = GetFieldsOfWorkspace(api, workspaceRef)),
 					            Task.Factory.StartNew(
-						            () => fetchedProject = api.FindById(projectRef, fetch))
+						            () => fetchedProject = api.GetByReference(projectRef, fetch))
 
 				            };
 
-				// The captured locals are only read after every task has finished; if FindById
+				// The captured locals are only read after every task has finished; if GetByReference
 				// failed, WaitAll throws before fetchedProject is dereferenced.
 				Task.WaitAll(tasks);
 

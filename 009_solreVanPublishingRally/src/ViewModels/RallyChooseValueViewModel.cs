@@ -35,9 +35,9 @@ namespace solreVan.Publishing.Rally.ViewModels
         public RallyChooseValueViewModel(IPublishingContext context, ValueType valueType, Func<Collection<RefValue>> loadingFunction)
         {
             Context = context;
-            // A suite test case value picks from user stories; every other value type picks from
+            // A requirement value picks from user stories; every other value type picks from
             // test cases.
-            DisplayName = String.Format("Choose {0} Item", valueType == ValueType.DefectSuiteTestCase ? "User Story" : "Test Case");
+            DisplayName = String.Format("Choose {0} Item", valueType == ValueType.Requirement ? "User Story" : "Test Case");
             _loadingFunction = loadingFunction;
             ValueType = valueType;
         }
