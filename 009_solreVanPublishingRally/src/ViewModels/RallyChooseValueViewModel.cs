@@ -82,7 +82,7 @@ namespace solreVan.Publishing.Rally.ViewModels
 
             // Reached only after both steps succeed; on failure OnError hides the indicator
             // instead.
-            Context.HideProgressIndicator(null);
+            Context.HideProgressIndicator(_view);
         }
 
         private Func<ResultExecutionContext, object> CreateDataBindingAction(Collection<RefValue> collection)
@@ -112,7 +112,7 @@ namespace solreVan.Publishing.Rally.ViewModels
             // does not stay hidden.
             WindowHelper.ShowAfterHideBehindModal(_view, _originalSize, WindowStyle.SingleBorderWindow,
                                                   SizeToContent.Height);
-            Context.HideProgressIndicator(null);
+            Context.HideProgressIndicator(_view);
 
             Context.Error(exception.Message);
             Logger.Error(exception);

@@ -134,7 +134,7 @@ namespace solreVan.Publishing.Rally.ViewModels {
             yield return new ActionResult(CreateDataBindingAction((Collection<Workspace>)getProjectDetailAction.Output), false);
             // This line is reached only when every step above completes, so an error leaves the
             // indicator hiding to the error path.
-            Context.HideProgressIndicator();
+            Context.HideProgressIndicator(View);
         }
         #endregion
 
@@ -244,7 +244,7 @@ namespace solreVan.Publishing.Rally.ViewModels {
         private IEnumerable<IResult> CreateLoadingProjectDetailActions() {
             // Hides any indicator still shown before showing the new one, so quick project
             // switches do not stack indicators.
-            Context.HideProgressIndicator();
+            Context.HideProgressIndicator(View);
             Context.ShowProgressIndicator(View, string.Format("Loading project {0}...", SelectedProject.Name));
             var loadingProjectAction = new ActionResult(
                 ctx => RallyServiceAdapter.GetProjectDetail(SelectedWorkspace.Ref, SelectedProject.Ref), true);
@@ -252,7 +252,7 @@ namespace solreVan.Publishing.Rally.ViewModels {
             // Runs after the fetch completes, so Output is the fetched Project. It is null if the
             // adapter returned some other type.
             yield return new ActionResult(CreateBindingProjectDetailAction(loadingProjectAction.Output as Project), true);
-            Context.HideProgressIndicator();
+            Context.HideProgressIndicator(View);
         }
 
         private Func<ResultExecutionContext, object> CreateBindingProjectDetailAction(Project project) {
@@ -352,7 +352,7 @@ namespace solreVan.Publishing.Rally.ViewModels {
                     this.PublishingResult = (PublishingResult)submitAction.Output;
                     // On error the indicator is not hidden here, so hiding it is left to the error
                     // path.
-                    this.Context.HideProgressIndicator();
+                    this.Context.HideProgressIndicator(this.View);
                     this.TryClose(true);
                 }
             };
