@@ -63,7 +63,7 @@ namespace A
             // Clamps to the parent's actual width, so a parent that is not a FrameworkElement
             // leaves only the zero clamp in force.
             var parent = Parent as FrameworkElement;
-            if (DoubleUtils.IsLessThan(left, 0))
+            if (DoubleUtils.LessThan(left, 0))
                 left = 0;
             if (null != parent)
             {
@@ -76,7 +76,7 @@ namespace A
         private void SetClampedTop(double top)
         {
             var parent = Parent as FrameworkElement;
-            if (DoubleUtils.IsLessThan(top, 0))
+            if (DoubleUtils.LessThan(top, 0))
                 top = 0;
             if (null != parent)
             {
@@ -115,10 +115,10 @@ namespace A
         /// </summary>
         public void Resize(double left, double top, double width, double height)
         {
-            if (DoubleUtils.IsLessThan(left, 0))
+            if (DoubleUtils.LessThan(left, 0))
                 width += left;
 
-            if (DoubleUtils.IsLessThan(top, 0))
+            if (DoubleUtils.LessThan(top, 0))
                 height += top;
 
             // Position is set before size because the width and height clamps read the new Left

@@ -94,12 +94,4 @@ namespace A
             Completed(this, e);
         }
     }
-
-    internal class PublisherInitializationException : Exception
-    {
-        public PublisherInitializationException(string message)
-            : base(message)
-        {
-        }
-    }
 }

@@ -86,16 +86,16 @@ namespace A
                         // Validate.
                         solreVan.Core.Coroutine.Executor.OnUIThread(delegate
                                                                       {
-                                                                          ExpirationReminderViewModel reminderViewModel = this.viewModelFactory.A<ExpirationReminderViewModel>();
+                                                                          ExpirationReminderViewModel reminderViewModel = this.viewModelFactory.Resolve<ExpirationReminderViewModel>();
                                                                           reminderViewModel.DaysToBeExpired = licenseInfo.LicenseInfo.DaysToExpiration;
-                                                                          WindowUtils.bpw(reminderViewModel);
+                                                                          WindowUtils.ShowDialog(reminderViewModel);
 
                                                                           if (reminderViewModel.DoNotDisplayAgain)
                                                                           {
                                                                               Global.AppSettings.DisplayLicenseExpirationReminder = false;
                                                                           }
 
-                                                                          this.viewModelFactory.B(reminderViewModel);
+                                                                          this.viewModelFactory.Release(reminderViewModel);
                                                                       });
                     }
                     break;
@@ -112,7 +112,7 @@ namespace A
                 case SF.P:
                     if (licenseInfo.Status == SF.P)
                     {
-                        MessageBoxResult answer = WindowUtils.bpx(DM.A(17997));
+                        MessageBoxResult answer = WindowUtils.ShowMessage(DM.A(17997));
                     }
 
                     // Stays true while the dialog is open and is cleared when it closes, whatever
@@ -124,8 +124,8 @@ namespace A
                     {
                         solreVan.Core.Coroutine.Executor.OnUIThread(delegate
                                                                       {
-                                                                          ProductActivationViewModel activationViewModel = this.viewModelFactory.A<ProductActivationViewModel>();
-                                                                          System.Nullable<bool> dialogResult = WindowUtils.bpw(activationViewModel);
+                                                                          ProductActivationViewModel activationViewModel = this.viewModelFactory.Resolve<ProductActivationViewModel>();
+                                                                          System.Nullable<bool> dialogResult = WindowUtils.ShowDialog(activationViewModel);
                                                                           // Only an explicit false closes the application; a
                                                                           // null result carries on.
                                                                           if (dialogResult == false)
@@ -149,7 +149,7 @@ namespace A
                 default:
                     object result = Global.Dispatcher.Invoke(new System.Action(delegate
                                                                                    {
-                                                                                       MessageBoxResult answer = WindowUtils.bpx(licenseInfo.Message);
+                                                                                       MessageBoxResult answer = WindowUtils.ShowMessage(licenseInfo.Message);
                                                                                        Global.ShouldShutdown = true;
                                                                                        Global.Shutdown();
                                                                                    }));
@@ -179,7 +179,7 @@ namespace A
         /// </summary>
         public System.Nullable<bool> ShowActivation(bool isProActivation, System.Windows.Window owner = null)
         {
-            ActivationViewModel viewModel = Global.ViewModelFactory.A<ActivationViewModel>();
+            ActivationViewModel viewModel = Global.ViewModelFactory.Resolve<ActivationViewModel>();
             viewModel.ShowTutorialLink = false;
             viewModel.CanGoBack = false;
 
@@ -193,11 +193,11 @@ namespace A
             try
             {
                 this.activationShown = true;
-                return WindowUtils.bpw(viewModel);
+                return WindowUtils.ShowDialog(viewModel);
             }
             finally
             {
-                Global.ViewModelFactory.B(viewModel);
+                Global.ViewModelFactory.Release(viewModel);
             }
         }
 

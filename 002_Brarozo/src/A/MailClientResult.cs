@@ -55,8 +55,8 @@ namespace A
         /// </summary>
         private static void ShowError(string message) {
             Executor.OnUIThread(delegate() {
-                WindowUtils.D(null);
-                WindowUtils.bpx(message);
+                WindowUtils.ResetMouseCursorToDefault(null);
+                WindowUtils.ShowMessage(message);
             });
         }
     }

@@ -11,13 +11,11 @@ using solreVan.Core.Win32;
 using solreVan.Publishing.Generic;
 
 using Brarozo.Shell.Models;
-using Brarozo.Shell.Models.Trace;
 
 using log4net;
 using System.IO;
 using Brarozo.Shell.Services.Document.Zipper;
 using Brarozo.Shell.Infrastructure.Dialogs;
-using Brarozo.Shell.Models.Zip;
 
 namespace solreVan
 {

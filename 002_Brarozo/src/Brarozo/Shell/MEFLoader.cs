@@ -16,6 +16,7 @@ using solreVan.Core;
 using solreVan.Publishing.Contracts;
 using solreVan.Publishing.Contracts.Adapter;
 using solreVan.Publishing.Generic;
+using AppContext = solreVan.Core.AppContext;
 
 namespace Brarozo.Shell
 {

@@ -3,11 +3,8 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Runtime.Serialization;
 
-using Caliburn.PresentationFramework.Commands;
 using Caliburn.PresentationFramework.Screens;
 using Brarozo.Shell.Infrastructure;
-using Brarozo.Shell.Framework.Screens;
-using Brarozo.Shell.Behaviors;
 using Brarozo.Shell.Infrastructure.Utilities;
 
 namespace Brarozo.Shell.Models

@@ -37,8 +37,8 @@ namespace Brarozo.Shell.Models {
 		public bool IsValid () {
 
 			return Region != null &&
-				DoubleUtils.IsNotEqual (Region.Width, 0) &&
-				DoubleUtils.IsNotEqual (Region.Height,0);
+				!DoubleUtils.AreClose (Region.Width, 0) &&
+				!DoubleUtils.AreClose (Region.Height,0);
 		}
 	}
 }

@@ -7,7 +7,6 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using Caliburn.PresentationFramework.RoutedMessaging;
-using Brarozo.Shell.Services.Export;
 using Brarozo.Shell.ViewModels;
 using solreVan.Core.Utilities;
 using ImageQuality = Brarozo.Shell.Models.ImageQuality;

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Windows;
 using Brarozo.Shell.Infrastructure.Dialogs;
 using Brarozo.Shell.Infrastructure.Utilities;
-using Brarozo.Shell.Services.Export;
 using Brarozo.Shell.ViewModels;
 
 namespace Brarozo.Shell.Services
@@ -58,7 +57,7 @@ namespace Brarozo.Shell.Services
                     WindowUtils.EnterModalState();
                     try
                     {
-                        if (WindowUtils.ShowMessageBox(StringTable.Get(15377), StringTable.Get(2066), MessageBoxButton.YesNo, DialogIcon.Question) == MessageBoxResult.No)
+                        if (WindowUtils.ShowMessage(StringTable.Get(15377), StringTable.Get(2066), MessageBoxButton.YesNo, DialogIcon.Question) == MessageBoxResult.No)
                         {
                             _screensToExport = 0;
                             return;

@@ -6,18 +6,14 @@ using Caliburn.PresentationFramework.Filters;
 using Caliburn.PresentationFramework.RoutedMessaging;
 using Brarozo.Shell.Infrastructure.CaliburnExtensions;
 using Brarozo.Shell.Infrastructure.Utilities;
-using Brarozo.Shell.MefExtensions.Attributes;
 using Brarozo.Shell.Services.Licensing;
 using Brarozo.Shell.Views;
 using log4net;
 using Rhino.Licensing;
 using solreVan.Core;
 using solreVan.Core.Coroutine;
-using solreVan.Core.Properties;
 using solreVan.Core.Utilities;
 using solreVan.Publishing.Generic;
-using solreVan.Publishing.Generic.Products;
-using solreVan.WebServices;
 using System.ComponentModel.Composition;
 using System.Windows.Threading;
 using System.Windows;
@@ -257,7 +253,7 @@ namespace Brarozo.Shell.ViewModels
         #region Methods
         public void NavigateToHome()
         {
-            WindowUtils.NavigateTo(AppConstant.HOME_URL);
+            WindowUtils.ShowOnBrowser(AppConstant.HOME_URL);
         }
 
         public string Version
@@ -295,7 +291,7 @@ namespace Brarozo.Shell.ViewModels
 
         public void DeactivateLicense()
         {
-            var deactivateConfirmViewModel = viewModelFactory.Get<DeactivateConfirmationViewModel>();
+            var deactivateConfirmViewModel = viewModelFactory.Resolve<DeactivateConfirmationViewModel>();
             // LicenseInfo is dereferenced directly, so this expects a linked licence.
             // CanDeactivate is true only in that case.
             deactivateConfirmViewModel.ActivationCode = LicenseInfo.ActivationCode;
@@ -316,7 +312,7 @@ namespace Brarozo.Shell.ViewModels
         public IEnumerable<IResult> DeactivateLicenseCoroutine()
         {
             // The wait overlay stays up until the server call returns or fails.
-            var waitResult = WindowUtils.CreateWaitResult(View, MultiLanguageString.GetString(8597));
+            var waitResult = WindowUtils.WaitCursorResult(View, MultiLanguageString.GetString(8597));
 
             yield return waitResult;
 
@@ -335,7 +331,7 @@ namespace Brarozo.Shell.ViewModels
 
                     // The wait overlay is closed before the result is examined, so every outcome's
                     // message appears over an idle window. The catch closes it too.
-                    Executor.OnUIThread(() => WindowUtils.CloseWait(View));
+                    Executor.OnUIThread(() => WindowUtils.ResetMouseCursorToDefault(View));
 
                     switch (activationResult.ResultCode)
                     {
@@ -367,7 +363,7 @@ namespace Brarozo.Shell.ViewModels
                         case ResultCode.CannotConnectToLicensingServer:
                             Executor.OnUIThread(() =>
                             {
-                                var viewModel = viewModelFactory.Get<ProductDeactivationFailViewModel>();
+                                var viewModel = viewModelFactory.Resolve<ProductDeactivationFailViewModel>();
                                 var dialogResult = WindowUtils.ShowDialog(viewModel);
                                 var chooseToDeactivateOffline = viewModel.ChooseToDeactivateOffline;
                                 // ChooseToDeactivateOffline is read before the view model is
@@ -403,7 +399,7 @@ namespace Brarozo.Shell.ViewModels
                 {
                     Executor.OnUIThread(() =>
                     {
-                        WindowUtils.CloseWait(View);
+                        WindowUtils.ResetMouseCursorToDefault(View);
                         WindowUtils.ShowMessage(MultiLanguageString.GetString(8711));
                     });
                 }
@@ -414,7 +410,7 @@ namespace Brarozo.Shell.ViewModels
 
         public void OnError(Exception exception)
         {
-            WindowUtils.CloseWait(View);
+            WindowUtils.ResetMouseCursorToDefault(View);
             var result = WindowUtils.ShowMessage(exception.Message);
 
             log.Error(exception.Message, exception);

@@ -2,7 +2,6 @@ using System.ComponentModel;
 using System.Windows;
 using Caliburn.PresentationFramework.RoutedMessaging;
 using Brarozo.Shell.Infrastructure.CaliburnExtensions;
-using Brarozo.Shell.Infrastructure.CaliburnExtensions.Commands;
 using Brarozo.Shell.Infrastructure.Utilities;
 using Brarozo.Shell.Services.Licensing;
 using Brarozo.Shell.Views;
@@ -74,7 +73,7 @@ namespace Brarozo.Shell.ViewModels
 
     public void NavigateToHome()
     {
-      WindowUtils.LaunchAndWaitForProcess(OnlineUrl.WebsiteHomePage);
+      WindowUtils.ShowOnBrowser(OnlineUrl.WebsiteHomePage);
     }
 
     public void Back()
@@ -99,28 +98,28 @@ namespace Brarozo.Shell.ViewModels
     {
       // The busy state goes up first. The send then runs inside the action result, and the alert
       // is marshalled back to the UI thread.
-      yield return WindowUtils.PrepareBusyResult((Window)this.View, solrevan.Get("1ef4873ab3c84f0e9f64f0f1af5b190d"));
+      yield return WindowUtils.WaitCursorResult((Window)this.View, solrevan.Get("1ef4873ab3c84f0e9f64f0f1af5b190d"));
 
       yield return new ActionResult(context => {
         var result = _licensingService.SendActivationEmailAsync(Email);
 
         Executor.OnUIThread(() => {
           // The busy state is released before any alert, so it is cleared whichever branch runs.
-          WindowUtils.ReleaseBusyResult((Window)View);
+          WindowUtils.ResetMouseCursorToDefault((Window)View);
 
           switch (result)
           {
             case ResultCode.Success:
-              MessageBoxResult msgResult = WindowUtils.AlertWithoutWait(solrevan.Get("9052d415b0ab480e80b25ebb507eedc5") + Email + solrevan.Get("3c14bc42c9f841d18216f7effc74ac7e"));
+              MessageBoxResult msgResult = WindowUtils.ShowMessage(solrevan.Get("9052d415b0ab480e80b25ebb507eedc5") + Email + solrevan.Get("3c14bc42c9f841d18216f7effc74ac7e"));
               break;
             case ResultCode.AccountNotFound:
-              WindowUtils.Alert(solrevan.Get("8081673e3ce84189948980a1f81b86f2") + Email + solrevan.Get("cdf2fa20ea0c45b0b25a1919dce962b0"));
+              WindowUtils.ShowMessage(solrevan.Get("8081673e3ce84189948980a1f81b86f2") + Email + solrevan.Get("cdf2fa20ea0c45b0b25a1919dce962b0"));
               break;
 
             case ResultCode.ResendingEmail_ErrorSendingFailed:
             // Any code other than Success or AccountNotFound gets the sending-failed message.
             default:
-              MessageBoxResult _result = WindowUtils.Alert(solrevan.Get("7464754bec4f485a87017e81843b593f") + Email + solrevan.Get("6517a6bb29c44667b812ad447289597e"));
+              MessageBoxResult _result = WindowUtils.ShowMessage(solrevan.Get("7464754bec4f485a87017e81843b593f") + Email + solrevan.Get("6517a6bb29c44667b812ad447289597e"));
               break;
           }
         });
@@ -130,7 +129,7 @@ namespace Brarozo.Shell.ViewModels
 
     public void ViewTutorial()
     {
-      WindowUtils.LaunchAndWaitForProcess(OnlineUrl.ActivationRequiredLearnMorePage);
+      WindowUtils.ShowOnBrowser(OnlineUrl.ActivationRequiredLearnMorePage);
     }
   }
 
@@ -182,7 +181,7 @@ namespace Brarozo.Shell.ViewModels
 
     public void NavigateToHome()
     {
-      WindowUtils.LaunchAndWaitForProcess(OnlineUrl.WebsiteHomePage);
+      WindowUtils.ShowOnBrowser(OnlineUrl.WebsiteHomePage);
     }
 
     public void Back()
@@ -215,26 +214,26 @@ namespace Brarozo.Shell.ViewModels
 
     public System.Collections.Generic.IEnumerable<IResult> SendActivationEmailCoroutine()
     {
-      yield return WindowUtils.PrepareBusyResult((Window)this.View, solrevan.Get("1ef4873ab3c84f0e9f64f0f1af5b190d"));
+      yield return WindowUtils.WaitCursorResult((Window)this.View, solrevan.Get("1ef4873ab3c84f0e9f64f0f1af5b190d"));
 
       yield return new ActionResult(context => {
         var result = licensingService.SendActivationEmailAsync(Email);
 
         Executor.OnUIThread(() => {
-          WindowUtils.ReleaseBusyResult((Window)View);
+          WindowUtils.ResetMouseCursorToDefault((Window)View);
 
           switch (result)
           {
             case ResultCode.Success:
-              WindowUtils.AlertWithoutWait(solrevan.Get("9052d415b0ab480e80b25ebb507eedc5") + Email + solrevan.Get("3c14bc42c9f841d18216f7effc74ac7e"));
+              WindowUtils.ShowMessage(solrevan.Get("9052d415b0ab480e80b25ebb507eedc5") + Email + solrevan.Get("3c14bc42c9f841d18216f7effc74ac7e"));
               break;
             case ResultCode.AccountNotFound:
-              WindowUtils.Alert(solrevan.Get("8081673e3ce84189948980a1f81b86f2") + Email + solrevan.Get("cdf2fa20ea0c45b0b25a1919dce962b0"));
+              WindowUtils.ShowMessage(solrevan.Get("8081673e3ce84189948980a1f81b86f2") + Email + solrevan.Get("cdf2fa20ea0c45b0b25a1919dce962b0"));
               break;
 
             case ResultCode.ResendingEmail_ErrorSendingFailed:
             default:
-              MessageBoxResult _result = WindowUtils.Alert(solrevan.Get("7464754bec4f485a87017e81843b593f") + Email + solrevan.Get("6517a6bb29c44667b812ad447289597e"));
+              MessageBoxResult _result = WindowUtils.ShowMessage(solrevan.Get("7464754bec4f485a87017e81843b593f") + Email + solrevan.Get("6517a6bb29c44667b812ad447289597e"));
               break;
           }
         });
@@ -244,7 +243,7 @@ namespace Brarozo.Shell.ViewModels
 
     public void ViewTutorial()
     {
-      WindowUtils.LaunchAndWaitForProcess(OnlineUrl.ActivationRequiredLearnMorePage);
+      WindowUtils.ShowOnBrowser(OnlineUrl.ActivationRequiredLearnMorePage);
     }
   }
 }

@@ -135,7 +135,7 @@ namespace Brarozo.Shell.ViewModels
 
 		public IEnumerable<IResult> ActivateFreeLicenseCoroutine()
 		{
-			yield return WindowUtils.ShowBusyIndicator(View as Window, solreVan.Core.Localization.Language.WaitForActivate);
+			yield return WindowUtils.WaitCursorResult(View as Window, solreVan.Core.Localization.Language.WaitForActivate);
 
 			yield return new ActionResult(ctx =>
 			{
@@ -149,18 +149,18 @@ namespace Brarozo.Shell.ViewModels
 
 					// This runs first, before any modal dialog opens, so the indicator never sits
 					// over this window while a follow-up dialog or message is shown.
-					WindowUtils.HideBusyIndicator(View);
+					WindowUtils.ResetMouseCursorToDefault(View);
 
 					switch (activationResult.ResultCode)
 					{
 						case ResultCode.Success:
-							var activationSuccessVm = _viewModelFactory.Create<ProductActivationSuccessViewModel>();
+							var activationSuccessVm = _viewModelFactory.Resolve<ProductActivationSuccessViewModel>();
 
 							activationSuccessVm.ShowTutorialLink = ShowTutorialLink;
 							activationSuccessVm.IsFirstTimeUse = IsFirstTimeUse;
 							activationSuccessVm.IsProEdition = false;
 
-							WindowUtils.ShowModalWindow(activationSuccessVm);
+							WindowUtils.ShowDialog(activationSuccessVm);
 
 							// Every view model taken from the factory is released once its dialog
 							// has closed and its properties have been read.
@@ -171,12 +171,12 @@ namespace Brarozo.Shell.ViewModels
 
 							break;
 						case ResultCode.PasswordNotMatched:
-							var restorePasswordVm = _viewModelFactory.Create<ForgotPasswordViewModel>();
+							var restorePasswordVm = _viewModelFactory.Resolve<ForgotPasswordViewModel>();
 							restorePasswordVm.ShowTutorialLink = ShowTutorialLink;
 							restorePasswordVm.IsFreeActivation = true;
 							restorePasswordVm.Email = Email;
 
-							if (WindowUtils.ShowModalWindow(restorePasswordVm) == true)
+							if (WindowUtils.ShowDialog(restorePasswordVm) == true)
 							{
 								if (restorePasswordVm.StartqTraceFirstTime)
 									TryClose(true);
@@ -193,12 +193,12 @@ namespace Brarozo.Shell.ViewModels
 							break;
 						case ResultCode.Registration_SucceededRegisteringNewAccount:
 
-							var successResgisterVm = _viewModelFactory.Create<RegisterSuccessViewModel>();
+							var successResgisterVm = _viewModelFactory.Resolve<RegisterSuccessViewModel>();
 
 							successResgisterVm.IsFreeActivation = true;
 							successResgisterVm.Email = Email;
 
-							if (WindowUtils.ShowModalWindow(successResgisterVm) == true)
+							if (WindowUtils.ShowDialog(successResgisterVm) == true)
 							{
 								StartqTraceFirstTime = true;
 								TryClose(true);
@@ -214,12 +214,12 @@ namespace Brarozo.Shell.ViewModels
 							// cached in the constructor.
 							if (_licensingService.IsFirstTimeUse)
 							{
-								var notActivatedVm = _viewModelFactory.Create<AccountNotActivatedAtFirstTimeUseViewModel>();
+								var notActivatedVm = _viewModelFactory.Resolve<AccountNotActivatedAtFirstTimeUseViewModel>();
 
 								notActivatedVm.Email = Email;
 								notActivatedVm.IsFreeActivation = true;
 
-								if (WindowUtils.ShowModalWindow(notActivatedVm) == true
+								if (WindowUtils.ShowDialog(notActivatedVm) == true
 									&& notActivatedVm.StartqTraceFirstTime)
 								{
 									StartqTraceFirstTime = true;
@@ -230,7 +230,7 @@ namespace Brarozo.Shell.ViewModels
 							}
 							else
 							{
-								var accIssueVm = _viewModelFactory.Create<AccountIssueViewModel>();
+								var accIssueVm = _viewModelFactory.Resolve<AccountIssueViewModel>();
 
 								accIssueVm.ShowTutorialLink = ShowTutorialLink;
 								accIssueVm.Email = Email;
@@ -239,7 +239,7 @@ namespace Brarozo.Shell.ViewModels
 								// that tells them apart.
 								accIssueVm.AccountNotActivated = activationResult.ResultCode == ResultCode.Registration_ErrorRegisteredButNotActivated;
 
-								if (WindowUtils.ShowModalWindow(accIssueVm) == true
+								if (WindowUtils.ShowDialog(accIssueVm) == true
 									&& accIssueVm.StartqTraceFirstTime)
 								{
 									StartqTraceFirstTime = true;
@@ -251,8 +251,8 @@ namespace Brarozo.Shell.ViewModels
 
 							break;
 						case ResultCode.CannotConnectToLicensingServer:
-							var connectionFailVm = _viewModelFactory.Create<GoLiteFailViewModel>();
-							var tryAgain = WindowUtils.ShowModalWindow(connectionFailVm);
+							var connectionFailVm = _viewModelFactory.Resolve<GoLiteFailViewModel>();
+							var tryAgain = WindowUtils.ShowDialog(connectionFailVm);
 
 							// The dialog result is captured first, so the view model can be
 							// released before the retry starts.
@@ -276,7 +276,7 @@ namespace Brarozo.Shell.ViewModels
 
 							// On the free path the server text is wrapped in the localized error
 							// message. The pro path shows it unwrapped.
-							WindowUtils.ShowMessageBox(string.Format(solreVan.Core.Localization.Language.ErrorWasOccurred, errDesc));
+							WindowUtils.ShowMessage(string.Format(solreVan.Core.Localization.Language.ErrorWasOccurred, errDesc));
 							break;
 					}
 
@@ -289,7 +289,7 @@ namespace Brarozo.Shell.ViewModels
 
 		public IEnumerable<IResult> ActivateProLicenseCoroutine()
 		{
-			yield return WindowUtils.ShowBusyIndicator(View as Window, solreVan.Core.Localization.Language.WaitForActivate);
+			yield return WindowUtils.WaitCursorResult(View as Window, solreVan.Core.Localization.Language.WaitForActivate);
 
 			yield return new ActionResult(ctx =>
 			{
@@ -299,7 +299,7 @@ namespace Brarozo.Shell.ViewModels
 				{
 					#region ==Handle Activation Result
 
-					WindowUtils.HideBusyIndicator(View);
+					WindowUtils.ResetMouseCursorToDefault(View);
 
 					switch (activationResult.ResultCode)
 					{
@@ -307,14 +307,14 @@ namespace Brarozo.Shell.ViewModels
 
 							var result = _licensingService.ActivateCurrentPCWithProLicense(ActivationCode, false);
 
-							var successActivation = _viewModelFactory.Create<ProductActivationSuccessViewModel>();
+							var successActivation = _viewModelFactory.Resolve<ProductActivationSuccessViewModel>();
 
 							successActivation.ShowTutorialLink = ShowTutorialLink;
 							successActivation.IsFirstTimeUse = IsFirstTimeUse;
 							successActivation.IsProEdition = true;
 							successActivation.ExpirationDate = _licensingService.GetCurrentLicense().ExpirationDate;
 
-							WindowUtils.ShowModalWindow(successActivation);
+							WindowUtils.ShowDialog(successActivation);
 
 							_viewModelFactory.Release(successActivation);
 
@@ -327,11 +327,11 @@ namespace Brarozo.Shell.ViewModels
 								App.Global.AppSettings.DisplayLicenseExpirationReminder = true;
 								App.Global.SettingService.Save();
 
-								var expirationReminderVm = _viewModelFactory.Create<ExpirationReminderViewModel>();
+								var expirationReminderVm = _viewModelFactory.Resolve<ExpirationReminderViewModel>();
 
 								expirationReminderVm.DaysToBeExpired = result.LicenseInfo.Days;
 
-								WindowUtils.ShowModalWindow(expirationReminderVm);
+								WindowUtils.ShowDialog(expirationReminderVm);
 
 								if (expirationReminderVm.DoNotDisplayAgain)
 								{
@@ -352,13 +352,13 @@ namespace Brarozo.Shell.ViewModels
 							InvalidPassword = true;
 							break;
 						case ResultCode.PasswordNotMatched:
-							var restorePasswordVm = _viewModelFactory.Create<ForgotPasswordViewModel>();
+							var restorePasswordVm = _viewModelFactory.Resolve<ForgotPasswordViewModel>();
 
 							restorePasswordVm.ShowTutorialLink = ShowTutorialLink;
 							restorePasswordVm.IsFreeActivation = false;
 							restorePasswordVm.Email = Email;
 
-							if (WindowUtils.ShowModalWindow(restorePasswordVm) == true
+							if (WindowUtils.ShowDialog(restorePasswordVm) == true
 								&& restorePasswordVm.StartqTraceFirstTime)
 							{
 								StartqTraceFirstTime = true;
@@ -370,12 +370,12 @@ namespace Brarozo.Shell.ViewModels
 							break;
 						case ResultCode.Registration_SucceededRegisteringNewAccount:
 
-							var successRegisterVm = _viewModelFactory.Create<RegisterSuccessViewModel>();
+							var successRegisterVm = _viewModelFactory.Resolve<RegisterSuccessViewModel>();
 
 							successRegisterVm.IsFreeActivation = true;
 							successRegisterVm.Email = Email;
 
-							if (WindowUtils.ShowModalWindow(successRegisterVm) == true)
+							if (WindowUtils.ShowDialog(successRegisterVm) == true)
 							{
 								StartqTraceFirstTime = true;
 								TryClose(true);
@@ -388,11 +388,11 @@ namespace Brarozo.Shell.ViewModels
 						case ResultCode.AccountNotFound:
 							if (_licensingService.IsFirstTimeUse)
 							{
-								var notActivatedVm = _viewModelFactory.Create<AccountNotActivatedAtFirstTimeUseViewModel>();
+								var notActivatedVm = _viewModelFactory.Resolve<AccountNotActivatedAtFirstTimeUseViewModel>();
 								notActivatedVm.Email = Email;
 								notActivatedVm.IsFreeActivation = true;
 
-								if (WindowUtils.ShowModalWindow(notActivatedVm) == true
+								if (WindowUtils.ShowDialog(notActivatedVm) == true
 									&& notActivatedVm.StartqTraceFirstTime)
 								{
 									StartqTraceFirstTime = true;
@@ -402,7 +402,7 @@ namespace Brarozo.Shell.ViewModels
 							}
 							else
 							{
-								var accIssueVm = _viewModelFactory.Create<AccountIssueViewModel>();
+								var accIssueVm = _viewModelFactory.Resolve<AccountIssueViewModel>();
 
 								accIssueVm.ShowTutorialLink = ShowTutorialLink;
 								accIssueVm.Email = Email;
@@ -411,34 +411,34 @@ namespace Brarozo.Shell.ViewModels
 
 								// The dialog result is ignored here, so this window always stays
 								// open afterwards.
-								WindowUtils.ShowModalWindow(accIssueVm);
+								WindowUtils.ShowDialog(accIssueVm);
 
 								_viewModelFactory.Release(accIssueVm);
 							}
 
 							break;
 						case ResultCode.ActivationCodeNotFound:
-							WindowUtils.ShowMessageBox(solreVan.Core.Localization.Language.ActivationSerialNotFound);
+							WindowUtils.ShowMessage(solreVan.Core.Localization.Language.ActivationSerialNotFound);
 							break;
 						case ResultCode.LicenseExpired:
-							var msgBoxResult = WindowUtils.ShowMessageBox(solreVan.Core.Localization.Language.LicenseExpired);    
+							var msgBoxResult = WindowUtils.ShowMessage(solreVan.Core.Localization.Language.LicenseExpired);    
 							break;
 						case ResultCode.ExceedsInstallationLimit:
-							var r = WindowUtils.ShowMessageBox(solreVan.Core.Localization.Language.ExceedActivationLimit);
+							var r = WindowUtils.ShowMessage(solreVan.Core.Localization.Language.ExceedActivationLimit);
 							break;
 						case ResultCode.ActivationCodeHasBeenAssociatedWithAnotherAccount:
-							var msgResult = WindowUtils.ShowMessageBox(activationResult.ErrorDescription);
+							var msgResult = WindowUtils.ShowMessage(activationResult.ErrorDescription);
 							break;
 						case ResultCode.NeedAccountRegistrationToInstallAnotherCopy:
-							var msgboxResult = WindowUtils.ShowMessageBox(solreVan.Core.Localization.Language.NeedAccountRegistrationToInstallAnotherCopy);
+							var msgboxResult = WindowUtils.ShowMessage(solreVan.Core.Localization.Language.NeedAccountRegistrationToInstallAnotherCopy);
 							break;
 						case ResultCode.CannotConnectToLicensingServer:
-							var connectionFailVm = _viewModelFactory.Create<ProductActivationFailViewModel>();
+							var connectionFailVm = _viewModelFactory.Resolve<ProductActivationFailViewModel>();
 
 							connectionFailVm.Email = Email;
 							connectionFailVm.ActivationCode = ActivationCode;
 
-							var tryAgain = WindowUtils.ShowModalWindow(connectionFailVm);
+							var tryAgain = WindowUtils.ShowDialog(connectionFailVm);
 
 							_viewModelFactory.Release(connectionFailVm);
 
@@ -471,7 +471,7 @@ namespace Brarozo.Shell.ViewModels
 						case ResultCode.Registration_ErrorUserExists:
 							break;
 						case ResultCode.ServerError:
-							WindowUtils.ShowMessageBox(activationResult.ErrorDescription);
+							WindowUtils.ShowMessage(activationResult.ErrorDescription);
 							break;
 					}
 

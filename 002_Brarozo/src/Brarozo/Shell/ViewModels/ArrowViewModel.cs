@@ -48,7 +48,7 @@ namespace Brarozo.Shell.ViewModels
             {
                 // Tolerance comparison with the float widened to double, so tiny differences do
                 // not create undo entries.
-                if (!DoubleUtils.IsEqual(borderSize, value))
+                if (!DoubleUtils.AreClose(borderSize, value))
                 {
                     App.Global.Undo.MatchPropertyAndStack(this, () => BorderSize);
 
@@ -68,7 +68,7 @@ namespace Brarozo.Shell.ViewModels
             get { return x1; }
             set
             {
-                if (!DoubleUtils.IsEqual(x1, value))
+                if (!DoubleUtils.AreClose(x1, value))
                 {
                    x1 = value;
                    NotifyOfPropertyChange(() => X1);
@@ -82,7 +82,7 @@ namespace Brarozo.Shell.ViewModels
             get { return y1; }
             set
             {
-                if (!DoubleUtils.IsEqual(y1, value))
+                if (!DoubleUtils.AreClose(y1, value))
                 {
                    y1 = value;
                    NotifyOfPropertyChange(() => Y1);
@@ -96,7 +96,7 @@ namespace Brarozo.Shell.ViewModels
             get { return x2; }
             set
             {
-                if (!DoubleUtils.IsEqual(x2, value))
+                if (!DoubleUtils.AreClose(x2, value))
                 {
                   x2 = value;
                   NotifyOfPropertyChange(() => X2);
@@ -110,7 +110,7 @@ namespace Brarozo.Shell.ViewModels
             get { return y2; }
             set
             {
-                if (!DoubleUtils.IsEqual(y2, value))
+                if (!DoubleUtils.AreClose(y2, value))
                 {
                    y2 = value;
                    NotifyOfPropertyChange(() => Y2);

@@ -2,6 +2,7 @@ using Caliburn.PresentationFramework;
 using GongSolutions.Wpf.DragDrop;
 using log4net;
 using Brarozo.Shell.Models;
+using CaptureMode = Brarozo.Shell.Models.CaptureMode;
 using solreVan.Core;
 using solreVan.Core.Command;
 using solreVan.Core.ViewModels;

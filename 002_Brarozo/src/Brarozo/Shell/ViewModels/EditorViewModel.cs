@@ -16,20 +16,15 @@ using Caliburn.PresentationFramework.RoutedMessaging;
 using solreVan.Core.Command;
 using solreVan.Core.Coroutine;
 using solreVan.Core.Utilities;
-using Brarozo.Shell.EventArgses;
 using Brarozo.Shell.Infrastructure.CaliburnExtensions;
 using Brarozo.Shell.Infrastructure.Dialogs;
-using Brarozo.Shell.Infrastructure.Interaction;
 using Brarozo.Shell.Infrastructure.Utilities;
 using Brarozo.Shell.Models;
 using Brarozo.Shell.Properties;
 using Brarozo.Shell.Services;
 using Brarozo.Shell.Services.Dropbox;
 using Brarozo.Shell.Services.Exporting;
-using Brarozo.Shell.ViewModels.Support;
-using Brarozo.Shell.ViewModels.Toolbox;
 using Brarozo.Shell.Views;
-using Brarozo.Shell.Webservices.Commands;
 using log4net;
 using Microsoft.Win32;
 using solreVan.Publishing.Contracts;
@@ -519,7 +514,7 @@ namespace Brarozo.Shell.ViewModels
 
         private void NewConnection()
         {
-            var model = _viewModelFactory.Retrieve<PublisherConnectionViewModel>();
+            var model = _viewModelFactory.Resolve<PublisherConnectionViewModel>();
 
             model.CurrentPublisherConnections = PublisherConnections.ToList();
             model.EditMode = EditMode.Add;
@@ -756,7 +751,7 @@ namespace Brarozo.Shell.ViewModels
             ActivateWindow();
 
             // The dialog view model is released in finally, even if showing the dialog throws.
-            var viewModel = _viewModelFactory.Retrieve<SaveConfirmViewModel>();
+            var viewModel = _viewModelFactory.Resolve<SaveConfirmViewModel>();
             try
             {
                 viewModel.IsDocumentModified = IsDocumentModified;
@@ -780,7 +775,7 @@ namespace Brarozo.Shell.ViewModels
             if (IsDocumentModified)
             {
                 ActivateWindow();
-                return WindowUtils.ShowWarningMessage(Resources.ActiontraceWarningDocumentIsNotSaved);
+                return WindowUtils.ShowWarning(Resources.ActiontraceWarningDocumentIsNotSaved);
             }
 
             return MessageBoxResult.No;
@@ -960,7 +955,7 @@ namespace Brarozo.Shell.ViewModels
                 if (Path.GetExtension(result.FileName) != Resources.PngExtension) break;
                 if (CurrentDocument.Screens.Count(x => x.IncludeInOutput) != 0) break;
 
-                WindowUtils.ShowAlertMessage(Resources.WarningMessageImageFileMissingTitle);
+                WindowUtils.ShowWarning(Resources.WarningMessageImageFileMissingTitle);
                 result = WindowUtils.ShowSaveAsDialog(CurrentDocument.TitleForFileName, Resources.ApplicationExportableFileFilter);
             }
 
@@ -1137,7 +1132,7 @@ namespace Brarozo.Shell.ViewModels
         {
             if (string.IsNullOrWhiteSpace(CurrentDocument.TitleForFileName))
             {
-                WindowUtils.ShowNotificationMessage(Resources.WarningFileNameIsEmpty);
+                WindowUtils.ShowMessage(Resources.WarningFileNameIsEmpty);
                 ((System.Windows.Controls.TextBox)View.FindName("txtTitle")).Focus();
 
                 return false;
@@ -1153,7 +1148,7 @@ namespace Brarozo.Shell.ViewModels
         public void OnError(Exception exception)
         {
             WindowUtils.ResetMouseCursorToDefault(View);
-            var result = WindowUtils.ShowErrorMessage(exception.Message);
+            var result = WindowUtils.ShowError(exception.Message);
 
             Logger.Error(exception.Message, exception);
         }
@@ -1167,7 +1162,7 @@ namespace Brarozo.Shell.ViewModels
                 View.WindowState = WindowState.Normal;
             }
 
-            WindowUtils.GetMessageBox(View);
+            WindowUtils.ActivateWindow(View);
 
         }
 
@@ -1180,7 +1175,7 @@ namespace Brarozo.Shell.ViewModels
             ? CurrentDocument.TitleForFileName + Resources.ApplicationDocumentExtension
             : CurrentDocument.TitleForFileName;
 
-            var dialog = _viewModelFactory.Retrieve<ISaveFileDialogViewModel>();
+            var dialog = _viewModelFactory.Resolve<ISaveFileDialogViewModel>();
             dialog.Filter = Resources.BrarozoExportableFileFilter;
             dialog.FileName = title;
             dialog.InitialDirectory = App.Global.AppSettings.DefaultSaveLocation;
@@ -1225,7 +1220,7 @@ namespace Brarozo.Shell.ViewModels
                     ExceededSubmissionWarningViewModel modelupgrade = null;
                     try
                     {
-                        modelupgrade = _viewModelFactory.Retrieve<ExceededSubmissionWarningViewModel>();
+                        modelupgrade = _viewModelFactory.Resolve<ExceededSubmissionWarningViewModel>();
 
                         modelupgrade.OnLicenseActivated += LicenseOnLicenseActivated;
 
@@ -1309,7 +1304,7 @@ namespace Brarozo.Shell.ViewModels
                                 }
 
                                 var messageResult = WindowUtils.ShowMessage(View, message);
-                                WindowUtils.GetMessageBox(View);
+                                WindowUtils.ActivateWindow(View);
                             }
 
                             // This runs on failure as well as success, so the wait cursor is
@@ -1416,7 +1411,7 @@ namespace Brarozo.Shell.ViewModels
             // wait cursor does not sit over the dialog.
             var cursor = Mouse.OverrideCursor;
             Mouse.OverrideCursor = null;
-            var result = WindowUtils.ShowAlertMessage(Resources.WarningMessageImageFileMissingTitle);
+            var result = WindowUtils.ShowWarning(Resources.WarningMessageImageFileMissingTitle);
             Mouse.OverrideCursor = cursor;
         }
 
@@ -1427,7 +1422,7 @@ namespace Brarozo.Shell.ViewModels
                 Executor.OnUIThread(() =>
                 {
                     WindowUtils.ResetMouseCursorToDefault(null);
-                    var result = WindowUtils.ShowErrorMessage(args.Error.Message);
+                    var result = WindowUtils.ShowError(args.Error.Message);
                 });
             }
         }
@@ -1720,7 +1715,7 @@ namespace Brarozo.Shell.ViewModels
 
         private void ShowExportSettings()
         {
-            var viewModel = App.Global.ViewModelFactory.Retrieve<ExportSettingsViewModel>();
+            var viewModel = App.Global.ViewModelFactory.Resolve<ExportSettingsViewModel>();
             var result = WindowUtils.ShowDialog(viewModel);
             if (result == true)
             {
@@ -1732,7 +1727,7 @@ namespace Brarozo.Shell.ViewModels
 
         public void DisplayEnvironmentInformation()
         {
-            var viewModel = _viewModelFactory.Retrieve<EnvironmentInformationEditViewModel>();
+            var viewModel = _viewModelFactory.Resolve<EnvironmentInformationEditViewModel>();
             viewModel.EnvironmentInfo = CurrentDocument.Environment;
 
             var result = WindowUtils.ShowDialog(viewModel);

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Caliburn.PresentationFramework.Commands;
 using Caliburn.PresentationFramework.RoutedMessaging;
 using Caliburn.PresentationFramework.Screens;
 using Caliburn.PresentationFramework.Filters;
@@ -8,7 +7,6 @@ using log4net;
 using solreVan.Core;
 using solreVan.Core.Coroutine;
 using Brarozo.Shell.Infrastructure.CaliburnExtensions;
-using Brarozo.Shell.Infrastructure.Global;
 using Brarozo.Shell.Services.Licensing;
 using Brarozo.Shell.Infrastructure.Utilities;
 using Brarozo.Shell.Views;
@@ -67,7 +65,7 @@ namespace Brarozo.Shell.ViewModels
         {
             // The message box is yielded first; the licensing calls run inside the ActionResult,
             // and UI work after them goes through the dispatcher.
-            var msgBox = WindowUtils.ShowShellDialog(View, Strings.ProductActivationMessage);
+            var msgBox = WindowUtils.WaitCursorResult(View, Strings.ProductActivationMessage);
             yield return msgBox;
             
             yield return new ActionResult(context =>
@@ -79,14 +77,14 @@ namespace Brarozo.Shell.ViewModels
 
                 App.Global.Dispatcher.Invoke(new Action(() =>
                 {
-                    WindowUtils.DialogResult(View);
+                    WindowUtils.ResetMouseCursorToDefault(View);
 
                     switch (actResult.ResultCode)
                     {
                         case ResultCode.Success:
                         {
                             GetLicenseInfoResponse  response        = licensingService.GetLicenseInfo(ActivationCode, false);
-                            MessageBoxResult        boolResultExt   = WindowUtils.ShowInformation(View, String.Format(Strings.Message_Expire_Date_Text, response.LicenseInfo.ExpirationDate));
+                            MessageBoxResult        boolResultExt   = WindowUtils.ShowMessage(View, String.Format(Strings.Message_Expire_Date_Text, response.LicenseInfo.ExpirationDate));
 
                             //Display the expirationreminder screen
                             if (response.Status == LicensingStatus.Trial 
@@ -95,9 +93,9 @@ namespace Brarozo.Shell.ViewModels
                                 App.Global.AppSettings.DisplayLicenseExpirationReminder = true;
                                 App.Global.SettingService.SaveSettings();
 
-                                var xviewModel = viewModelFactory.Get<ExpirationReminderViewModel>();
+                                var xviewModel = viewModelFactory.Resolve<ExpirationReminderViewModel>();
                                 xviewModel.DaysToBeExpired = response.LicenseInfo.DaysToExpity;
-                                WindowUtils.ShowShellDialog(xviewModel);
+                                WindowUtils.ShowDialog(xviewModel);
 
                                 if ( xviewModel.DoNotDisplayAgain )
                                 {
@@ -168,11 +166,11 @@ namespace Brarozo.Shell.ViewModels
                             // When the licensing server is unreachable, true from the fail dialog
                             // reruns the whole ActivateProduct sequence, message box included.
                             // False or null from closing the window closes this dialog with false.
-                            ProductActivationFailViewModel  vm          = viewModelFactory.Get<ProductActivationFailViewModel>();
+                            ProductActivationFailViewModel  vm          = viewModelFactory.Resolve<ProductActivationFailViewModel>();
                             vm.Email                                    = email;
                             vm.ActivationCode                           = ActivationCode;
 
-                            bool?   boolResult  = WindowUtils.ShowShellDialog(vm);
+                            bool?   boolResult  = WindowUtils.ShowDialog(vm);
                             viewModelFactory.Release(vm);
 
                             if ( ( boolResult != null ) && boolResult.Value )
@@ -202,7 +200,7 @@ namespace Brarozo.Shell.ViewModels
 
         public void NavigatePurchase()
         {
-            WindowUtils.NavigateToBrowser(BLPurchase);
+            WindowUtils.ShowOnBrowser(BLPurchase);
         }
 
         

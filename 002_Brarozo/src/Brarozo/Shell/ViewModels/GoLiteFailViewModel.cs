@@ -1,6 +1,4 @@
 using Caliburn.PresentationFramework.Screens;
-using Brarozo.Shell.Infrastructure.Global;
-using solreVan.Base;
 
 namespace Brarozo.Shell.ViewModels
 {

@@ -1,6 +1,5 @@
 using Brarozo.Shell.Services.Licensing;
 using Brarozo.Shell.Views;
-using solreVan.Base;
 
 namespace Brarozo.Shell.ViewModels
 {

@@ -10,13 +10,10 @@ using Caliburn.PresentationFramework.RoutedMessaging;
 using Brarozo.Shell.Infrastructure;
 using Brarozo.Shell.Infrastructure.CaliburnExtensions;
 using Brarozo.Shell.Infrastructure.Utilities;
-using Brarozo.Shell.Infrastructure.Validations;
 using Brarozo.Shell.Properties;
-using Brarozo.Shell.ViewModels.Support;
 using Brarozo.Shell.Views;
 using solreVan.Core.Coroutine;
 using solreVan.Core.Utilities;
-using solreVan.Publishing.Common;
 using solreVan.Publishing.Contracts;
 using log4net;
 using MessageBox = Brarozo.Shell.Infrastructure.Utilities.MessageBox;
@@ -408,7 +405,7 @@ namespace Brarozo.Shell.ViewModels
         
         public void OnError(Exception exception)
         {
-            WindowUtils.DisableSpinner(View as Window);
+            WindowUtils.ResetMouseCursorToDefault(View as Window);
             WindowUtils.ShowError(exception.Message);
             Log.Error(exception.Message, exception);
         }

@@ -9,7 +9,6 @@ using Brarozo.Shell.Infrastructure.Utilities;
 using Brarozo.Shell.Views;
 using System.Windows.Controls;
 using Brarozo.Shell.Infrastructure;
-using Brarozo.Shell.Infrastructure.Model;
 
 namespace Brarozo.Shell.ViewModels
 {
@@ -55,7 +54,7 @@ namespace Brarozo.Shell.ViewModels
 
         public void ViewTutorial()
         {
-			WindowUtils.LaunchUrlInBrowser("https://www.youtube.com/watch?v=Op9_XOTTsJY&list=PLeuV3-C3VFKj5-_d5y2ae-gP49CQ5FnGv");
+			WindowUtils.ShowOnBrowser("https://www.youtube.com/watch?v=Op9_XOTTsJY&list=PLeuV3-C3VFKj5-_d5y2ae-gP49CQ5FnGv");
         }
 
         public void Start()

@@ -11,6 +11,7 @@ using Caliburn.PresentationFramework;
 
 using Brarozo.Shell.Infrastructure.Utilities;
 using Brarozo.Shell.Models;
+using CaptureMode = Brarozo.Shell.Models.CaptureMode;
 
 namespace Brarozo.Shell.ViewModels
 {

@@ -9,13 +9,9 @@ namespace Brarozo.Shell.ViewModels
     using System.Windows;
     using Brarozo.Shell.Infrastructure.CaliburnExtensions;
     using Brarozo.Shell.Infrastructure.Dialogs;
-    using Brarozo.Shell.Infrastructure.Modularity.PublishingContracts;
-    using Brarozo.Shell.Infrastructure.Services;
-    using Brarozo.Shell.Infrastructure.Services.Auth;
     using Brarozo.Shell.Infrastructure.Utilities;
     using Brarozo.Shell.Models;
     using Brarozo.Shell.Properties;
-    using Brarozo.Shell.UI.Controls;
     using Brarozo.Shell.Views;
     using Newtonsoft.Json;
     using solreVan.Core.Coroutine;
@@ -798,13 +794,13 @@ namespace Brarozo.Shell.ViewModels
         public void Browse()
         {
             IOpenFolderDialogViewModel openFolderDialog =
-                _viewModelFactory.ResolveViewModel<IOpenFolderDialogViewModel>();
+                _viewModelFactory.Resolve<IOpenFolderDialogViewModel>();
 
             try {
                 openFolderDialog.ShowNewFolderButton = true;
                 openFolderDialog.InitialDirectory = AppSettings.DefaultSaveLocation;
                 openFolderDialog.Description = global::A.DM.A(26285);
-                WindowUtils.A(openFolderDialog);
+                WindowUtils.ShowDialog(openFolderDialog);
                 bool? obj2 = openFolderDialog.Result;
                 // A null Result counts as false, so only an explicit true changes the folder. The
                 // path is written straight to AppSettings, not staged like the hot keys and proxy
@@ -850,7 +846,7 @@ namespace Brarozo.Shell.ViewModels
 
             string text = ProxySetting.Validate();
             if (!string.IsNullOrEmpty(text)) {
-                var w = WindowUtils.bpx(text);
+                var w = WindowUtils.ShowMessage(text);
                 return;
             }
 
@@ -941,7 +937,7 @@ namespace Brarozo.Shell.ViewModels
         {
             // The class-level Rescue attribute names this method, so exceptions thrown by the
             // view's actions are routed here.
-            WindowUtils.D(View);
+            WindowUtils.ResetMouseCursorToDefault(View);
             var flag2 = exception is DropboxException;
             if (flag2) {
                 var dropboxException = (DropboxException)exception;
@@ -951,13 +947,13 @@ namespace Brarozo.Shell.ViewModels
                         JsonConvert.DeserializeObject<Dictionary<string, object>>
                                 (dropboxException.Response.Content);
                     var w =
-                        WindowUtils.bpx(
+                        WindowUtils.ShowMessage(
                             (string)item[global::A.DM.A(26346)]);
                 }
-                var w2 = WindowUtils.bpx(global::A.DM.A(26357));
+                var w2 = WindowUtils.ShowMessage(global::A.DM.A(26357));
             }
             else {
-                var w3 = WindowUtils.bpx(exception.Message);
+                var w3 = WindowUtils.ShowMessage(exception.Message);
             }
             Log.Error(exception.Message, exception);
         }
@@ -972,7 +968,7 @@ namespace Brarozo.Shell.ViewModels
         public void NewConnection()
         {
             PublisherConnectionViewModel publisherConnectionViewModel =
-                _viewModelFactory.ResolveViewModel<PublisherConnectionViewModel>();
+                _viewModelFactory.Resolve<PublisherConnectionViewModel>();
             // ToList hands the dialog a copy, so the dialog cannot add to or remove from the bound
             // collection.
             publisherConnectionViewModel.CurrentPublisherConnections = 
@@ -981,7 +977,7 @@ namespace Brarozo.Shell.ViewModels
 
             // A null dialog result counts as cancelled, and nothing is added.
             var flag =
-                WindowUtils.bpw(publisherConnectionViewModel).GetValueOrDefault();
+                WindowUtils.ShowDialog(publisherConnectionViewModel).GetValueOrDefault();
             if (flag) {
                 var publisherConnectionSettingViewModel = new PublisherConnectionSettingViewModel
                 {
@@ -1049,7 +1045,7 @@ namespace Brarozo.Shell.ViewModels
         /// </param>
         public void DeleteConnection(PublisherConnectionSettingViewModel connection)
         {
-            MessageBoxResult message = WindowUtils.A(
+            MessageBoxResult message = WindowUtils.ShowConfirm(
                 global::A.DM.A(26396) +
                  connection.ConnectionName +
                  global::A.DM.A(26463),
@@ -1081,7 +1077,7 @@ namespace Brarozo.Shell.ViewModels
             // only after the dialog returns true, so a cancelled edit leaves the row untouched.
             var connectionModel = connection;
             var publisherConnectionViewModel =
-                _viewModelFactory.ResolveViewModel<PublisherConnectionViewModel>();
+                _viewModelFactory.Resolve<PublisherConnectionViewModel>();
             publisherConnectionViewModel.CurrentPublisherConnections = 
                 PublisherConnections.ToList();
             publisherConnectionViewModel.EditMode = EditMode.A;
@@ -1093,7 +1089,7 @@ namespace Brarozo.Shell.ViewModels
             publisherConnectionViewModel.Password = connection.Password;
 
             var flag =
-                WindowUtils.bpw(publisherConnectionViewModel).GetValueOrDefault();
+                WindowUtils.ShowDialog(publisherConnectionViewModel).GetValueOrDefault();
             if (flag) {
                 connectionModel.PublisherName = publisherConnectionViewModel.SelectedPublisherInfo.DisplayName;
                 connectionModel.Url = publisherConnectionViewModel.Url;
@@ -1294,7 +1290,7 @@ namespace Brarozo.Shell.ViewModels
                 // Topmost is turned off so the browser window can come in front of the settings
                 // window.
                 View.Topmost = false;
-                WindowUtils.bpz(dropboxAuthorizeUrl);
+                WindowUtils.ShowOnBrowser(dropboxAuthorizeUrl);
                 DropboxAuthorizeUrl = dropboxAuthorizeUrl;
                 WaitingDropboxAuthorize = true;
             }
@@ -1344,7 +1340,7 @@ namespace Brarozo.Shell.ViewModels
         {
             // Reopens the URL obtained by ConnectDropbox, and does nothing until one is stored.
             if (!string.IsNullOrEmpty(DropboxAuthorizeUrl)) {
-                WindowUtils.bpz(DropboxAuthorizeUrl);
+                WindowUtils.ShowOnBrowser(DropboxAuthorizeUrl);
             }
         }
 
@@ -1353,7 +1349,7 @@ namespace Brarozo.Shell.ViewModels
         /// </summary>
         public void DisconnectDropbox()
         {
-            if (WindowUtils.A(
+            if (WindowUtils.ShowConfirm(
                 global::A.DM.A(26515),
                 MessageBoxButton.YesNo) == MessageBoxResult.Yes) {
                 // All four values are cleared to empty strings, which IsDropboxConnected and
@@ -1393,20 +1389,20 @@ namespace Brarozo.Shell.ViewModels
                         var error =
                             JsonConvert.DeserializeObject<Dictionary<string, object>>
                                     (dropboxException.Response.Content);
-                        var w = WindowUtils.A(
+                        var w = WindowUtils.ShowMessage(
                             (string)error[global::A.DM.A(26346)],
                             caption);
                     }
                     catch {
-                        var w2 = WindowUtils.A(global::A.DM.A(26608), caption);
+                        var w2 = WindowUtils.ShowMessage(global::A.DM.A(26608), caption);
                     }
                 }
                 else {
-                    var w3 = WindowUtils.A(global::A.DM.A(26608), caption);
+                    var w3 = WindowUtils.ShowMessage(global::A.DM.A(26608), caption);
                 }
             }
             else {
-                var w4 = WindowUtils.A(exception.Message, caption);
+                var w4 = WindowUtils.ShowMessage(exception.Message, caption);
             }
         }
 

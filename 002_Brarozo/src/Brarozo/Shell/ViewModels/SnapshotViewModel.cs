@@ -11,7 +11,6 @@ using Caliburn.PresentationFramework.Filters;
 using log4net;
 using solreVan.Core.Command;
 using Brarozo.Shell.Infrastructure.CaliburnExtensions;
-using Brarozo.Shell.Infrastructure.Global;
 using Brarozo.Shell.Infrastructure.Utilities;
 using Brarozo.Shell.Models;
 using Brarozo.Shell.Views;

@@ -167,8 +167,8 @@ namespace Brarozo.Shell.Views
             }
 
             // A top exactly at the working area's bottom wraps to its top.
-            y = DoubleUtils.AreEqual(y, screen.WorkingArea.Top + screen.WorkingArea.Height) ? screen.WorkingArea.Top : y;
-            x = DoubleUtils.AreEqual(x + this.Width, SystemParameters.VirtualScreenLeft + SystemParameters.VirtualScreenWidth) ? (SystemParameters.VirtualScreenLeft + SystemParameters.VirtualScreenWidth - this.Width) : x;
+            y = DoubleUtils.AreClose(y, screen.WorkingArea.Top + screen.WorkingArea.Height) ? screen.WorkingArea.Top : y;
+            x = DoubleUtils.AreClose(x + this.Width, SystemParameters.VirtualScreenLeft + SystemParameters.VirtualScreenWidth) ? (SystemParameters.VirtualScreenLeft + SystemParameters.VirtualScreenWidth - this.Width) : x;
 
             WpfUtils.SetTop(this, y);
             WpfUtils.SetLeft(this, x);

@@ -1,9 +1,4 @@
 using System.Windows;
-using Brarozo.Messaging;
-using Brarozo.Public.Commands;
-using Brarozo.Shell.DataItems;
-using Brarozo.Shell.DataItems.Editors;
-using Brarozo.Shell.Events;
 using System.Windows.Controls;
 using Brarozo.Shell.Views.Controls;
 

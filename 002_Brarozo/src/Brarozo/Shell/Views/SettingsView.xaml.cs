@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using Brarozo.Shell.Infrastructure.Utilities;
-using Brarozo.Shell.Infrastructure.Utilities.Licensing;
 using Brarozo.Shell.Properties;
 using Brarozo.Shell.ViewModels;
 

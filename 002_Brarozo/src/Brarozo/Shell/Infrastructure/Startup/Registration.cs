@@ -9,10 +9,6 @@ using Caliburn.PresentationFramework;
 using Caliburn.Core;
 using Caliburn.Windsor;
 using Brarozo.Shell.ViewModels;
-using Brarozo.Shell.ViewModels.ProductUpdate;
-using Brarozo.Shell.ViewModels.Examination;
-using Brarozo.Shell.ViewModels.FailureCapture;
-using Brarozo.Shell.ViewModels.RepositoryExplorer;
 using System.Linq;
 using System;
 
@@ -46,8 +42,8 @@ namespace Brarozo.Shell.Infrastructure.Startup
                 return new IRegistration[]
                           {
                               new ViewModelsRegistration(),
-                              new ShellViewModelsRegistration(),
                               new ControlViewModelsRegistration(),
+                              new ShellViewModelsRegistration(),
                           };
             }
         }
@@ -125,9 +121,9 @@ namespace Brarozo.Shell.Infrastructure.Startup
                 IKernelInternal iKernelInternal = kernel;
                 IRegistration[] array = new IRegistration[1];
                 // Scans every type in this assembly, non-public included, whose namespace starts
-                // with ShellViewModel's. The six view models named here are singletons sharing one
-                // instance each, and every other match is configured transient.
-                array[0] = Brarozo.Shell.Infrastructure.Startup.Registration.Select(AllTypes.FromThisAssembly().IncludeNonPublicTypes().Where(IsInShellViewModelNamespace).WithService).ConfigureFor<AuroViewModel>(ConfigureAuroSingleton).ConfigureFor<ExamineCaseDetailsViewModel>(ConfigureCaseDetailsSingleton).ConfigureFor<ExaminationDetailsMgrViewModel>(ConfigureDetailsMgrSingleton).ConfigureFor<ExaminationDetailsChangeViewModel>(ConfigureDetailsChangeSingleton).ConfigureFor<ExaminationDetailsViewModel>(ConfigureDetailsSingleton).ConfigureFor<ExamplesMgrViewModel>(ConfigureExamplesSingleton).Configure(ConfigureTransient);
+                // with the shell's root view model's (ControlViewModel). Every match is configured
+                // transient; types already registered by the registrations before are skipped.
+                array[0] = Brarozo.Shell.Infrastructure.Startup.Registration.Select(Classes.FromThisAssembly().IncludeNonPublicTypes().Where(IsInShellViewModelNamespace).WithService).Configure(ConfigureTransient);
                 IKernel registeredKernel = iKernelInternal.Register(array);
             }
 
@@ -173,7 +169,7 @@ namespace Brarozo.Shell.Infrastructure.Startup
                 {
                     // This is a plain text prefix match: sub-namespaces are included, and so is
                     // any namespace that merely begins with the same characters.
-                    return type.Namespace.StartsWith(typeof(ShellViewModel).Namespace, System.StringComparison.InvariantCulture);
+                    return type.Namespace.StartsWith(typeof(ControlViewModel).Namespace, System.StringComparison.InvariantCulture);
                 }
                 return false;
             }

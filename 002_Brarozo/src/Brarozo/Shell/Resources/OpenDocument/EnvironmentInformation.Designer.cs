@@ -8,7 +8,7 @@
 // </auto-generated>
 //------------------------------------------------------------------------------
 
-namespace Brarozo.Shell.Resources.OpenDocument {
+namespace Brarozo.Shell.Models.Resources.OpenDocument {
     using System;
     
     

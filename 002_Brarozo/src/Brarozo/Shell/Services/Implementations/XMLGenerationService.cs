@@ -7,7 +7,6 @@ using Brarozo.Shell.ViewModels;
 using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Packaging;
 using System.IO;
-using Brarozo.Shell.Util;
 using System.Drawing.Imaging;
 using System.Windows;
 

@@ -287,12 +287,12 @@ namespace Brarozo.Shell.Views.Controls
             // && binds tighter than ||, so the four edge tests only count together, while either
             // of the two size tests against 1 abandons the crop on its own. An abandoned crop
             // records nothing for undo and leaves the screen unchanged.
-            if (DoubleUtils.D(actualLeft, this.ScreenPosition.X) &&
-                DoubleUtils.D(actualTop, this.ScreenPosition.Y) &&
-                DoubleUtils.E(actualRight, this.ScreenPosition.X + this.BackgroundImage.ActualWidth) &&
-                DoubleUtils.E(actualBottom, this.ScreenPosition.Y + this.BackgroundImage.ActualHeight) || 
-                DoubleUtils.D(actualRight - actualLeft, 1) || 
-                DoubleUtils.D(actualBottom - actualTop, 1))
+            if (DoubleUtils.LessThanOrClose(actualLeft, this.ScreenPosition.X) &&
+                DoubleUtils.LessThanOrClose(actualTop, this.ScreenPosition.Y) &&
+                DoubleUtils.GreaterThanOrClose(actualRight, this.ScreenPosition.X + this.BackgroundImage.ActualWidth) &&
+                DoubleUtils.GreaterThanOrClose(actualBottom, this.ScreenPosition.Y + this.BackgroundImage.ActualHeight) || 
+                DoubleUtils.LessThanOrClose(actualRight - actualLeft, 1) || 
+                DoubleUtils.LessThanOrClose(actualBottom - actualTop, 1))
             {
                 return;
             }

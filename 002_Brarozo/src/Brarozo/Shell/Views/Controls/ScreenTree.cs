@@ -6,8 +6,6 @@ namespace Brarozo.Shell.Views.Controls
     using Brarozo.Shell.ViewModels;
     using Caliburn.PresentationFramework;
     using System.Windows.Controls.Primitives;
-    using Brarozo.Shell.Interfaces.Models;
-    using Brarozo.Shell.Interfaces;
     using Brarozo.Shell.App;
     
     /// <summary>

@@ -1,6 +1,5 @@
 using System.Linq;
 using Brarozo.Shell.ViewModels;
-using Brarozo.Shell.ViewModels.Utilities;
 using solreVan.Core.Utilities;
 using solreVan.Publishing.Contracts;
 using solreVan.Publishing.Generic;

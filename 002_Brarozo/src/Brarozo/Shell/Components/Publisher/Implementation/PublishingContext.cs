@@ -167,7 +167,7 @@ namespace Brarozo.Shell.Components.Publisher.Implementation
 			{
 				lock (sync)
 				{
-					dialogResult = WindowUtils.PromptSaveAsDialog(initialFileName, saveAsDialogTitle, filter);
+					dialogResult = WindowUtils.ShowSaveAsDialog(initialFileName, filter, saveAsDialogTitle);
 				}
 			});
 			lock (sync)
@@ -237,7 +237,7 @@ namespace Brarozo.Shell.Components.Publisher.Implementation
 			{
 				lock (sync)
 				{
-					result = WindowUtils.Show(owner, message, caption, button, ToShellDialogIcon(icon));
+					result = WindowUtils.ShowMessage(owner, message, caption, button, ToShellDialogIcon(icon));
 				}
 			});
 			lock (sync)
@@ -347,7 +347,7 @@ namespace Brarozo.Shell.Components.Publisher.Implementation
 				lock (sync)
 				{
 					// An owner that is not a Window is passed on as null.
-					result = WindowUtils.Inform(owner as Window, message);
+					result = WindowUtils.ShowMessage(owner as Window, message);
 				}
 			});
 			lock (sync)
@@ -364,7 +364,7 @@ namespace Brarozo.Shell.Components.Publisher.Implementation
 			{
 				lock (sync)
 				{
-					result = WindowUtils.ShowWarn(message);
+					result = WindowUtils.ShowWarning(message);
 				}
 			});
 			lock (sync)

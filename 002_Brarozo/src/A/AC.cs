@@ -1,0 +1,16 @@
+using System.Collections.Generic;
+using solreVan.Publishing.Contracts;
+
+namespace A
+{
+    /// <summary>
+    /// The publisher plug-in host (MEFLoader): loads the plug-ins and hands out the publishers,
+    /// sorted by name.
+    /// </summary>
+    internal interface AC
+    {
+        void Initialize();
+
+        IList<IPublisher> Publishers { get; }
+    }
+}

@@ -1,0 +1,14 @@
+namespace Brarozo.Shell
+{
+	using A;
+	using App;
+
+	public partial class ShellApplication
+	{
+		partial void ValidateLicense()
+		{
+			Global.LicensingAgent = _container.Resolve<LicenseValidator>();
+			Global.LicensingAgent.Validate();
+		}
+	}
+}

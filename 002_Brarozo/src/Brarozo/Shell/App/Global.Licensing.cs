@@ -1,0 +1,11 @@
+using A;
+
+namespace Brarozo.Shell.App
+{
+    internal static partial class Global
+    {
+        public static LicenseValidator LicensingAgent { get; set; }
+
+        public static UpdateAgent UpdateAgent { get; set; }
+    }
+}

@@ -1,0 +1,21 @@
+using Castle.MicroKernel.Registration;
+using Castle.Windsor;
+using Caliburn.Core.Validation;
+using Caliburn.PresentationFramework.ApplicationModel;
+
+namespace Brarozo.Shell.Infrastructure.Startup
+{
+    public static partial class Registration
+    {
+        /// <summary>
+        /// The shell's window manager and validator (Infrastructure/Caliburn.cs) in place of
+        /// Caliburn's own.
+        /// </summary>
+        static partial void RegisterWindowManager(IWindsorContainer container)
+        {
+            container.Register(
+                Component.For<IWindowManager>().ImplementedBy<ShellWindowManager>().LifestyleSingleton(),
+                Component.For<IValidator>().ImplementedBy<DataAnnotationsValidator>().LifestyleSingleton());
+        }
+    }
+}
