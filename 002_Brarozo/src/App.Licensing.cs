@@ -2,6 +2,8 @@ namespace Brarozo.Shell
 {
 	using A;
 	using App;
+	using Services.Licensing;
+	using solreVan.Core.Coroutine;
 
 	public partial class ShellApplication
 	{
@@ -9,6 +11,10 @@ namespace Brarozo.Shell
 		{
 			Global.LicensingAgent = _container.Resolve<LicenseValidator>();
 			Global.LicensingAgent.Validate();
+
+			// The About window waits for this answer.
+			Global.UpdateAgent = new UpdateAgent();
+			Executor.OnBackgroundThread(Global.UpdateAgent.CheckForUpdate);
 		}
 	}
 }

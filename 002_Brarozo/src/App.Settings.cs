@@ -1,6 +1,7 @@
 namespace Brarozo.Shell
 {
 	using App;
+	using Infrastructure;
 
 	public partial class ShellApplication
 	{

@@ -25,7 +25,7 @@ namespace
 
         };
 
-        public Dictionary<string, string> Reconfigure(string connectionName, Dictionary<string, string> settings)
+        public override Dictionary<string, string> Reconfigure(string connectionName, Dictionary<string, string> settings)
         {
             //Execute each reconfigurers to reconfigure the settings for v1.9.3
             foreach (var reconfigurer in _reconfigurers)
@@ -44,7 +44,7 @@ namespace
         /// other than "tfs" are dropped. With no "tfs" key, or XML that fails to parse, the entry
         /// still exists but holds an empty storage.
         /// </summary>
-        public Dictionary<string, string> Reconfigure(string connectionName, Dictionary<string, string> settings)
+        public override Dictionary<string, string> Reconfigure(string connectionName, Dictionary<string, string> settings)
         {
             var newSettings = new Dictionary<string, string>();
 
@@ -120,7 +120,7 @@ namespace
 
         };
 
-        public Dictionary<string, string> Reconfigure(string connectionName, Dictionary<string, string> settings)
+        public override Dictionary<string, string> Reconfigure(string connectionName, Dictionary<string, string> settings)
         {
             //Execute each reconfigurers to reconfigure the settings for v1.9.3
             foreach (var reconfigurer in _reconfigurers)
@@ -137,7 +137,7 @@ namespace
         /// Same steps as TfsV193Reconfigurer, but it reads the "VersionOne" entry and parses it as
         /// TfsSettings.
         /// </summary>
-        public Dictionary<string, string> Reconfigure(string connectionName, Dictionary<string, string> settings)
+        public override Dictionary<string, string> Reconfigure(string connectionName, Dictionary<string, string> settings)
         {
             var newSettings = new Dictionary<string, string>();
 

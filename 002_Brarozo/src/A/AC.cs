@@ -12,5 +12,10 @@ namespace A
         void Initialize();
 
         IList<IPublisher> Publishers { get; }
+
+        /// <summary>
+        /// The publisher of that name; the first one for an empty name.
+        /// </summary>
+        IPublisher this[string publisherName] { get; }
     }
 }

@@ -8,13 +8,14 @@ namespace A
     using System.Windows.Controls.Primitives;
     using Brarozo.Shell;
     using Brarozo.Shell.ViewModels;
+    using Brarozo.Shell.Views.Editor;
     using solreVan.Core.Utilities;
     using Brarozo.Shell.App;
     
     /// <summary>
     /// Represents an action annotation
     /// </summary>
-    internal class ActionAnnotation : CE
+    internal class ActionAnnotation : AnnotationView
     {
         #region Fields
 
@@ -250,7 +251,7 @@ namespace A
                     SelectAction();
             };
             // Shows the Action Description Custom View popup
-            MJ actionPopup = (MJ)this.Template.FindName("PART_ActionStackPanel", this);
+            StackPanel actionPopup = (StackPanel)this.Template.FindName("PART_ActionStackPanel", this);
              // Hovering this panel opens the description view popup. Clicking it selects the
              // action and focuses the editor board.
              actionPopup.MouseEnter += this.ActionViewPopup_MouseEnter;
@@ -542,7 +543,7 @@ namespace A
         private void DeleteAlertText()
         {
             // Records the AlertText and its String States
-            App.Global.Undo.RecordAction(
+            App.Global.Undo.RegisterChange(
                 this.Action, () => this.Action.AlertText);
 
             // Clears the popup-bound copy and the view model together, so the next alert editor
@@ -729,7 +730,7 @@ namespace A
         private void AlertStateSaveButton_Click(object sender, RoutedEventArgs args)
         {
             // Records the AlertText States
-            App.Global.Undo.RecordAction(
+            App.Global.Undo.RegisterChange(
                 this.Action, () => this.Action.AlertText);
 
             // An empty text is saved too. Only non-empty text touches Alerts[0], which assumes
@@ -757,7 +758,7 @@ namespace A
         private void ActionSaveButton_Click(object sender, RoutedEventArgs args)
         {
             // Records the ActionDescription State
-            App.Global.Undo.RecordAction(
+            App.Global.Undo.RegisterChange(
                 this.Action, () => this.Action.ActionDescription);
 
             // Sets the current annotation description

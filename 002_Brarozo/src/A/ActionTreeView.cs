@@ -3,10 +3,11 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using Brarozo.Shell.ViewModels;
+using Brarozo.Shell.Views.Controls;
 
 namespace A
 {
-	class ActionTreeView : XmlTreeView
+	class ActionTreeView : EditableHeaderedItemsControl
 	{
 		static ActionTreeView()
 		{
@@ -26,13 +27,13 @@ namespace A
 
         public ActionViewModel Action { get { return (DataContext as ActionViewModel); } }
 
-		protected override void D()
+		protected override void OnTextChanged()
 		{
-			if (A != null)
+			if (headerTextBox != null)
 			{
                 // The description goes to Undo before base.D(), and only when A is set.
-                Brarozo.Shell.App.Global.Undo.B(Action, () => Action.ActionDescription);
-			    base.D();
+                Brarozo.Shell.App.Global.Undo.RegisterChange(Action, () => Action.ActionDescription);
+			    base.OnTextChanged();
 			}
 		}
 
@@ -43,7 +44,7 @@ namespace A
             if (Action != null)
             {
                 // IsActive is set after the grandparent call so the clicked group ends active.
-                Action.Parent.Parent.A(false);
+                Action.Parent.Parent.FilterActiveScreensAll(false);
                 Action.Parent.IsActive = true;
             }
         }

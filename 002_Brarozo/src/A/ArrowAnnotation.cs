@@ -40,12 +40,12 @@ namespace A
         /// <summary>
         /// Thumb that represents the start of the arrow
         /// </summary>
-        private LJ _startThumb;
+        private ProxyThumb _startThumb;
 
         /// <summary>
         /// Thumb that represents the end of the arrow
         /// </summary>
-        private LJ _endThumb;
+        private ProxyThumb _endThumb;
 
         /// <summary>
         /// Icon for the start of the arrow.
@@ -86,7 +86,7 @@ namespace A
         /// <summary>
         /// Gets or sets Thumb that represents the start of the arrow.
         /// </summary>
-        public LJ StartThumb
+        public ProxyThumb StartThumb
         {
             get { return _startThumb; }
             set { _startThumb = value; }
@@ -95,7 +95,7 @@ namespace A
         /// <summary>
         /// Gets or sets Thumb that represents the end of the arrow.
         /// </summary>
-        public LJ EndThumb
+        public ProxyThumb EndThumb
         {
             get { return _endThumb; }
             set { _endThumb = value; }
@@ -295,14 +295,14 @@ namespace A
         private void Move()
         {
             ArrowViewModel model = (ArrowViewModel)this.UnderlyingAnnotation;
-            App.Global.Undo.RecordBatch(() =>
+            App.Global.Undo.ExecuteCheckpoint(() =>
                 {
                     // Left and top are recorded with both endpoints because the layout box is
                     // derived from the points.
-                    App.Global.Undo.RecordAction(model, () => model.ActualLeft);
-                    App.Global.Undo.RecordAction(model, () => model.ActualTop);
-                    App.Global.Undo.RecordAction(model, () => model.StartPoint);
-                    App.Global.Undo.RecordAction(model, () => model.EndPoint);
+                    App.Global.Undo.RegisterChange(model, () => model.ActualLeft);
+                    App.Global.Undo.RegisterChange(model, () => model.ActualTop);
+                    App.Global.Undo.RegisterChange(model, () => model.StartPoint);
+                    App.Global.Undo.RegisterChange(model, () => model.EndPoint);
                 });
         }
 
@@ -331,7 +331,7 @@ namespace A
             double width = Math.Abs(_endPoint.X - _startPoint.X);
             double height = Math.Abs(_endPoint.Y - _startPoint.Y);
 
-            UpdateLayout(left, top, width, height);
+            Resize(left, top, width, height);
 
             // Now update the LINE and ELLIPSE coordinates.
             if(_arrow == null)
@@ -349,6 +349,14 @@ namespace A
             }
             StartThumb.Margin = StartThumbEllipse.Margin = new Thickness(_startPoint.X - Left - 4, _startPoint.Y - Top - 4, 0, 0);
             EndThumb.Margin = EndThumbEllipse.Margin = new Thickness(_endPoint.X - Left - 4, _endPoint.Y - Top - 4, 0, 0);
+        }
+
+        /// <summary>
+        /// Places the thumbs the anchor adorner has just handed over.
+        /// </summary>
+        public void SetThumbs()
+        {
+            InitializeComponent();
         }
 
         /// <summary>

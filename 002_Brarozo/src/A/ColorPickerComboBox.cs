@@ -1,4 +1,3 @@
-using Brarozo.Shell.Properties;
 using Brarozo.Shell.Views.Controls;
 using System.Windows;
 using System.Windows.Controls;
@@ -30,6 +29,15 @@ namespace A
             set { SetValue(PickerTypeProperty, value); }
         }
 
+        /// <summary>
+        /// The colours offered; the transparent one means no colour.
+        /// </summary>
+        private static readonly Color[] Palette =
+        {
+            Colors.Transparent, Colors.Black, Colors.White, Colors.Gray, Colors.Red, Colors.Orange,
+            Colors.Yellow, Colors.LightYellow, Colors.Green, Colors.Blue, Colors.Purple, Colors.Brown
+        };
+
         static ColorPickerComboBox()
         {
             FrameworkElement.DefaultStyleKeyProperty.OverrideMetadata(typeof(ColorPickerComboBox), new FrameworkPropertyMetadata(typeof(ColorPickerComboBox)));
@@ -42,7 +50,7 @@ namespace A
             // Clear first because the template can be applied more than once; otherwise each
             // application would append the colours again.
             Items.Clear();
-            foreach (Color c in Settings.Colors)
+            foreach (Color c in Palette)
             {
                 // Transparent colours are skipped only for text pickers. PickerType is read here
                 // alone, so changing it later does not refilter the list.

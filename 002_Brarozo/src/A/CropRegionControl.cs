@@ -9,7 +9,7 @@ using Brarozo.Shell.Infrastructure.Utilities;
 using Brarozo.Shell.Views.Controls;
 namespace A
 {
-    internal class CropRegionControl : Control, YD, ZD, AE, BE
+    internal class CropRegionControl : Control, IMovable, IResizable
     {
         private Button _autoSnapshotRegionButton;
         private Button _quickSnapshotRegionButton;
@@ -272,17 +272,17 @@ namespace A
             return null;
         }
 
-        double ZD.MinHeight
+        double IResizable.MinHeight
         {
             get { return MinHeight; }
         }
 
-        double ZD.MinWidth
+        double IResizable.MinWidth
         {
             get { return MinWidth; }
         }
 
-        private static void IsSelectedPropertyChanged(DependencyObject sender, DependencyPropertyChangedEventArgs e) { ((AE)sender).UpdateAdorners(); }
+        private static void IsSelectedPropertyChanged(DependencyObject sender, DependencyPropertyChangedEventArgs e) { ((CropRegionControl)sender).UpdateAdorners(); }
 
         private void _autoSnapshotRegionButtonClick(object sender, RoutedEventArgs e) { if (CropEvent != null) CropEvent(this, EventArgs.Empty); }
 

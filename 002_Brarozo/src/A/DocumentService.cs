@@ -4,13 +4,15 @@ namespace A
     using System.IO;
     using System.Xml;
     using Brarozo.Shell.Models;
+    using Brarozo.Shell.Services;
+    using Brarozo.Shell.Services.Document.Zipper;
     using Brarozo.Shell.Services.Document.Migration;
     using solreVan.Core.Utilities;
     using Action = Brarozo.Shell.Models.Action;
 
-    internal class DocumentService : MF
+    internal class DocumentService : IDocumentService
     {
-        private readonly DB fileSystem;
+        private readonly IZipService fileSystem;
         private const string FileName = "document.xml";
         /// <summary>
         /// The same list is passed when reading and writing, so both sides see the same annotation
@@ -18,7 +20,7 @@ namespace A
         /// </summary>
         public static readonly Type[] AnnotationTypes = { typeof(Rectangle), typeof(TextBox), typeof(Ellipse), typeof(Callout), typeof(Arrow), typeof(Blackout), typeof(Action) };
 
-        public DocumentService(DB fileSystem)
+        public DocumentService(IZipService fileSystem)
         {
             this.fileSystem = fileSystem;
         }
@@ -39,7 +41,7 @@ namespace A
             }
 
             string tempFolder = AppUtils.CreateTempFolder();
-            this.fileSystem.B(path, tempFolder);
+            this.fileSystem.UnZip(path, tempFolder);
             string documentXmlPath = Path.Combine(tempFolder, DM.A(14042));
             return this.Deserialize(path, documentXmlPath, tempFolder);
         }
@@ -56,7 +58,7 @@ namespace A
             return document;
         }
 
-        private static void AttachParents(Document document)
+        internal static void AttachParents(Document document)
         {
             if (document.Screens != null)
             {
@@ -148,7 +150,7 @@ namespace A
             // The XML goes into the working folder first, then that whole folder is packed to the
             // target path.
             File.WriteAllText(document.DocumentFullPath, xml);
-            this.fileSystem.A(path, document.UnzipDocumentFolder);
+            this.fileSystem.Zip(path, document.UnzipDocumentFolder);
             document.FullPathOfSavedLocation = path;
             EH.A(path);
         }

@@ -81,7 +81,7 @@ namespace A
                 connection.AddonSettings = new Dictionary<string, string>(_settings.AdditionalSettingsValues);
             }
 
-            App.Global.SettingService.SaveSettings();
+            App.Global.SettingService.Save();
         }
 
         /// <summary>

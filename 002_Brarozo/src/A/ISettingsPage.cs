@@ -11,7 +11,7 @@ namespace A {
         /// by string.
         /// </summary>
         void ApplySettings(IDictionary<string, object> settings);
-        IDictionary<string, object> CollectSettings(Y source);
+        IDictionary<string, object> CollectSettings(Brarozo.Shell.Infrastructure.AppSettings source);
 
         event EventHandler Changed;
     }

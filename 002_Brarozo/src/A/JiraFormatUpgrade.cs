@@ -9,7 +9,7 @@ namespace A
             new JiraLegacySettingsUpgrade()
         };
 
-        public Dictionary<string, string> Upgrade(string publisherUniqueName, Dictionary<string, string> settings)
+        public override Dictionary<string, string> Upgrade(string publisherUniqueName, Dictionary<string, string> settings)
         {
             foreach(JB upgrade in _availableUpgrades)
             {

@@ -7,6 +7,8 @@ namespace A
     using solreVan.Core.Coroutine;
     using Brarozo.Shell.App;
     using Brarozo.Shell.Infrastructure.Utilities;
+    using Brarozo.Shell.Services.Licensing;
+    using VF = LicenseInfoHandler;
 
     /// <summary>
     /// Runs the licence check and, by status, shows a reminder, forces activation or shuts down;
@@ -14,7 +16,7 @@ namespace A
     /// </summary>
     internal class LicenseValidator
     {
-        private readonly TF licenseService;
+        private readonly ILicensingService licenseService;
         private readonly IViewModelFactory viewModelFactory;
         private VF licenseValidated;
         private bool activationShown;
@@ -52,7 +54,7 @@ namespace A
             }
         }
 
-        public LicenseValidator(TF licenseService, IViewModelFactory viewModelFactory)
+        public LicenseValidator(ILicensingService licenseService, IViewModelFactory viewModelFactory)
         {
             // Starts with a shared no-op handler, so the event has a target even with no
             // subscribers.
@@ -73,7 +75,7 @@ namespace A
         public void Validate()
         {
             this.ValidationStatus = UF.A;
-            LicenseValidationResult licenseInfo = this.licenseService.A();
+            LicenseValidationResult licenseInfo = this.licenseService.ValidateLicense();
 
             switch (licenseInfo.Status)
             {
@@ -147,7 +149,7 @@ namespace A
                 // Any other status shows the service's message and shuts down; Dispatcher.Invoke
                 // waits until the box is closed.
                 default:
-                    object result = Global.Dispatcher.Invoke(new System.Action(delegate
+                    object result = Global.Dispatcher.Invoke((System.Delegate)new System.Action(delegate
                                                                                    {
                                                                                        MessageBoxResult answer = WindowUtils.ShowMessage(licenseInfo.Message);
                                                                                        Global.ShouldShutdown = true;
@@ -209,7 +211,7 @@ namespace A
             VF handler = this.licenseValidated;
             if (handler != null)
             {
-                handler(this.licenseService.H());
+                handler(this.licenseService.GetCurrentLicense());
             }
         }
 

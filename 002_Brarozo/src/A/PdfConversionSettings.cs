@@ -1,10 +1,12 @@
 using Brarozo.Shell.ViewModels;
 using System.Windows;
 using Brarozo.Shell.Models;
+using Brarozo.Shell.Services.Export;
+using Brarozo.Shell.Services.Export;
 
 namespace A
 {
-    class PdfConversionSettings
+    class PdfConversionSettings : IExportService
     {
         /// <summary>
         /// The document that is being converted

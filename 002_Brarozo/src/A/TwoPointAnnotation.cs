@@ -4,11 +4,12 @@ namespace A
     using System.Windows.Controls;
     using System.Windows.Controls.Primitives;
     using Brarozo.Shell.ViewModels;
+    using Brarozo.Shell.Views.Editor;
 
     /// <summary>
     /// Abstract base class for annotations represented by two points
     /// </summary>
-    internal abstract class TwoPointAnnotation : CE, YI
+    internal abstract class TwoPointAnnotation : AnnotationView, IAnchorMovable
     {
         #region Fields
         #region DependencyProperties

@@ -10,7 +10,7 @@ namespace A {
     /// <summary>
     /// Represents the undo stack for Brarozo Service
     /// </summary>
-    internal class UndoStack : IUndoStack {
+    internal class UndoStack {
         // Fields
         private readonly Checkpoint _undoStack = new Checkpoint();
         private readonly Checkpoint _redoStack = new Checkpoint();
@@ -28,7 +28,7 @@ namespace A {
         /// <summary>
         /// Raised when the undo or redo stack changes
         /// </summary>
-        public event UndoStackChangedEventHandler UndoStackChanged;
+        public event EventHandler<UndoStackChangedEventArgs> UndoStackChanged;
 
         // Methods
         /// <summary>

@@ -2,5 +2,5 @@ namespace A {
     /// <summary>
     /// Handlers take one argument and return nothing.
     /// </summary>
-    internal delegate void LicenseInfoHandler(KF licenseInfo);
+    internal delegate void LicenseInfoHandler(AccountLicense licenseInfo);
 }

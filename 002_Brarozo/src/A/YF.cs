@@ -1,7 +1,7 @@
 using Brarozo.Shell.Services.Licensing;
 using log4net;
 using PellaTia.Wcf.Clients;
-using PellaTia.Wcf.Contracts.Requests;
+using QASymphony.Wcf.Contracts.Requests;
 using solreVan.Core.Utilities;
 using System;
 using System.IO;
@@ -12,10 +12,16 @@ using System.ServiceModel;
 using Solrevan.WebServices.Licensing.Contracts;
 using Solrevan.WebServices.Licensing.Contracts.Requests;
 using Solrevan.WebServices.Licensing.Contracts.Responses;
+using ILicensingService = Solrevan.WebServices.Licensing.Contracts.ILicensingService;
+using QF = A.LicenseValidationResult;
+using KF = A.AccountLicense;
+using OF = A.ActivationResult;
+using PF = A.DeactivationResult;
+using RF = A.RegistrationResult;
 
 namespace A
 {
-	internal class YF : TF
+	internal class YF : Brarozo.Shell.Services.Licensing.ILicensingService
 	{
 		public static readonly string EB = Path.Combine(solreVan.Core.AppContext.AppFolder, AssemblyUtils.ProductName + ".license");
 
@@ -105,7 +111,7 @@ namespace A
 			this.LoadFirstTimeUse();
 		}
 
-		public QF A()
+		public QF ValidateLicense()
 		{
 			bool flag = !File.Exists(EB);
 			QF result;
@@ -117,12 +123,12 @@ namespace A
 			}
 			else
 			{
-				result = this.A(null, true);
+				result = this.ActivateCurrentPCWithProLicense(null, true);
 			}
 			return result;
 		}
 
-		public QF A(string activationCode = null, bool validateOnline = false)
+		public QF ActivateCurrentPCWithProLicense(string activationCode = null, bool validateOnline = false)
 		{
 			string text = this.ReadPublicKey();
 			Rhino.Licensing.LicenseValidator licenseValidator = new Rhino.Licensing.LicenseValidator(text, EB);
@@ -133,7 +139,7 @@ namespace A
 				bool flag = licenseType == Rhino.Licensing.LicenseType.Subscription;
 				if (flag)
 				{
-					string computerId = this.I();
+					string computerId = this.ComputerId;
 					bool flag2 = computerId != licenseValidator.LicenseAttributes["machinenameid"];
 					if (flag2)
 					{
@@ -202,7 +208,7 @@ namespace A
 					qf5.LicenseInfo = new KF
 					{
 						ExpirationDate = licenseValidator.ExpirationDate,
-						License = ((licenseType == Rhino.Licensing.LicenseType.Trial) ? JF.B : JF.A)
+						License = ((licenseType == Rhino.Licensing.LicenseType.Trial) ? JF.C : JF.B)
 					};
 					return qf5;
 				}
@@ -239,7 +245,7 @@ namespace A
 				Password = (licenseValidator.LicenseAttributes.ContainsKey("Password") ? licenseValidator.LicenseAttributes["Password"] : string.Empty),
 				ActivationCode = (licenseValidator.LicenseAttributes.ContainsKey("ActivationCode") ? licenseValidator.LicenseAttributes["ActivationCode"] : string.Empty),
 				ExpirationDate = licenseValidator.ExpirationDate,
-				License = ((licenseValidator.LicenseType == Rhino.Licensing.LicenseType.Trial) ? JF.B : JF.A)
+				License = ((licenseValidator.LicenseType == Rhino.Licensing.LicenseType.Trial) ? JF.C : JF.B)
 			};
 			return qf9;
 		}
@@ -274,7 +280,7 @@ namespace A
 			return ResultCode.LicenseValid;
 		}
 
-		public RF B(string email, string password)
+		public RF ActivateFreeLicense(string email, string password)
 		{
 			RF result2;
 			try
@@ -293,16 +299,16 @@ namespace A
 					{
 						result = new RF
 						{
-							A = ResultCode.ServerError,
-							vy = "solreVan license cannot be validated. Please contact customer support."
+							Code = ResultCode.ServerError,
+							Message = "solreVan license cannot be validated. Please contact customer support."
 						};
 					}
 					else
 					{
 						result = new RF
 						{
-							A = ResultCode.CannotConnectToLicensingServer,
-							vy = "solreVan license cannot be validated. Please check your internet connection."
+							Code = ResultCode.CannotConnectToLicensingServer,
+							Message = "solreVan license cannot be validated. Please check your internet connection."
 						};
 					}
 					return result;
@@ -328,44 +334,44 @@ namespace A
 				case 200:
 					result2 = new RF
 					{
-						A = ResultCode.Success
+						Code = ResultCode.Success
 					};
 					break;
 				case 606:
 					result2 = new RF
 					{
-						A = ResultCode.PasswordNotMatched
+						Code = ResultCode.PasswordNotMatched
 					};
 					break;
 				case 610:
 					result2 = new RF
 					{
-						A = ResultCode.AccountNotFound,
-						vy = "You need to register an account on"
+						Code = ResultCode.AccountNotFound,
+						Message = "You need to register an account on"
 					};
 					break;
 				case 617:
 					result2 = new RF
 					{
-						A = ResultCode.Registration_ErrorInvalidEmail
+						Code = ResultCode.Registration_ErrorInvalidEmail
 					};
 					break;
 				case 616:
 					result2 = new RF
 					{
-						A = ResultCode.Registration_ErrorInvalidPassword
+						Code = ResultCode.Registration_ErrorInvalidPassword
 					};
 					break;
 				case 618:
 					result2 = new RF
 					{
-						A = ResultCode.Registration_ErrorRegisteredButNotActivated
+						Code = ResultCode.Registration_ErrorRegisteredButNotActivated
 					};
 					break;
 				case 620:
 					result2 = new RF
 					{
-						A = ResultCode.Registration_SucceededRegisteringNewAccount
+						Code = ResultCode.Registration_SucceededRegisteringNewAccount
 					};
 					break;
 				default:
@@ -387,8 +393,8 @@ namespace A
 					}
 					result2 = new RF
 					{
-						A = ResultCode.ServerError,
-						vy = "solreVan license cannot be validated. Please check your internet connection."
+						Code = ResultCode.ServerError,
+						Message = "solreVan license cannot be validated. Please check your internet connection."
 					};
 					break;
 				}
@@ -398,8 +404,8 @@ namespace A
 				YF.wy.Error("Error while starting solreVan", ex2);
 				result2 = new RF
 				{
-					A = ResultCode.ServerError,
-					vy = "solreVan license cannot be activated. Please contact customer support."
+					Code = ResultCode.ServerError,
+					Message = "solreVan license cannot be activated. Please contact customer support."
 				};
 			}
 			return result2;
@@ -414,7 +420,7 @@ namespace A
 				licensingService = this.CreateLicensingService();
 				result = (Solrevan.WebServices.Licensing.Contracts.Responses.ActivateFreeLicenseResponse)licensingService.Process(new ActivateFreeLicenseRequest
 				{
-					ComputerID = this.I(),
+					ComputerID = this.ComputerId,
 					Application = AssemblyUtils.ProductName,
 					ProductName = AssemblyUtils.ProductName,
 					ProductVersion = AssemblyUtils.Version.ToString(),
@@ -439,7 +445,7 @@ namespace A
 			return result;
 		}
 
-		public OF C(string activationCode, string email, string password, bool isAuthenticated = false)
+		public OF ActivateProLicense(string activationCode, string email, string password, bool isAuthenticated = false)
 		{
 			OF result2;
 			try
@@ -458,16 +464,16 @@ namespace A
 					{
 						result = new OF
 						{
-							A = ResultCode.ServerError,
-							vt = "solreVan license cannot be validated. Please contact customer support."
+							Code = ResultCode.ServerError,
+							Message = "solreVan license cannot be validated. Please contact customer support."
 						};
 					}
 					else
 					{
 						result = new OF
 						{
-							A = ResultCode.CannotConnectToLicensingServer,
-							vt = "solreVan license cannot be validated. Please check your internet connection."
+							Code = ResultCode.CannotConnectToLicensingServer,
+							Message = "solreVan license cannot be validated. Please check your internet connection."
 						};
 					}
 					return result;
@@ -502,84 +508,84 @@ namespace A
 					{
 						OF result3 = new OF
 						{
-							A = ResultCode.LicenseExpired
+							Code = ResultCode.LicenseExpired
 						};
 						result2 = result3;
 						return result2;
 					}
 					result2 = new OF
 					{
-						A = ResultCode.Success,
-						vt = string.Format("Thank you for activating your solreVan copy. The license will be expired on {0:MM/dd/yyyy}.", activateProductResponse.ExpirationDate)
+						Code = ResultCode.Success,
+						Message = string.Format("Thank you for activating your solreVan copy. The license will be expired on {0:MM/dd/yyyy}.", activateProductResponse.ExpirationDate)
 					};
 					break;
 				}
 				case 606:
 					result2 = new OF
 					{
-						A = ResultCode.PasswordNotMatched
+						Code = ResultCode.PasswordNotMatched
 					};
 					break;
 				case 608:
 					result2 = new OF
 					{
-						A = ResultCode.LicenseExpired
+						Code = ResultCode.LicenseExpired
 					};
 					break;
 				case 610:
 					result2 = new OF
 					{
-						A = ResultCode.AccountNotFound,
-						vt = "You need to register an account on"
+						Code = ResultCode.AccountNotFound,
+						Message = "You need to register an account on"
 					};
 					break;
 				case 617:
 					result2 = new OF
 					{
-						A = ResultCode.Registration_ErrorInvalidEmail
+						Code = ResultCode.Registration_ErrorInvalidEmail
 					};
 					break;
 				case 616:
 					result2 = new OF
 					{
-						A = ResultCode.Registration_ErrorInvalidPassword
+						Code = ResultCode.Registration_ErrorInvalidPassword
 					};
 					break;
 				case 618:
 					result2 = new OF
 					{
-						A = ResultCode.Registration_ErrorRegisteredButNotActivated
+						Code = ResultCode.Registration_ErrorRegisteredButNotActivated
 					};
 					break;
 				case 620:
 					result2 = new OF
 					{
-						A = ResultCode.Registration_SucceededRegisteringNewAccount
+						Code = ResultCode.Registration_SucceededRegisteringNewAccount
 					};
 					break;
 				case 600:
 					result2 = new OF
 					{
-						A = ResultCode.ActivationCodeNotFound
+						Code = ResultCode.ActivationCodeNotFound
 					};
 					break;
 				case 602:
 					result2 = new OF
 					{
-						A = ResultCode.ExceedsInstallationLimit
+						Code = ResultCode.ExceedsInstallationLimit
 					};
 					break;
 				case 603:
 					result2 = new OF
 					{
-						A = ResultCode.NeedAccountRegistrationToInstallAnotherCopy
+						Code = ResultCode.NeedAccountRegistrationToInstallAnotherCopy
 					};
 					break;
 				case 613:
 					result2 = new OF
 					{
-						A = ResultCode.ActivationCodeHasBeenAssociatedWithAnotherAccount,
-						vt = "You need to enter account which is associated with this activation code to activate solreVan on another machine."
+						Code = ResultCode.ActivationCodeHasBeenAssociatedWithAnotherAccount,
+						Message = "You need to enter account which is associated with this activation code to activate solreVan on another machine."
 					};
 					break;
 				default:
@@ -601,8 +607,8 @@ namespace A
 					}
 					result2 = new OF
 					{
-						A = ResultCode.ServerError,
-						vt = "solreVan license cannot be validated. Please check your internet connection."
+						Code = ResultCode.ServerError,
+						Message = "solreVan license cannot be validated. Please check your internet connection."
 					};
 					break;
 				}
@@ -612,14 +618,14 @@ namespace A
 				YF.wy.Error("solreVan license cannot be activated. Please contact customer support.", ex2);
 				result2 = new OF
 				{
-					A = ResultCode.ServerError,
-					vt = "solreVan license cannot be activated. Please contact customer support."
+					Code = ResultCode.ServerError,
+					Message = "solreVan license cannot be activated. Please contact customer support."
 				};
 			}
 			return result2;
 		}
 
-		public PF D(string email, string activationCode)
+		public PF DeactivateLicense(string email, string activationCode)
 		{
 			PF result2;
 			try
@@ -638,16 +644,16 @@ namespace A
 					{
 						result = new PF
 						{
-							A = ResultCode.ServerError,
-							vv = "solreVan license cannot be validated. Please contact customer support."
+							Code = ResultCode.ServerError,
+							Message = "solreVan license cannot be validated. Please contact customer support."
 						};
 					}
 					else
 					{
 						result = new PF
 						{
-							A = ResultCode.CannotConnectToLicensingServer,
-							vv = "solreVan license cannot be deactivated. Please check your internet connection."
+							Code = ResultCode.CannotConnectToLicensingServer,
+							Message = "solreVan license cannot be deactivated. Please check your internet connection."
 						};
 					}
 					return result;
@@ -669,15 +675,15 @@ namespace A
 							}));
 							result2 = new PF
 							{
-								A = ResultCode.ServerError,
-								vv = "solreVan license cannot be deactivated. Please check your internet connection."
+								Code = ResultCode.ServerError,
+								Message = "solreVan license cannot be deactivated. Please check your internet connection."
 							};
 						}
 						else
 						{
 							result2 = new PF
 							{
-								A = ResultCode.ProductActivationNotFound
+								Code = ResultCode.ProductActivationNotFound
 							};
 						}
 					}
@@ -685,7 +691,7 @@ namespace A
 					{
 						result2 = new PF
 						{
-							A = ResultCode.MissingComputerID
+							Code = ResultCode.MissingComputerID
 						};
 					}
 				}
@@ -698,7 +704,7 @@ namespace A
 					}
 					result2 = new PF
 					{
-						A = ResultCode.Success
+						Code = ResultCode.Success
 					};
 				}
 			}
@@ -707,8 +713,8 @@ namespace A
 				YF.wy.Error("Error while deactivating Solrevan", ex2);
 				result2 = new PF
 				{
-					A = ResultCode.ServerError,
-					vv = "Error while deactivating Solrevan"
+					Code = ResultCode.ServerError,
+					Message = "Error while deactivating Solrevan"
 				};
 			}
 			return result2;
@@ -724,7 +730,7 @@ namespace A
 				result = (Solrevan.WebServices.Licensing.Contracts.Responses.ComputerDeactivationResponse)licensingService.Process(new ComputerDeactivationRequest
 				{
 					Application = "solreVan",
-					ComputerID = this.I(),
+					ComputerID = this.ComputerId,
 					ActivationCode = activationCode
 				});
 			}
@@ -739,13 +745,13 @@ namespace A
 			return result;
 		}
 
-		public void E(string eventName, string additionalInfo)
+		public void SendUsageInfo(string eventName, string additionalInfo)
 		{
 			ILicensingService licensingService = null;
 			try
 			{
 				licensingService = this.CreateLicensingService();
-				KF kf = this.H();
+				KF kf = this.GetCurrentLicense();
 				licensingService.Process(new TrackUsageRequest
 				{
 					TrackingID = this.GetTrackingId(),
@@ -769,7 +775,7 @@ namespace A
 			}
 		}
 
-		public ResultCode F(string email)
+		public ResultCode ResetPassword(string email)
 		{
 			ILicensingService licensingService = null;
 			ResetCustomerPasswordResponse resetCustomerPasswordResponse;
@@ -824,7 +830,7 @@ namespace A
 			return result;
 		}
 
-		public ResultCode G(string email)
+		public ResultCode SendActivationEmailAsync(string email)
 		{
 			ILicensingService licensingService = null;
 			ResendActivationEmailResponse resendActivationEmailResponse;
@@ -879,15 +885,15 @@ namespace A
 			return result;
 		}
 
-		public string I()
-		{
+		public string ComputerId
+		{ get {
 			bool flag = string.IsNullOrEmpty(YF.ComputerID);
 			if (flag)
 			{
 				YF.ComputerID = this.GetMacAddress() + this.GetSystemUuid().ToUpper() + this.GetVolumeSerialNumber();
 			}
 			return YF.ComputerID;
-		}
+		} }
 
 		private string GetTrackingId()
 		{
@@ -911,7 +917,7 @@ namespace A
 			AppUtils.SetRegistryValue("CategorySoftware\\Sybase\\solreVan", "TrackingID", trackingId);
 		}
 
-		public KF H()
+		public KF GetCurrentLicense()
 		{
 			bool flag = !File.Exists(EB);
 			KF result;
@@ -929,7 +935,7 @@ namespace A
 					bool flag2 = licenseValidator.LicenseType == Rhino.Licensing.LicenseType.Subscription;
 					if (flag2)
 					{
-						bool flag3 = this.I() != licenseValidator.LicenseAttributes["machinenameid"];
+						bool flag3 = this.ComputerId != licenseValidator.LicenseAttributes["machinenameid"];
 						if (flag3)
 						{
 							return null;
@@ -951,7 +957,7 @@ namespace A
 					Password = (licenseValidator.LicenseAttributes.ContainsKey("Password") ? licenseValidator.LicenseAttributes["Password"] : string.Empty),
 					ActivationCode = (licenseValidator.LicenseAttributes.ContainsKey("ActivationCode") ? licenseValidator.LicenseAttributes["ActivationCode"] : string.Empty),
 					ExpirationDate = licenseValidator.ExpirationDate,
-					License = ((licenseValidator.LicenseType == Rhino.Licensing.LicenseType.Trial) ? JF.B : JF.A)
+					License = ((licenseValidator.LicenseType == Rhino.Licensing.LicenseType.Trial) ? JF.C : JF.B)
 				};
 			}
 			return result;
@@ -981,7 +987,7 @@ namespace A
 			}
 		}
 
-		public void J()
+		public void RevertToTheFree()
 		{
 			bool flag = File.Exists(EB);
 			if (flag)
@@ -1005,7 +1011,7 @@ namespace A
 				licensingService = this.CreateLicensingService();
 				result = (ActivateProductResponse)licensingService.Process(new ActivateProductRequestV3
 				{
-					ComputerID = this.I(),
+					ComputerID = this.ComputerId,
 					ProductName = AssemblyUtils.ProductName,
 					ProductVersion = AssemblyUtils.Version.ToString(),
 					Application = AssemblyUtils.ProductName,
@@ -1263,7 +1269,7 @@ namespace A
 					bool flag3 = licenseValidator.LicenseType == Rhino.Licensing.LicenseType.Subscription;
 					if (flag3)
 					{
-						bool flag4 = this.I() != licenseValidator.LicenseAttributes["machinenameid"];
+						bool flag4 = this.ComputerId != licenseValidator.LicenseAttributes["machinenameid"];
 						if (flag4)
 						{
 							flag2 = false;

@@ -5,8 +5,6 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Input;
 
-using solreVan.Core.Exceptions;
-using solreVan.Core.Logging;
 using solreVan.Core.Utilities;
 using solreVan.Publishing.Contracts;
 
@@ -27,10 +25,10 @@ namespace solreVan
     class OptionSettingsService : IOptionSettingsService
     {
         private readonly IApplicationService _applicationService;
-        private IProductService _productService;
+        private Brarozo.Shell.Services.Licensing.ILicensingService _productService;
         private EventHandler _configurationSaved;
 
-        public OptionSettingsService(IApplicationService applicationService, IProductService productService)
+        public OptionSettingsService(IApplicationService applicationService, Brarozo.Shell.Services.Licensing.ILicensingService productService)
         {
             _applicationService = applicationService;
             _productService = productService;
@@ -142,7 +140,7 @@ namespace solreVan
                 var product = _productService.GetCurrentLicense();
                 if (product != null)
                 {
-                    return product.License == LicenseVersion.Professional;
+                    return product.License == global::A.JF.B;
                 }
 
                 return true; // Professional as default
@@ -680,7 +678,7 @@ namespace solreVan
         private List<PublisherConnectionSetting> FromPublisherConnectionsXml(string trackerAccounts, string trackerAddons)
         {
             var x = LegacyConverter.ToPublisherConnectionSettings(trackerAccounts, trackerAddons);
-            if (x != null) { return x.ToList(); }
+            if (x != null) { return UpgradeAddonSettings(x.ToList()); }
 
             List<PublisherConnectionSetting> trackers;
             if (string.IsNullOrWhiteSpace(trackerAccounts) ||
@@ -689,7 +687,25 @@ namespace solreVan
                 trackers = new List<PublisherConnectionSetting>();
             }
 
-            return trackers;
+            return UpgradeAddonSettings(trackers);
+        }
+
+        /// <summary>
+        /// A connection's stored publisher settings in an older format are upgraded as they are
+        /// loaded or imported: TFS and VersionOne settings still under their old key are
+        /// reconfigured, the others go through their publisher's format upgrades.
+        /// </summary>
+        private static List<PublisherConnectionSetting> UpgradeAddonSettings(List<PublisherConnectionSetting> connections)
+        {
+            foreach (var connection in connections.Where(c => c.AddonSettings != null && c.PublisherName != null))
+            {
+                var settings = new Dictionary<string, string>(connection.AddonSettings);
+                connection.AddonSettings = settings.ContainsKey("tfs") ? new global::A.TfsReconfigurer().Reconfigure(connection.ConnectionName, settings)
+                    : settings.ContainsKey("VersionOne") ? new global::A.VersionOneReconfigurer().Reconfigure(connection.ConnectionName, settings)
+                    : global::A.UpgradeFactory.Upgrade(connection.PublisherName, connection.ConnectionName, settings);
+            }
+
+            return connections;
         }
 
         /// <summary>

@@ -1,11 +1,9 @@
 using System;
 using System.Linq;
 using System.Windows;
-using solreVan.Core.Exceptions;
 using System.Windows.Controls;
 
 
-using solreVan.Core.Logging;
 using solreVan.Core.Utilities;
 using solreVan.Core.Win32;
 using solreVan.Publishing.Generic;
@@ -45,18 +43,19 @@ namespace solreVan
 
             if (Directory.Exists(filePath))
             {
-                logger.InfoFormat("Removing the extracted files from {0}", filePath);
+                logger.InfoFormat("Packing the files of {0} into {1}", filePath, sourcePath);
 
                 // With 7-Zip's "a" command, the first path is the archive and the second the
-                // content, so sourcePath names the archive here. -r recurses into subfolders.
-                string arguments = string.Format(@"a ""{0}"" ""{1}"" -r", sourcePath, filePath);
+                // content, so sourcePath names the archive here. -r recurses into subfolders. The
+                // folder's contents ("folder\*") go to the archive's root, where Open looks.
+                string arguments = string.Format(@"a ""{0}"" ""{1}"" -r", sourcePath, System.IO.Path.Combine(filePath, "*"));
 
                 logger.InfoFormat("{0} {1}", SevenZipExecutablePath, arguments);
 
                 SevenZipExitCodeType result = (SevenZipExitCodeType)ProcessRunner.Run(SevenZipExecutablePath, arguments, true, true);
                 // Any non-zero exit code is logged and rethrown as ApplicationException with the
                 // enum name. For a code with no enum member, the name part is empty.
-                if (result != SevenZipExitCodeType.NoError)
+                if (result != SevenZipExitCodeType.Success)
                 {
                     string text = string.Format("7-Zip failed to export Trace to zip file. Reason: {0}", Enum.GetName(typeof(SevenZipExitCodeType), result));
 
@@ -83,7 +82,7 @@ namespace solreVan
             }
 
             SevenZipExitCodeType exitCode = (SevenZipExitCodeType)ProcessRunner.Run(SevenZipExecutablePath, arguments, true, true);
-            if (exitCode != SevenZipExitCodeType.NoError)
+            if (exitCode != SevenZipExitCodeType.Success)
             {
                 string text = string.Format("7-Zip failed to unzip Zip file. Reason: {0}", Enum.GetName(typeof(SevenZipExitCodeType), exitCode));
 

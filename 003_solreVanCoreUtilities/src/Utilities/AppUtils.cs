@@ -22,6 +22,17 @@ namespace solreVan.Core.Utilities
     }
 
     /// <summary>
+    /// Exchanges the positions of two items of the list.
+    /// </summary>
+    public static void Swap<T>(this IList<T> items, T first, T second)
+    {
+      var firstIndex = items.IndexOf(first);
+      var secondIndex = items.IndexOf(second);
+      items[firstIndex] = second;
+      items[secondIndex] = first;
+    }
+
+    /// <summary>
     /// Characters not allowed in a file name become underscores.
     /// </summary>
     public static string SanitizeFileName(this string fileName)

@@ -1,4 +1,5 @@
 using A;
+using Brarozo.Shell.Services.Licensing;
 
 namespace Brarozo.Shell.App
 {

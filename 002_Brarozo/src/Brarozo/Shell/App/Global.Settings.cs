@@ -1,28 +1,9 @@
-using A;
-using Brarozo.Shell.ViewModels;
+using Brarozo.Shell.Infrastructure;
 
 namespace Brarozo.Shell.App
 {
     internal static partial class Global
     {
         public static IOptionSettingsService SettingService { get; set; }
-
-        /// <summary>
-        /// Shows the settings window on a tab, with the given sections.
-        /// </summary>
-        public static bool? ShowSettings(int tab, SettingsSections section)
-        {
-            var viewModel = ViewModelFactory.Resolve<SettingsViewModel>();
-            try
-            {
-                viewModel.TabIndex = tab;
-                viewModel.DisableSettingsExcept(section);
-                return Brarozo.Shell.Infrastructure.Utilities.WindowUtils.ShowDialog(viewModel);
-            }
-            finally
-            {
-                ViewModelFactory.Release(viewModel);
-            }
-        }
     }
 }

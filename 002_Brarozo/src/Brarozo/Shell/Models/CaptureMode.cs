@@ -7,6 +7,10 @@ namespace Brarozo.Shell.Models
     {
         Desktop,
         Application,
-        Form
+        Form,
+        /// <summary>
+        /// The whole screen, as Desktop.
+        /// </summary>
+        Screen = Desktop
     }
 }

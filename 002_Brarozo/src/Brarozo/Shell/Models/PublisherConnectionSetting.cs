@@ -68,7 +68,7 @@ namespace Brarozo.Shell.Models
                 UserName = this.UserName,
                 TimeoutInMillis = Shell.App.Global.AppSettings.TrackerSubmissionTimeout,
                 Password = string.IsNullOrEmpty(EncryptedPassword)? null :
-                    EncryptionUtils.DecryptData(EncryptedPassword),
+                    EncryptionUtils.Decrypt(EncryptedPassword),
                 ConnectionName = this.ConnectionName,
                 CustomSettingsFieldsValues = this.CustomSettingValues == null ?
                     new Dictionary<string, string>() :

@@ -6,6 +6,13 @@ namespace Brarozo.Shell.Models
     public enum TraceStepNumbering
     {
         Restarted,
-        Continuous
+        Continuous,
+        /// <summary>
+        /// The editor's names: StartAtOne and Bottom restart at one on each screen (Restarted);
+        /// StartAtTwo runs on across the document (Continuous).
+        /// </summary>
+        StartAtOne = Restarted,
+        Bottom = Restarted,
+        StartAtTwo = Continuous
     }
 }

@@ -7,6 +7,7 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using Caliburn.PresentationFramework.RoutedMessaging;
+using Brarozo.Shell.Services.Export;
 using Brarozo.Shell.ViewModels;
 using solreVan.Core.Utilities;
 using ImageQuality = Brarozo.Shell.Models.ImageQuality;
@@ -17,7 +18,7 @@ namespace Brarozo.Shell.Services
     /// Prepare renders included screens to temporary JPEG files. Execute then runs Export, clears
     /// every screen's temp path, and raises Completed exactly once.
     /// </summary>
-    internal abstract class ExportResult : IResult
+    internal abstract class ExportResult : IExporter
     {
         #region Constants
         protected const string AboutUrl = "http://www.tracevendor.example/solrevan/controller.html?action=about-solrevan";
@@ -57,7 +58,7 @@ namespace Brarozo.Shell.Services
         #endregion
 
         #region Properties
-        public string[] ExportedFiles
+        public string[] OutputFiles
         {
             get
             {
@@ -84,7 +85,7 @@ namespace Brarozo.Shell.Services
         {
             try
             {
-                ExportedFiles = Export();
+                OutputFiles = Export();
                 // Runs only after Export succeeds, and resets every screen, included or not.
                 ClearExportedScreens();
             }

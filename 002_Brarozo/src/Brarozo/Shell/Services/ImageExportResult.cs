@@ -4,6 +4,7 @@ using System.Linq;
 using System.Windows;
 using Brarozo.Shell.Infrastructure.Dialogs;
 using Brarozo.Shell.Infrastructure.Utilities;
+using Brarozo.Shell.Services.Export;
 using Brarozo.Shell.ViewModels;
 
 namespace Brarozo.Shell.Services

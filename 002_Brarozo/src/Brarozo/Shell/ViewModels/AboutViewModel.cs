@@ -9,7 +9,6 @@ using Brarozo.Shell.Infrastructure.Utilities;
 using Brarozo.Shell.Services.Licensing;
 using Brarozo.Shell.Views;
 using log4net;
-using Rhino.Licensing;
 using solreVan.Core;
 using solreVan.Core.Coroutine;
 using solreVan.Core.Utilities;
@@ -39,8 +38,8 @@ namespace Brarozo.Shell.ViewModels
 
         private readonly IViewModelFactory viewModelFactory;
         private readonly ILicensingService licensingService;
-        private readonly ILicensingAgent licensingAgent;
-        private LicenseInfo linkedLicenseInfo;
+        private readonly global::A.LicenseValidator licensingAgent;
+        private global::A.AccountLicense linkedLicenseInfo;
 
         private bool finishedValidatingLicense;
         private readonly object lockObject = new object();
@@ -52,7 +51,7 @@ namespace Brarozo.Shell.ViewModels
         public AboutViewModel(
             IViewModelFactory viewModelFactory,
             ILicensingService licensingService,
-            ILicensingAgent licensingAgent)
+            global::A.LicenseValidator licensingAgent)
         {
             this.viewModelFactory = viewModelFactory;
             this.licensingService = licensingService;
@@ -72,18 +71,18 @@ namespace Brarozo.Shell.ViewModels
 
             // This subscription is removed in OnClosing. It is not removed when the close is
             // cancelled or the application is shutting down.
-            App.Global.LicensingAgent.OnLicenseValidationCompleted += LicensingAgent_OnLicenseValidationCompleted;
+            App.Global.LicensingAgent.LicenseValidated += LicensingAgent_OnLicenseValidationCompleted;
 
             // If validation already succeeded before this view attached, the completion event will
             // not be raised again, so the licence is read now.
             FinishedValidatingLicense = App.Global.LicensingAgent.ValidationStatus ==
-                                        LicenseValidationResult.ValidationSuccess;
+                                        global::A.UF.B;
 
             if (FinishedValidatingLicense)
-                LicenseInfo = licensingService.ReadRemoteLicenseActivationInfo();
+                LicenseInfo = licensingService.GetCurrentLicense();
         }
 
-        private void LicensingAgent_OnLicenseValidationCompleted(LicenseInfo licenseInfo)
+        private void LicensingAgent_OnLicenseValidationCompleted(global::A.AccountLicense licenseInfo)
         {
             // The validation event can arrive off the UI thread, so the bound properties are set
             // on the UI thread.
@@ -143,7 +142,7 @@ namespace Brarozo.Shell.ViewModels
         {
             base.OnViewLoaded(view);
 
-            if (App.Global.UpdateAgent.Status != CheckUpdateStatus.Checked)
+            if (App.Global.UpdateAgent.Status != global::A.UF.B)
             {
                 WaitForUpdateCheck();
             }
@@ -162,7 +161,7 @@ namespace Brarozo.Shell.ViewModels
             var timer = new DispatcherTimer();
             timer.Tick += (sender, args) =>
             {
-                var updateChecked = App.Global.UpdateAgent.Status == CheckUpdateStatus.Checked;
+                var updateChecked = App.Global.UpdateAgent.Status == global::A.UF.B;
                 if (updateChecked)
                 {
                     PopulateUpdateInfo();
@@ -214,7 +213,7 @@ namespace Brarozo.Shell.ViewModels
             }
         }
 
-        public LicenseInfo LicenseInfo
+        public global::A.AccountLicense LicenseInfo
         {
             get { return linkedLicenseInfo; }
             private set
@@ -241,12 +240,12 @@ namespace Brarozo.Shell.ViewModels
         {
             // With no linked licence both CanActivate and CanDeactivate are false. A Trial licence
             // can only be activated, and a Licensed one can only be deactivated.
-            get { return linkedLicenseInfo != null && linkedLicenseInfo.License == LicensingMode.Trial; }
+            get { return linkedLicenseInfo != null && linkedLicenseInfo.License == global::A.JF.C; }
         }
 
         public bool CanDeactivate
         {
-            get { return linkedLicenseInfo != null && linkedLicenseInfo.License == LicensingMode.Licensed; }
+            get { return linkedLicenseInfo != null && linkedLicenseInfo.License == global::A.JF.B; }
         }
         #endregion
 
@@ -268,12 +267,12 @@ namespace Brarozo.Shell.ViewModels
         {
             // A null result leaves everything unchanged. False while activation is forced closes
             // the window and shuts the application down.
-            var activateResult = App.Global.LicensingAgent.PromptForLicenseActivation(true, View);
+            var activateResult = App.Global.LicensingAgent.ShowActivation(true, View);
             if (activateResult != null)
             {
                 if (activateResult.Value)
                 {
-                    LicenseInfo = licensingService.ReadRemoteLicenseActivationInfo();
+                    LicenseInfo = licensingService.GetCurrentLicense();
 
                     OnLicenseActivated(this, null);
                 }
@@ -333,7 +332,7 @@ namespace Brarozo.Shell.ViewModels
                     // message appears over an idle window. The catch closes it too.
                     Executor.OnUIThread(() => WindowUtils.ResetMouseCursorToDefault(View));
 
-                    switch (activationResult.ResultCode)
+                    switch (activationResult.Code)
                     {
                         case ResultCode.Success:
                             Executor.OnUIThread(() =>
@@ -432,7 +431,7 @@ namespace Brarozo.Shell.ViewModels
                 return;
             }
             
-            App.Global.LicensingAgent.OnLicenseValidationCompleted -= LicensingAgent_OnLicenseValidationCompleted;
+            App.Global.LicensingAgent.LicenseValidated -= LicensingAgent_OnLicenseValidationCompleted;
 
             base.OnClosing(sender, e);
         }

@@ -184,13 +184,13 @@ namespace Brarozo.Shell.ViewModels
         {
             get
             {
-                return CaptureMode == Variables.CaptureModes.BRAROZO_CLIENT
+                return CaptureMode == Models.CaptureMode.Application
                     ? (HotSpotX - (double)Parent.AppLeft) - ActualWidth / 2
                     : HotSpotX - ActualWidth / 2;
             }
             set
             {
-                if (CaptureMode == Variables.CaptureModes.BRAROZO_CLIENT)
+                if (CaptureMode == Models.CaptureMode.Application)
                 {
                     // The int cast truncates toward zero, so fractional drag positions lose their
                     // fraction.
@@ -207,13 +207,13 @@ namespace Brarozo.Shell.ViewModels
         {
             get
             {
-                return CaptureMode == Variables.CaptureModes.BRAROZO_CLIENT
+                return CaptureMode == Models.CaptureMode.Application
                     ? (HotSpotY - Parent.AppTop - ActualHeight / 2)
                     : HotSpotY - ActualHeight / 2;
             }
             set
             {
-                if (CaptureMode == Variables.CaptureModes.BRAROZO_CLIENT)
+                if (CaptureMode == Models.CaptureMode.Application)
                 {
                     HotSpotY = (int)(value + Parent.AppTop + ActualHeight / 2);
                 }
@@ -264,7 +264,7 @@ namespace Brarozo.Shell.ViewModels
             }
         }
 
-        public Settings Settings
+        public Infrastructure.AppSettings Settings
         {
             get { return App.Global.AppSettings; }
         }
@@ -345,7 +345,7 @@ namespace Brarozo.Shell.ViewModels
         {
             // The old text is recorded for undo before it is cleared. Clearing also empties
             // Alerts.
-            App.Global.Undo.MatchPropertyAndStack(this, () => AlertText);
+            App.Global.Undo.RegisterChange(this, () => AlertText);
             AlertText = string.Empty;
         }
 

@@ -32,7 +32,7 @@ namespace Brarozo.Shell.ViewModels
 			_invalidEmail, _invalidPassword,
 			_canGoBack, _canCancel, _showTutorialLink, _firstTimeUse, _isProduct, _startqTraceFirstTime;
 
-		QLicenseType _licenseType;
+		global::A.JF _licenseType;
 
 		public ActivationViewModel(IViewModelFactory viewModelFactory, ILicensingService licensingService)
 		{
@@ -44,7 +44,7 @@ namespace Brarozo.Shell.ViewModels
 
 			var license = _licensingService.GetCurrentLicense();
 			// A missing license is treated as QLicenseType.None.
-			_licenseType = license != null ? license.License : QLicenseType.None;
+			_licenseType = license != null ? license.License : global::A.JF.A;
 			IsFirstTimeUse = _licensingService.IsFirstTimeUse;
 
 			ShowTutorialLink = true;
@@ -85,7 +85,7 @@ namespace Brarozo.Shell.ViewModels
 
 		public bool IsProActivation { get { return _isProduct; } set { _isProduct = value; } }
 
-		public QLicenseType LicenseType { get { return _licenseType; } set { _licenseType = value; NotifyOfPropertyChange(() => LicenseType); } }
+		public global::A.JF LicenseType { get { return _licenseType; } set { _licenseType = value; NotifyOfPropertyChange(() => LicenseType); } }
 
 		public string ActivationCode { get { return _activationCode; } set { _activationCode = value; NotifyOfPropertyChange(() => ActivationCode); } }
 
@@ -151,7 +151,7 @@ namespace Brarozo.Shell.ViewModels
 					// over this window while a follow-up dialog or message is shown.
 					WindowUtils.ResetMouseCursorToDefault(View);
 
-					switch (activationResult.ResultCode)
+					switch (activationResult.Code)
 					{
 						case ResultCode.Success:
 							var activationSuccessVm = _viewModelFactory.Resolve<ProductActivationSuccessViewModel>();
@@ -237,7 +237,7 @@ namespace Brarozo.Shell.ViewModels
 								accIssueVm.IsFreeActivation = true;
 								// Both error codes share this dialog. This flag is the only thing
 								// that tells them apart.
-								accIssueVm.AccountNotActivated = activationResult.ResultCode == ResultCode.Registration_ErrorRegisteredButNotActivated;
+								accIssueVm.AccountNotActivated = activationResult.Code == ResultCode.Registration_ErrorRegisteredButNotActivated;
 
 								if (WindowUtils.ShowDialog(accIssueVm) == true
 									&& accIssueVm.StartqTraceFirstTime)
@@ -272,7 +272,7 @@ namespace Brarozo.Shell.ViewModels
 						case ResultCode.Registration_ErrorUserExists:
 							break;
 						case ResultCode.ServerError:
-							var errDesc = activationResult.ErrorDescription;
+							var errDesc = activationResult.Message;
 
 							// On the free path the server text is wrapped in the localized error
 							// message. The pro path shows it unwrapped.
@@ -301,7 +301,7 @@ namespace Brarozo.Shell.ViewModels
 
 					WindowUtils.ResetMouseCursorToDefault(View);
 
-					switch (activationResult.ResultCode)
+					switch (activationResult.Code)
 					{
 						case ResultCode.Success:
 
@@ -318,8 +318,8 @@ namespace Brarozo.Shell.ViewModels
 
 							_viewModelFactory.Release(successActivation);
 
-							if (result.Status == QLicenseStatus.OutOfDate
-								|| result.Status == QLicenseStatus.NearlyOutOfDate)
+							if (result.Status == global::A.SF.D
+								|| result.Status == global::A.SF.F)
 							{
 								// The reminder is switched back on and saved before it is shown,
 								// even if it was dismissed earlier. It is turned off again only
@@ -329,7 +329,7 @@ namespace Brarozo.Shell.ViewModels
 
 								var expirationReminderVm = _viewModelFactory.Resolve<ExpirationReminderViewModel>();
 
-								expirationReminderVm.DaysToBeExpired = result.LicenseInfo.Days;
+								expirationReminderVm.DaysToBeExpired = result.LicenseInfo.DaysToExpiration;
 
 								WindowUtils.ShowDialog(expirationReminderVm);
 
@@ -407,7 +407,7 @@ namespace Brarozo.Shell.ViewModels
 								accIssueVm.ShowTutorialLink = ShowTutorialLink;
 								accIssueVm.Email = Email;
 								accIssueVm.IsFreeActivation = false;
-								accIssueVm.AccountNotActivated = activationResult.ResultCode == ResultCode.Registration_ErrorRegisteredButNotActivated;
+								accIssueVm.AccountNotActivated = activationResult.Code == ResultCode.Registration_ErrorRegisteredButNotActivated;
 
 								// The dialog result is ignored here, so this window always stays
 								// open afterwards.
@@ -427,7 +427,7 @@ namespace Brarozo.Shell.ViewModels
 							var r = WindowUtils.ShowMessage(solreVan.Core.Localization.Language.ExceedActivationLimit);
 							break;
 						case ResultCode.ActivationCodeHasBeenAssociatedWithAnotherAccount:
-							var msgResult = WindowUtils.ShowMessage(activationResult.ErrorDescription);
+							var msgResult = WindowUtils.ShowMessage(activationResult.Message);
 							break;
 						case ResultCode.NeedAccountRegistrationToInstallAnotherCopy:
 							var msgboxResult = WindowUtils.ShowMessage(solreVan.Core.Localization.Language.NeedAccountRegistrationToInstallAnotherCopy);
@@ -471,7 +471,7 @@ namespace Brarozo.Shell.ViewModels
 						case ResultCode.Registration_ErrorUserExists:
 							break;
 						case ResultCode.ServerError:
-							WindowUtils.ShowMessage(activationResult.ErrorDescription);
+							WindowUtils.ShowMessage(activationResult.Message);
 							break;
 					}
 

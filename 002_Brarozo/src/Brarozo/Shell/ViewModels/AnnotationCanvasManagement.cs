@@ -7,18 +7,21 @@ namespace Brarozo.Shell.ViewModels
     using System.Windows.Documents;
     using System.Windows.Media.Imaging;
     using System;
+    using Brarozo.Shell.Infrastructure.Utilities;
+    using Brarozo.Shell.Views.Controls;
+    using Brarozo.Shell.Views.Editor;
 
     static class AnnotationCanvasManagement
     {
         public static Image GenerateImageAndSetSize(this Canvas canvas, ScreenViewModel screen, 
-            IList<Annotation> outputAnnos, bool subtractWatermarkOffset = false)
+            IList<AnnotationView> outputAnnos, bool subtractWatermarkOffset = false)
         {
             canvas.SetScreenSize(screen);
             WriteableBitmap bitmap = GetWriteableBitmap(screen);
             Image image = new Image() { Source = bitmap, Width = bitmap.PixelWidth, Height = bitmap.PixelHeight };
             // The centring here relies on the Width and Height set above, because SetCenter reads
             // them rather than the rendered size.
-            canvas.SetCenter(image, new Point(canvas.Width / 2, canvas.Height / 2));
+            image.SetCenter(new Point(canvas.Width / 2, canvas.Height / 2));
             image.IsHitTestVisible = false;
             image.Name = "screenshot";
             canvas.Children.Add(image);
@@ -56,7 +59,7 @@ namespace Brarozo.Shell.ViewModels
         public static WriteableBitmap GetWriteableBitmap(ScreenViewModel targetScreen)
         {
             string bitmapPath = targetScreen.ScreenShotFullPath;
-            BitmapSource bitmapSource = ImageSources.GetWriteableBitmap(bitmapPath);
+            BitmapSource bitmapSource = ImageUtils.GetImageSourceFromFile(bitmapPath);
             return new WriteableBitmap(bitmapSource);
         }
 
@@ -72,7 +75,9 @@ namespace Brarozo.Shell.ViewModels
             inner.Children.Add(image);
 
             // The image sits at the inner canvas origin, so the overlay is placed with no offset.
-            inner.Children.Add(ann.ToInkControl(new Point(0, 0), image));
+            AnnotationView control = ann.ToInkControl(new Point(0, 0), image);
+            control.Resize(ann.ActualLeft, ann.ActualTop, ann.ActualWidth, ann.ActualHeight);
+            inner.Children.Add(control);
             return inner;
         }
 
@@ -125,16 +130,20 @@ namespace Brarozo.Shell.ViewModels
         /// Add annotations to canvas, adjusted to bitmap image
         /// </summary>
         private static void FillCanvasWithAnnotations(this Canvas canvas, ScreenViewModel screen, Image image
-            , IList<Annotation> outputAnnos)
+            , IList<AnnotationView> outputAnnos)
         {
-            Annotation control;
-            if (outputAnnos == null) outputAnnos = new List<Annotation>();
+            AnnotationView control;
+            if (outputAnnos == null) outputAnnos = new List<AnnotationView>();
             else outputAnnos.Clear();
             Point canvasPoint = new Point(Canvas.GetLeft(image), Canvas.GetTop(image));
             List<AnnotationViewModel> annos = screen.Annotations.Where(a => !(a is BlackoutViewModel)).ToList();
             foreach (AnnotationViewModel anno in screen.Annotations)
             {
                 control = anno.ToInkControl(canvasPoint, image);
+                // The control goes where its annotation lies over the screenshot; a two-point
+                // annotation places itself from its points.
+                if (!(control is A.IAnchorMovable))
+                    control.Resize(canvasPoint.X + anno.ActualLeft, canvasPoint.Y + anno.ActualTop, anno.ActualWidth, anno.ActualHeight);
                 canvas.Children.Add(control);
                 if (anno.ZIndex == 0 && !(anno is BlackoutViewModel)) // Index is missing: we need to calculate
                 {

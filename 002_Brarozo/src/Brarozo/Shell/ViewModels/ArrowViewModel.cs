@@ -31,7 +31,7 @@ namespace Brarozo.Shell.ViewModels
                 {
                     // The undo entry is taken before the field changes, so it holds the previous
                     // value.
-                    App.Global.Undo.MatchPropertyAndStack(this, () => BorderColor);
+                    App.Global.Undo.RegisterChange(this, () => BorderColor);
 
                     borderColor = value;
 
@@ -50,7 +50,7 @@ namespace Brarozo.Shell.ViewModels
                 // not create undo entries.
                 if (!DoubleUtils.AreClose(borderSize, value))
                 {
-                    App.Global.Undo.MatchPropertyAndStack(this, () => BorderSize);
+                    App.Global.Undo.RegisterChange(this, () => BorderSize);
 
                     borderSize = value;
 
@@ -129,7 +129,7 @@ namespace Brarozo.Shell.ViewModels
                 double pointX = X1;
                 double pointY = Y1;
 
-                if (CaptureMode == Variables.CaptureModes.BRAROZO_CLIENT)
+                if (CaptureMode == Models.CaptureMode.Application)
                 {
                     pointX = X1 - Parent.AppLeft;
                     pointY = Y1 - Parent.AppTop;
@@ -139,7 +139,7 @@ namespace Brarozo.Shell.ViewModels
             }
             set
             {
-                if (CaptureMode == Variables.CaptureModes.BRAROZO_CLIENT)
+                if (CaptureMode == Models.CaptureMode.Application)
                 {
                     X1 = value.X + Parent.AppLeft;
                     Y1 = value.Y + Parent.AppTop;
@@ -159,7 +159,7 @@ namespace Brarozo.Shell.ViewModels
                 double pointX = X2;
                 double pointY = Y2;
 
-                if (CaptureMode == Variables.CaptureModes.BRAROZO_CLIENT)
+                if (CaptureMode == Models.CaptureMode.Application)
                 {
                     pointX = X2 - Parent.AppLeft;
                     pointY = Y2 - Parent.AppTop;
@@ -169,7 +169,7 @@ namespace Brarozo.Shell.ViewModels
             }
             set
             {
-                if (CaptureMode == Variables.CaptureModes.BRAROZO_CLIENT)
+                if (CaptureMode == Models.CaptureMode.Application)
                 {
                     X2 = value.X + Parent.AppLeft;
                     Y2 = value.Y + Parent.AppTop;

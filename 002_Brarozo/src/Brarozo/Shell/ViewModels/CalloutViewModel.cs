@@ -33,7 +33,7 @@ namespace Brarozo.Shell.ViewModels
                 {
                     // This runs before the field is assigned, so the property still returns the
                     // value being replaced.
-                    App.Global.Undo.RecordChangeFor(this, () => this.Font);
+                    App.Global.Undo.RegisterChange(this, () => this.Font);
 
                     this.font = value;
                     this.NotifyOfPropertyChange(() => this.Font);
@@ -53,7 +53,7 @@ namespace Brarozo.Shell.ViewModels
                 // values still counts as a change and is recorded.
                 if (this.borderColor != value)
                 {
-                    App.Global.Undo.RecordChangeFor(this, () => this.BorderColor);
+                    App.Global.Undo.RegisterChange(this, () => this.BorderColor);
 
                     this.borderColor = value;
                     this.NotifyOfPropertyChange(() => this.BorderColor);
@@ -71,7 +71,7 @@ namespace Brarozo.Shell.ViewModels
             {
                 if (this.backgroundColor != value)
                 {
-                    App.Global.Undo.RecordChangeFor(this, () => this.BackgroundColor);
+                    App.Global.Undo.RegisterChange(this, () => this.BackgroundColor);
 
                     this.backgroundColor = value;
                     this.NotifyOfPropertyChange(() => this.BackgroundColor);
@@ -89,7 +89,7 @@ namespace Brarozo.Shell.ViewModels
             {
                 if (this.textColor != value)
                 {
-                    App.Global.Undo.RecordChangeFor(this, () => this.TextColor);
+                    App.Global.Undo.RegisterChange(this, () => this.TextColor);
 
                     this.textColor = value;
                     this.NotifyOfPropertyChange(() => this.TextColor);
@@ -109,7 +109,7 @@ namespace Brarozo.Shell.ViewModels
                 // no undo entry and raises no notification.
                 if (!DoubleUtils.AreClose(this.borderSize, value))
                 {
-                    App.Global.Undo.RecordChangeFor(this, () => this.BorderSize);
+                    App.Global.Undo.RegisterChange(this, () => this.BorderSize);
 
                     this.borderSize = value;
                     this.NotifyOfPropertyChange(() => this.BorderSize);
@@ -129,7 +129,7 @@ namespace Brarozo.Shell.ViewModels
                 // them is recorded.
                 if (this.content != value)
                 {
-                    App.Global.Undo.RecordChangeFor(this, () => this.Content);
+                    App.Global.Undo.RegisterChange(this, () => this.Content);
 
                     this.content = value;
                     this.NotifyOfPropertyChange(() => this.Content);

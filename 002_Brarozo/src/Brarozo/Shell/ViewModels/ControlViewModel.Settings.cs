@@ -1,13 +1,41 @@
-using A;
+using System.Collections.Generic;
+using System.IO;
 using Brarozo.Shell.App;
+using Brarozo.Shell.Infrastructure.Dialogs;
+using Brarozo.Shell.Infrastructure.Utilities;
+using Brarozo.Shell.Properties;
+using solreVan.Core.Utilities;
 
 namespace Brarozo.Shell.ViewModels
 {
     internal partial class ControlViewModel
     {
-        public void ShowSettings()
+        /// <summary>
+        /// Imports a settings file written by the export (the file asked for when no path is
+        /// given) and saves the settings; the hot keys are registered again. False when cancelled.
+        /// </summary>
+        public bool ShowImportSettingsForm(string filePath)
         {
-            Global.ShowSettings(0, SettingsSections.All);
+            if (string.IsNullOrEmpty(filePath))
+            {
+                var dialog = _viewModelFactory.Resolve<IOpenFileDialogViewModel>();
+                try
+                {
+                    dialog.Title = Resources.ImportName;
+                    dialog.Filter = Resources.SettingsFileFilter;
+                    dialog.CheckFileExists = true;
+                    if (WindowUtils.ShowDialog(dialog) != true) return false;
+                    filePath = dialog.FileName;
+                }
+                finally
+                {
+                    _viewModelFactory.Release(dialog);
+                }
+            }
+
+            Global.SettingService.Update(File.ReadAllText(filePath).ToObject<Dictionary<string, object>>());
+            ResetHotKeys();
+            return true;
         }
     }
 }

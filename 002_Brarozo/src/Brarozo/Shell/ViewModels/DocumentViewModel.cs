@@ -2,10 +2,10 @@ using Caliburn.PresentationFramework;
 using GongSolutions.Wpf.DragDrop;
 using log4net;
 using Brarozo.Shell.Models;
+using Brarozo.Shell.Properties;
 using CaptureMode = Brarozo.Shell.Models.CaptureMode;
 using solreVan.Core;
 using solreVan.Core.Command;
-using solreVan.Core.ViewModels;
 using solreVan.Core.Utilities;
 using solreVan.Publishing.Contracts;
 using System;
@@ -400,10 +400,10 @@ namespace Brarozo.Shell.ViewModels
             // Create an undo action that simply reselects the screen
             // since the deletion action would have selected the next
             // screen.
-            App.Global.Undo.Do(() =>
+            App.Global.Undo.ExecuteCheckpoint(() =>
             {
-                App.Global.Undo.RegisterUndo(screen, () => screen.IsActive);
-                App.Global.Undo.RegisterUndo(screen, () => screen.IsSelected);
+                App.Global.Undo.RegisterChange(screen, () => screen.IsActive);
+                App.Global.Undo.RegisterChange(screen, () => screen.IsSelected);
 
                 // The neighbour is selected before the removal. Otherwise
                 // OnScreensCollectionChanged would find nothing selected and fall back to the
@@ -432,8 +432,8 @@ namespace Brarozo.Shell.ViewModels
 
                     if (Screens.Count > index)
                     {
-                        App.Global.Undo.RegisterUndo(Screens[index], () => Screens[index].IsActive);
-                        App.Global.Undo.RegisterUndo(Screens[index], () => Screens[index].IsSelected);
+                        App.Global.Undo.RegisterChange(Screens[index], () => Screens[index].IsActive);
+                        App.Global.Undo.RegisterChange(Screens[index], () => Screens[index].IsSelected);
                         Screens[index].IsSelected = true;
                         Screens[index].IsActive = true;
                         ActiveScreens.Add(Screens[index]);
@@ -445,14 +445,14 @@ namespace Brarozo.Shell.ViewModels
                     // recorded so the multi-selection comes back with the undo.
                     foreach (var activeScreen in Screens.Where(s => s.IsActive))
                     {
-                        App.Global.Undo.RegisterUndo(activeScreen, () => activeScreen.IsActive);
-                        App.Global.Undo.RegisterUndo(activeScreen, () => activeScreen.IsSelected);
+                        App.Global.Undo.RegisterChange(activeScreen, () => activeScreen.IsActive);
+                        App.Global.Undo.RegisterChange(activeScreen, () => activeScreen.IsSelected);
                     }
                 }
 
                 // The membership is recorded before Remove so the undo can put the screen back.
                 // Renumbering follows because the document-wide step numbers count across screens.
-                App.Global.Undo.RegisterUndo(Screens, screen);
+                App.Global.Undo.RegisterRemove(Screens, screen);
                 bool removed = Screens.Remove(screen);
                 bool removeFromActive = ActiveScreens.Remove(screen);
                 RenumberTreeSteps();
@@ -693,17 +693,17 @@ namespace Brarozo.Shell.ViewModels
         /// </summary>
         public void DeleteActiveScreens()
         {
-            App.Global.Undo.Do(() =>
+            App.Global.Undo.ExecuteCheckpoint(() =>
             {
                 // ToList takes a snapshot; removing from Screens while enumerating it directly
                 // would throw. The selected screen is skipped here and removed last, so its
                 // replacement is picked among the screens that remain.
                 foreach (var screen in Screens.Where(s => (s.IsSelected == false) && (s.IsActive == true)).ToList())
                 {
-                    App.Global.Undo.RegisterUndo(screen, () => screen.IsActive);
-                    App.Global.Undo.RegisterUndo(screen, () => screen.IsSelected);
+                    App.Global.Undo.RegisterChange(screen, () => screen.IsActive);
+                    App.Global.Undo.RegisterChange(screen, () => screen.IsSelected);
 
-                    App.Global.Undo.RegisterUndo(Screens, screen);
+                    App.Global.Undo.RegisterRemove(Screens, screen);
                     bool removed = Screens.Remove(screen);
                     bool removeFromActive = ActiveScreens.Remove(screen);
                 }
@@ -711,8 +711,8 @@ namespace Brarozo.Shell.ViewModels
                 // Throws InvalidOperationException if no screen is selected at this point.
                 var currentScreen = Screens.First(s => s.IsSelected);
 
-                App.Global.Undo.RegisterUndo(currentScreen, () => currentScreen.IsActive);
-                App.Global.Undo.RegisterUndo(currentScreen, () => currentScreen.IsSelected);
+                App.Global.Undo.RegisterChange(currentScreen, () => currentScreen.IsActive);
+                App.Global.Undo.RegisterChange(currentScreen, () => currentScreen.IsSelected);
 
                 var index = Screens.IndexOf(currentScreen);
 
@@ -734,14 +734,14 @@ namespace Brarozo.Shell.ViewModels
 
                 if (Screens.Count > index)
                 {
-                    App.Global.Undo.RegisterUndo(Screens[index], () => Screens[index].IsActive);
-                    App.Global.Undo.RegisterUndo(Screens[index], () => Screens[index].IsSelected);
+                    App.Global.Undo.RegisterChange(Screens[index], () => Screens[index].IsActive);
+                    App.Global.Undo.RegisterChange(Screens[index], () => Screens[index].IsSelected);
                     Screens[index].IsSelected = true;
                     Screens[index].IsActive = true;
                     ActiveScreens.Add(Screens[index]);
                 }
 
-                App.Global.Undo.RegisterUndo(Screens, currentScreen);
+                App.Global.Undo.RegisterRemove(Screens, currentScreen);
                 bool currentRemoved = Screens.Remove(currentScreen);
                 bool currentRemovedFromActive = ActiveScreens.Remove(currentScreen);
                 RenumberTreeSteps();
@@ -750,13 +750,13 @@ namespace Brarozo.Shell.ViewModels
 
         public void IncludeActiveScreens(bool include = true)
         {
-            App.Global.Undo.Do(() =>
+            App.Global.Undo.ExecuteCheckpoint(() =>
             {
                 // Each old IncludeInOutput value is recorded before it is overwritten, so one undo
                 // restores the mixed state.
                 foreach (var screen in Screens.Where(s => s.IsActive).ToList())
                 {
-                    App.Global.Undo.RegisterUndo(screen, () => screen.IncludeInOutput);
+                    App.Global.Undo.RegisterChange(screen, () => screen.IncludeInOutput);
                     screen.IncludeInOutput = include;
                 }
             });
@@ -862,7 +862,7 @@ namespace Brarozo.Shell.ViewModels
             // The old collection is recorded before the replacement. Replacing the collection
             // raises no CollectionChanged on the new one, so numbering is refreshed explicitly
             // below.
-            App.Global.Undo.RegisterUndo(this, () => this.Screens);
+            App.Global.Undo.RegisterChange(this, () => this.Screens);
             this.Screens = new ObservableCollection<ScreenViewModel>(screensList);
             RenumberTreeSteps();
         }
@@ -1007,7 +1007,7 @@ namespace Brarozo.Shell.ViewModels
                 var screens = new ObservableCollection<ScreenViewModel>(Screens);
                 screens.Swap(screens[index], screens[index - 1]);
 
-                App.Global.Undo.RegisterUndo(this, () => this.Screens);
+                App.Global.Undo.RegisterChange(this, () => this.Screens);
                 Screens = screens;
 
                 RenumberTreeSteps();
@@ -1029,7 +1029,7 @@ namespace Brarozo.Shell.ViewModels
                 var screens = new ObservableCollection<ScreenViewModel>(Screens);
                 screens.Swap(screens[index], screens[index + 1]);
 
-                App.Global.Undo.RegisterUndo(this, () => this.Screens);
+                App.Global.Undo.RegisterChange(this, () => this.Screens);
                 Screens = screens;
 
                 RenumberTreeSteps();

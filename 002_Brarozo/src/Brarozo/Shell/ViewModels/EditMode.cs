@@ -4,6 +4,7 @@ namespace Brarozo.Shell.ViewModels {
     /// </summary>
     internal enum EditMode : int {
         View = 0,
-        Edit = 1
+        Edit = 1,
+        Add = 2
     }
 }

@@ -16,14 +16,17 @@ using Caliburn.PresentationFramework.RoutedMessaging;
 using solreVan.Core.Command;
 using solreVan.Core.Coroutine;
 using solreVan.Core.Utilities;
+using Brarozo.Shell.Components.Publisher.Implementation;
 using Brarozo.Shell.Infrastructure.CaliburnExtensions;
 using Brarozo.Shell.Infrastructure.Dialogs;
 using Brarozo.Shell.Infrastructure.Utilities;
 using Brarozo.Shell.Models;
 using Brarozo.Shell.Properties;
 using Brarozo.Shell.Services;
+using Brarozo.Shell.Services.Advertisement;
 using Brarozo.Shell.Services.Dropbox;
 using Brarozo.Shell.Services.Exporting;
+using Brarozo.Shell.Services.Licensing;
 using Brarozo.Shell.Views;
 using log4net;
 using Microsoft.Win32;
@@ -53,13 +56,13 @@ namespace Brarozo.Shell.ViewModels
         private readonly IEventAggregationService _eventAggregationService;
         private readonly ICapturingService _capturingService;
         private readonly IViewModelFactory _viewModelFactory;
-        private readonly IPublishingPluginHost _publishingPluginHost;
+        private readonly A.AC _publishingPluginHost;
         private readonly ILicensingService _licensingService;
-        private readonly IAdsService _adsService;
+        private readonly IAdvertisementService _adsService;
        
         private DrawingTool _drawingTool;
 
-        public EditorViewModel(IEventAggregationService changeTrackingService, ICapturingService capturingService, IViewModelFactory viewModelFactory, IDocumentService documentService, IPublishingPluginHost publishingPluginHost, ILicensingService licensingService, IAdsService adsService)
+        public EditorViewModel(IEventAggregationService changeTrackingService, ICapturingService capturingService, IViewModelFactory viewModelFactory, IDocumentService documentService, A.AC publishingPluginHost, ILicensingService licensingService, IAdvertisementService adsService)
         {
             DisplayName = Resources.TitleDefault;
             _capturingService = capturingService;
@@ -69,14 +72,14 @@ namespace Brarozo.Shell.ViewModels
             _viewModelFactory = viewModelFactory;
 
             _eventAggregationService.ChangedStateChanged += ChangedUndoCommandCanExecute;
-            App.Global.Undo.ObjectChanged += UndoServiceOnChanged;
+            App.Global.Undo.UndoStackChanged += UndoServiceOnChanged;
 
             _licensingService = licensingService;
             _adsService = adsService;
         }
 
-        private Advertisement _advertisement;
-        public Advertisement Ads
+        private Ad _advertisement;
+        public Ad Ads
         {
             get { return _advertisement; }
             private set { _advertisement = value; }
@@ -190,7 +193,7 @@ namespace Brarozo.Shell.ViewModels
                 // Change history for the incoming document is cleared before it is initialized.
                 _eventAggregationService.ClearHistory(CurrentDocument);
 
-                _currentDocument.Initialize();
+                _currentDocument.SelectFirstActiveScreen();
 
                 // A document that was never saved gets the default title and is removed from the
                 // recent list. A saved document shows its path in the title and is registered.
@@ -213,7 +216,7 @@ namespace Brarozo.Shell.ViewModels
 
                 CurrentDocument.IncludeTraceStepsInTrackers = Settings.IncludeTraceStepsInTrackers;
 
-                CurrentDocument.Unlocked();
+                CurrentDocument.RenumberTreeSteps();
 
                 NotifyOfPropertyChange(() => CurrentDocument);
 
@@ -320,11 +323,11 @@ namespace Brarozo.Shell.ViewModels
 
             UndoCommand = new RelayCommand(
                 param => Undo(),
-                param => App.Global.Undo.CanUndo);
+                param => App.Global.Undo.DoesUndo);
 
             RedoCommand = new RelayCommand(
                 param => Redo(),
-                param => App.Global.Undo.CanRedo);
+                param => App.Global.Undo.DoesRedo);
 
             NewConnectionCommand = new RelayCommand(
                 param => NewConnection());
@@ -357,7 +360,7 @@ namespace Brarozo.Shell.ViewModels
 
         private void LoadAds()
         {
-          Ads =  _adsService.LoadAds();
+          Ads =  _adsService.GetAd();
         }
 
         protected override void OnInitialize()
@@ -401,7 +404,7 @@ namespace Brarozo.Shell.ViewModels
         /// repainted. Otherwise the affected screen is selected so the restored state is visible,
         /// or the whole document is reinitialized if that screen is no longer in it.
         /// </summary>
-        void UndoServiceOnChanged(object sender, UndoEventArgs args)
+        void UndoServiceOnChanged(object sender, A.UndoStackChangedEventArgs args)
         {
             CommandManager.InvalidateRequerySuggested();
 
@@ -412,9 +415,9 @@ namespace Brarozo.Shell.ViewModels
 
             if (screenToBeRepainted == null) return;
 
-            if (!(change is MultipleUndoableChange))
+            if (!(change is A.Checkpoint))
             {
-                if (((SingleUndoableChange)change).TargetObject is ScreenViewModel)
+                if (((A.Change)change).TargetObject is ScreenViewModel)
                 {
                     screenToBeRepainted.NotifyScreenChange();
                     return; // nothing to do, just repaint screen.
@@ -434,13 +437,13 @@ namespace Brarozo.Shell.ViewModels
                     return;
                 }
 
-                CurrentDocument.UnselectAll();
+                CurrentDocument.FilterActiveScreensAll(false);
                 screenToBeRepainted.IsSelected = true;
-                CurrentDocument.SelectedScreenChange(screenToBeRepainted);
+                CurrentDocument.SelectScreen(screenToBeRepainted);
             }
             else
             {
-                CurrentDocument.Initialize(); // fallback
+                CurrentDocument.SelectFirstActiveScreen(); // fallback
             }
 
         }
@@ -453,14 +456,14 @@ namespace Brarozo.Shell.ViewModels
         /// an annotation held as the changed value is used. Returns null when no screen can be
         /// found.
         /// </summary>
-        private ScreenViewModel GetScreenToBeRepainted(UndoableChange change)
+        private ScreenViewModel GetScreenToBeRepainted(A.IChange change)
         {
-            if (change is MultipleUndoableChange)
+            if (change is A.Checkpoint)
             {
-                return GetScreenToBeRepainted(((MultipleUndoableChange)change).Peek());
+                return GetScreenToBeRepainted(((A.Checkpoint)change).Peek());
             }
 
-            var actualChange = (SingleUndoableChange)change;
+            var actualChange = (A.Change)change;
 
             if (actualChange.TargetObject is AnnotationViewModel)
             {
@@ -484,10 +487,10 @@ namespace Brarozo.Shell.ViewModels
         {
             try
             {
-                if (App.Global.Undo.CanUndo)
+                if (App.Global.Undo.DoesUndo)
                 {
                     App.Global.Undo.Undo();
-                    CurrentDocument.Unlocked();
+                    CurrentDocument.RenumberTreeSteps();
                 }
             }
             catch (Exception e)
@@ -500,10 +503,10 @@ namespace Brarozo.Shell.ViewModels
         {
             try
             {
-                if (App.Global.Undo.CanRedo)
+                if (App.Global.Undo.DoesRedo)
                 {
                     App.Global.Undo.Redo();
-                    CurrentDocument.Unlocked();
+                    CurrentDocument.RenumberTreeSteps();
                 }
             }
             catch (Exception e)
@@ -585,7 +588,7 @@ namespace Brarozo.Shell.ViewModels
 
         public IEnumerable<IResult> GetOpenFileCoroutine(string filePath)
         {
-            return GetOpenCoroutine(() => DocumentService.Load(filePath));
+            return GetOpenCoroutine(() => DocumentService.Open(filePath));
         }
 
         public IEnumerable<IResult> GetOpenDocumentCoroutine(DocumentViewModel document, bool showProgress = true)
@@ -615,7 +618,7 @@ namespace Brarozo.Shell.ViewModels
 
                     if (IsViewAttached)
                     {
-                        ((System.Windows.Controls.TextBox)View.FindName("txtTitle")).Focus();
+                        ((System.Windows.Controls.TextBox)View.FindName("TitleTextBox")).Focus();
                     }
                 }
 
@@ -650,7 +653,7 @@ namespace Brarozo.Shell.ViewModels
             result.Completed += (sender, e) =>
             {
                 // Uses the same error wrapping as loading, applied here to the append step.
-                if (e.Error != null && !(e.Error is FileModifiedException))
+                if (e.Error != null && !(e.Error is A.ZE))
                 {
                     e.Error = new FileFormatException(Resources.InvalidApiActiontrace4DoawtFile, e.Error);
                 }
@@ -666,7 +669,7 @@ namespace Brarozo.Shell.ViewModels
 
         /// <summary>
         /// Loading runs in two steps. The first builds the Document model and wraps any failure
-        /// other than FileModifiedException in a FileFormatException carrying the invalid-file
+        /// other than A.ZE in a FileFormatException carrying the invalid-file
         /// message. The second maps the model to a view model and makes it current.
         /// </summary>
         private IEnumerable<IResult> GetOpenCoroutine(Func<Document> createDocument)
@@ -676,7 +679,7 @@ namespace Brarozo.Shell.ViewModels
             var surrounder = new ActionResult(ctx => createDocument(), true);
             surrounder.Completed += (s, args) =>
             {
-                if (args.Error != null && !(args.Error is FileModifiedException))
+                if (args.Error != null && !(args.Error is A.ZE))
                 {
                     args.Error = new FileFormatException(Resources.InvalidApiActiontrace4DoawtFile, args.Error);
                 }
@@ -705,7 +708,7 @@ namespace Brarozo.Shell.ViewModels
             var surrounder = new ActionResult(ctx => createDocument(), true);
             surrounder.Completed += (s, args) =>
             {
-                if (args.Error != null && !(args.Error is FileModifiedException))
+                if (args.Error != null && !(args.Error is A.ZE))
                 {
                     args.Error = new FileFormatException(Resources.InvalidApiActiontrace4DoawtFile, args.Error);
                 }
@@ -738,7 +741,7 @@ namespace Brarozo.Shell.ViewModels
 
                 if (IsViewAttached)
                 {
-                    ((System.Windows.Controls.TextBox)View.FindName("txtTitle")).Focus();
+                    ((System.Windows.Controls.TextBox)View.FindName("TitleTextBox")).Focus();
                 }
             }
 
@@ -835,10 +838,10 @@ namespace Brarozo.Shell.ViewModels
                         if (exporter.OutputFiles.Length > 0)
                         {
                             var exportFormat = Path.GetExtension(exporter.OutputFiles[0]);
-                            // For PNG the tracked info carries the image count; for example, 4
+                            // For JPEG the tracked info carries the image count; for example, 4
                             // output files are reported as 4 plus the PNG images suffix.
                             TrackUsage(Resources.ActiontraceMenuAndPublisherActionsFileTypeSelected + Path.GetExtension(exporter.OutputFiles[0]),
-                                           exportFormat == Resources.PngExtension ? exporter.OutputFiles.Length + Resources.ActiontracePngImages : null);
+                                           exportFormat == Resources.JpgExtension ? exporter.OutputFiles.Length + Resources.ActiontracePngImages : null);
 
                             // A single output file is opened directly. Several output files open
                             // their folder instead.
@@ -875,13 +878,13 @@ namespace Brarozo.Shell.ViewModels
         /// </summary>
         private void AppendDocument(DocumentViewModel document)
         {
-            App.Global.Undo.Change(
+            App.Global.Undo.ExecuteCheckpoint(
                 () =>
                 {
                     // Merge environment info.
-                    App.Global.Undo.Change(CurrentDocument.Environment, () => CurrentDocument.Environment.ApplicationInformations);
-                    App.Global.Undo.Change(CurrentDocument.Environment, () => CurrentDocument.Environment.SystemInformation);
-                    App.Global.Undo.Change(CurrentDocument.Environment.OtherInformation, () => CurrentDocument.Environment.OtherInformation.AdditionalInformation);
+                    App.Global.Undo.RegisterChange(CurrentDocument.Environment, () => CurrentDocument.Environment.ApplicationInformations);
+                    App.Global.Undo.RegisterChange(CurrentDocument.Environment, () => CurrentDocument.Environment.SystemInformation);
+                    App.Global.Undo.RegisterChange(CurrentDocument.Environment.OtherInformation, () => CurrentDocument.Environment.OtherInformation.AdditionalInformation);
 
                     CurrentDocument.Environment.ApplicationInformations =
                         new Collection<ApplicationInformation>(document.Environment.ApplicationInformations);
@@ -907,30 +910,30 @@ namespace Brarozo.Shell.ViewModels
                         File.Copy(sourceFilePath, destinationFilePath, true);
 
                         // The add is recorded before the screen enters the collection.
-                        App.Global.Undo.Add(CurrentDocument.Screens, documentScreen);
+                        App.Global.Undo.RegisterAdd(CurrentDocument.Screens, documentScreen);
 
                         CurrentDocument.Screens.Add(documentScreen);
 
                         documentScreen.Parent = CurrentDocument;
                     }
 
-                    CurrentDocument.Unlocked();
+                    CurrentDocument.RenumberTreeSteps();
 
                     // Selection and active flags of the previously active screens are recorded
                     // before UnselectAll clears them.
                     foreach (var screen in CurrentDocument.Screens.Where(s => s.IsActive))
                     {
                         var activeScreen = screen;
-                        App.Global.Undo.Change(activeScreen, () => activeScreen.IsSelected);
-                        App.Global.Undo.Change(activeScreen, () => activeScreen.IsActive);
+                        App.Global.Undo.RegisterChange(activeScreen, () => activeScreen.IsSelected);
+                        App.Global.Undo.RegisterChange(activeScreen, () => activeScreen.IsActive);
                     }
 
-                    CurrentDocument.UnselectAll();
+                    CurrentDocument.FilterActiveScreensAll(false);
 
                     // The first appended screen becomes the selected one. The appended document
                     // must have at least one screen, or indexing it throws.
-                    App.Global.Undo.Change(document.Screens[0], () => document.Screens[0].IsActive);
-                    App.Global.Undo.Change(document.Screens[0], () => document.Screens[0].IsSelected);
+                    App.Global.Undo.RegisterChange(document.Screens[0], () => document.Screens[0].IsActive);
+                    App.Global.Undo.RegisterChange(document.Screens[0], () => document.Screens[0].IsSelected);
 
                     CurrentDocument.SelectScreen(document.Screens[0]);
                 });
@@ -947,12 +950,12 @@ namespace Brarozo.Shell.ViewModels
         private SaveAsDialogResult PromptSaveAsDialog()
         {
             var result = WindowUtils.ShowSaveAsDialog(CurrentDocument.TitleForFileName, Resources.ApplicationExportableFileFilter);
-            // Keeps asking until the user cancels, picks a type other than PNG, or at least one
-            // screen is included in output. A PNG export needs at least one image.
+            // Keeps asking until the user cancels, picks a type other than JPEG, or at least one
+            // screen is included in output. A JPEG export needs at least one image.
             while (true)
             {
                 if (result == null) break;
-                if (Path.GetExtension(result.FileName) != Resources.PngExtension) break;
+                if (Path.GetExtension(result.FileName) != Resources.JpgExtension) break;
                 if (CurrentDocument.Screens.Count(x => x.IncludeInOutput) != 0) break;
 
                 WindowUtils.ShowWarning(Resources.WarningMessageImageFileMissingTitle);
@@ -964,7 +967,7 @@ namespace Brarozo.Shell.ViewModels
 
         /// <summary>
         /// Runs on the UI thread. A null or empty path becomes a temp file using the default export
-        /// format, and a null quality becomes the default quality. Only the Word, PDF and PNG
+        /// format, and a null quality becomes the default quality. Only the Word, PDF and JPEG
         /// extensions are accepted; any other throws ArgumentException. The watermark is included
         /// exactly when IsFreeVersion is set.
         /// </summary>
@@ -980,7 +983,7 @@ namespace Brarozo.Shell.ViewModels
                                       : GetTempExportFilePath();
 
                 var extension = Path.GetExtension(desiredFilePath);
-                var parameter = new ExportParameter
+                var parameter = new A.PdfConversionSettings
                 {
                     Document = CurrentDocument,
                     DestinationFile = desiredFilePath,
@@ -994,22 +997,22 @@ namespace Brarozo.Shell.ViewModels
 
                 if (extension == Resources.ExtensionDoc)
                 {
-                    result = new WordExporter(parameter);
+                    result = new Services.Implementations.XMLGenerationService(parameter);
                 }
                 else if (extension == Resources.ExtensionPdf)
                 {
-                    result = new PdfExporter(parameter);
+                    result = new solreVan.Publishing.Pdf.PdfPublisher(parameter);
                 }
-                else if (extension == Resources.PngExtension)
+                else if (extension == Resources.JpgExtension)
                 {
-                    result = new PngExporter(parameter);
+                    result = new ImageExportResult(parameter);
                 }
                 else
                 {
                     throw new ArgumentException(Resources.UnsupportedFileFormat);
                 }
 
-                result.Execute();
+                result.Prepare();
             });
 
             return result;
@@ -1028,14 +1031,14 @@ namespace Brarozo.Shell.ViewModels
                 {
                     var extension = Path.GetExtension(exporter.OutputFiles[0]);
                     TrackUsage(Resources.ActiontraceMenuAndPublisherActionsFileTypeSelected + Path.GetExtension(exporter.OutputFiles[0]) + Resources.ActiontraceViaEmail
-                              , extension == Resources.PngExtension
+                              , extension == Resources.JpgExtension
                                     ? exporter.OutputFiles.Length + Resources.ActiontracePngImages
                                     : null);
                 };
 
                 yield return exportResult;
 
-                yield return new LaunchEmailResult(null, CurrentDocument.Title, exporter.OutputFiles);
+                yield return new A.MailClientResult(null, CurrentDocument.Title, exporter.OutputFiles);
 
                 yield return WindowUtils.GetHideProgressResult(View);
             }
@@ -1080,7 +1083,7 @@ namespace Brarozo.Shell.ViewModels
         /// Any answer other than Yes or No leaves the editor open and never calls successCallback.
         /// On Yes, the callback runs only after the save coroutine completes.
         /// </summary>
-        public void CloseEditor(Action successCallback)
+        public void CloseEditor(System.Action successCallback)
         {
             var closeResult = PromptToSave();
 
@@ -1133,7 +1136,7 @@ namespace Brarozo.Shell.ViewModels
             if (string.IsNullOrWhiteSpace(CurrentDocument.TitleForFileName))
             {
                 WindowUtils.ShowMessage(Resources.WarningFileNameIsEmpty);
-                ((System.Windows.Controls.TextBox)View.FindName("txtTitle")).Focus();
+                ((System.Windows.Controls.TextBox)View.FindName("TitleTextBox")).Focus();
 
                 return false;
             }
@@ -1263,7 +1266,7 @@ namespace Brarozo.Shell.ViewModels
                         // present.
                         publisher.Context = new PublishingContext(View, TryCreateDropboxAdapter());
 
-                        var submitCommand = new PublishToPublisherController(
+                        var submitCommand = new PublishSaveAsFileTask(
                             publisher,
                             publisherConnectionSetting.GetPublisherSettings(),
                             publisherConnectionSetting.ConnectionName,
@@ -1273,7 +1276,7 @@ namespace Brarozo.Shell.ViewModels
                         var submitResult = new AsyncResult(submitCommand);
                         submitResult.Completed += (sender, args) =>
                         {
-                            if (args.Error == null && submitCommand.Result != null)
+                            if (args.Error == null && submitCommand.Value != null)
                             {
                                 TrackUsage(Resources.ActiontraceSubmittedTo + publisher.GetMetadata().DisplayName,
                                            Resources.ActiontraceUrl + publisherConnectionSetting.Url);
@@ -1285,7 +1288,7 @@ namespace Brarozo.Shell.ViewModels
                                     StoreSubmitCountToRegistry(submissionCount + 1);
                                 }
 
-                                var publishingResult = submitCommand.Result;
+                                var publishingResult = submitCommand.Value;
                                 var message = Resources.SubmitSuccessMessage;
 
                                 // The success message gets the record ID and URL together, either
@@ -1321,21 +1324,21 @@ namespace Brarozo.Shell.ViewModels
 
         private void LicenseOnLicenseActivated(object sender, EventArgs e)
         {
-            var licenseSpecification = _licensingService.GetLicenseSpecification();
+            var licenseSpecification = _licensingService.GetCurrentLicense();
 
             Executor.OnUIThread(() =>
             {
                 // Here only License.Free, or no license, makes the version free. IsActivated
                 // applies the narrower FreeFormGold test.
-                IsFreeVersion = licenseSpecification == null || licenseSpecification.License == License.Free;
+                IsFreeVersion = licenseSpecification == null || licenseSpecification.License == global::A.JF.C;
             });
         }
 
-        private DropboxAdapter TryCreateDropboxAdapter()
+        private A.DropboxAdapter TryCreateDropboxAdapter()
         {
             if (!IsDropboxConnected) return null;
 
-            return new DropboxAdapter(DropboxUtils.AppKey, DropboxUtils.AppSecret, Settings.DropboxAccessSecret, Settings.DropboxAccessToken);
+            return new A.DropboxAdapter(DropboxUtils.AppKey, DropboxUtils.AppSecret, Settings.DropboxAccessSecret, Settings.DropboxAccessToken);
         }
 
         /// <summary>
@@ -1378,16 +1381,16 @@ namespace Brarozo.Shell.ViewModels
                     case ExportFormat.Pdf: extension = Resources.ExtensionPdf; break;
                     case ExportFormat.Word2007: extension = Resources.ExtensionDoc; break;
                     // Jpg, which AttachmentFormat.Image maps to, falls through here and is
-                    // exported with the PNG extension.
-                    default: extension = Resources.PngExtension; break;
+                    // exported with the JPEG extension, as ExportResult writes JPEG.
+                    default: extension = Resources.JpgExtension; break;
                 }
 
                 filePath = Path.Combine(filePath, CurrentDocument.TitleForFileName + extension);
             }
 
-            // A PNG export with no included screen shows a warning and returns an empty array
+            // A JPEG export with no included screen shows a warning and returns an empty array
             // without exporting.
-            if (Path.GetExtension(filePath) == Resources.PngExtension && CurrentDocument.Screens.Count(x => x.IncludeInOutput) == 0)
+            if (Path.GetExtension(filePath) == Resources.JpgExtension && CurrentDocument.Screens.Count(x => x.IncludeInOutput) == 0)
             {
                 Executor.OnUIThread(ShowMissingImageWarning);
                 return new string[0];
@@ -1451,7 +1454,7 @@ namespace Brarozo.Shell.ViewModels
         }
 
         /// <summary>
-        /// Each call creates a new temp folder. Jpg maps to the PNG extension, Pdf to the PDF
+        /// Each call creates a new temp folder. Jpg maps to the JPEG extension, Pdf to the PDF
         /// extension, and anything else to the Word extension; for example, title "Login" with Pdf
         /// gives "&lt;new temp folder&gt;\Login.pdf".
         /// </summary>
@@ -1461,7 +1464,7 @@ namespace Brarozo.Shell.ViewModels
             var title = CurrentDocument.TitleForFileName;
 
             var extension = App.Global.AppSettings.DefaultExportFormat == ExportFormat.Jpg
-                ? Resources.PngExtension
+                ? Resources.JpgExtension
                 : (App.Global.AppSettings.DefaultExportFormat == ExportFormat.Pdf
                     ? Resources.ExtensionPdf
                     : Resources.ExtensionDoc);
@@ -1477,9 +1480,9 @@ namespace Brarozo.Shell.ViewModels
         /// </summary>
         private bool IsActivated()
         {
-            var licenseSpecification = _licensingService.GetLicenseSpecification();
+            var licenseSpecification = _licensingService.GetCurrentLicense();
 
-            return licenseSpecification != null && licenseSpecification.License == License.FreeFormGold;
+            return licenseSpecification != null && licenseSpecification.License == global::A.JF.B;
         }
 
         private int GetSubmitCountFromRegistry()
@@ -1499,7 +1502,7 @@ namespace Brarozo.Shell.ViewModels
                         {
                             // A value that cannot be decrypted is logged and reported as a
                             // retryable error instead of counting as zero.
-                            data = EncryptionUtils.DecryptBase64(value);
+                            data = EncryptionUtils.Decrypt(value);
                         }
                         catch (Exception e)
                         {
@@ -1567,7 +1570,7 @@ namespace Brarozo.Shell.ViewModels
                 // Writing also stamps the value with today's date.
                 var data = string.Format(Resources.SubmitCountValueFormat, count, DateTime.Now.ToBinary());
 
-                var value = EncryptionUtils.EncryptBase64(data);
+                var value = EncryptionUtils.Encrypt(data);
 
                 key.SetValue(Resources.QZenoSubmitCountValue, value, RegistryValueKind.String);
             }
@@ -1586,7 +1589,7 @@ namespace Brarozo.Shell.ViewModels
         {
             App.Global.Undo.Clear();
 
-            App.Global.Undo.ObjectChanged -= UndoServiceOnChanged;
+            App.Global.Undo.UndoStackChanged -= UndoServiceOnChanged;
 
             AppRecentManager.Unregister();
 
@@ -1627,7 +1630,7 @@ namespace Brarozo.Shell.ViewModels
                     break;
             }
 
-            base.OnViewClosed(sender, e);
+            base.OnViewClosing(sender, e);
         }
 
         public void AdsLink()
@@ -1646,7 +1649,7 @@ namespace Brarozo.Shell.ViewModels
 
         public void UpgradeToPro()
         {
-            var result = App.Global.LicensingAgent.ShowLicenseForm(true, View);
+            var result = App.Global.LicensingAgent.ShowActivation(true, View);
 
             // Only an explicit true from the license form clears the free flag.
             if (result != null && result.Value)
@@ -1657,7 +1660,7 @@ namespace Brarozo.Shell.ViewModels
 
         private void ShowHelp()
         {
-            WindowUtils.ShowHelp();
+            WindowUtils.ShowOnBrowser(OnlineUrl.WebsiteHomePage);
         }
 
         private void ShowSettings(object param)
@@ -1685,7 +1688,7 @@ namespace Brarozo.Shell.ViewModels
         {
             // Numbering and connections are reapplied only when the dialog returns true.
             // Activation status is reloaded in every case.
-            var result = App.Global.ShowSettings(0, SettingsTab.All);
+            var result = App.Global.ShowSettings(0, global::A.SettingsSections.All);
 
             if (result.HasValue && result.Value)
             {
@@ -1738,7 +1741,7 @@ namespace Brarozo.Shell.ViewModels
         #endregion
 
         #region Toolbox
-        public Settings Settings
+        public Infrastructure.AppSettings Settings
         {
             get { return App.Global.AppSettings; }
         }
@@ -1770,7 +1773,7 @@ namespace Brarozo.Shell.ViewModels
         private void LoadPublisherConnections()
         {
             // The PublisherConnections setter raises no notification, so it is raised here.
-            PublisherConnections = new ObservableCollection<PublisherConnectionSettingViewModel>(SettingsViewModelUtils.BuildPublisherConnectionSettingViewModels(Settings.PublisherConnections, _publishingPluginHost.AvailablePublishers));
+            PublisherConnections = new ObservableCollection<PublisherConnectionSettingViewModel>(SettingsViewModelUtils.BuildPublisherConnectionSettingViewModels(Settings.PublisherConnections, _publishingPluginHost.Publishers));
             NotifyOfPropertyChange(() => PublisherConnections);
         }
         #endregion

@@ -24,12 +24,12 @@ namespace Brarozo.Shell.ViewModels
         public event EventHandler OnLicenseActivated = delegate { };
 
         private readonly ILicensingService  licensingService;
-        private readonly ILicensingAgent    licensingAgent;
+        private readonly global::A.LicenseValidator licensingAgent;
         private readonly IViewModelFactory  viewModelFactory;
 
         private string      mActivationCode;
 
-        public ExceededSubmissionWarningViewModel(IViewModelFactory viewModelFactory, ILicensingService licensingService, ILicensingAgent licensingAgent)
+        public ExceededSubmissionWarningViewModel(IViewModelFactory viewModelFactory, ILicensingService licensingService, global::A.LicenseValidator licensingAgent)
         {
             DisplayName = Strings.ProductActivationView_DisplayName;
 
@@ -70,37 +70,37 @@ namespace Brarozo.Shell.ViewModels
             
             yield return new ActionResult(context =>
             {
-                var            normalLicense = licensingService.GetNormalLicense();
+                var            normalLicense = licensingService.GetCurrentLicense();
                 // Without a normal licence, the e-mail comes from the deactivated licence info.
                 string         email        = ( ( normalLicense == null ) ? licensingAgent.DeactivatedLicenseInfo.Email : normalLicense.Email );
-                ResponseResult actResult    = licensingService.ConfirmActivation(ActivationCode, email, string.Empty, true);
+                global::A.ActivationResult actResult = licensingService.ActivateProLicense(ActivationCode, email, string.Empty, true);
 
                 App.Global.Dispatcher.Invoke(new Action(() =>
                 {
                     WindowUtils.ResetMouseCursorToDefault(View);
 
-                    switch (actResult.ResultCode)
+                    switch (actResult.Code)
                     {
                         case ResultCode.Success:
                         {
-                            GetLicenseInfoResponse  response        = licensingService.GetLicenseInfo(ActivationCode, false);
+                            global::A.LicenseValidationResult response = licensingService.ActivateCurrentPCWithProLicense(ActivationCode, false);
                             MessageBoxResult        boolResultExt   = WindowUtils.ShowMessage(View, String.Format(Strings.Message_Expire_Date_Text, response.LicenseInfo.ExpirationDate));
 
                             //Display the expirationreminder screen
-                            if (response.Status == LicensingStatus.Trial 
-                                || response.Status == LicensingStatus.Free)
+                            if (response.Status == global::A.SF.D 
+                                || response.Status == global::A.SF.F)
                             {
                                 App.Global.AppSettings.DisplayLicenseExpirationReminder = true;
-                                App.Global.SettingService.SaveSettings();
+                                App.Global.SettingService.Save();
 
                                 var xviewModel = viewModelFactory.Resolve<ExpirationReminderViewModel>();
-                                xviewModel.DaysToBeExpired = response.LicenseInfo.DaysToExpity;
+                                xviewModel.DaysToBeExpired = response.LicenseInfo.DaysToExpiration;
                                 WindowUtils.ShowDialog(xviewModel);
 
                                 if ( xviewModel.DoNotDisplayAgain )
                                 {
                                     App.Global.AppSettings.DisplayLicenseExpirationReminder = false;
-                                    App.Global.SettingService.SaveSettings();
+                                    App.Global.SettingService.Save();
                                 }
 
                                 viewModelFactory.Release(xviewModel);
@@ -188,7 +188,7 @@ namespace Brarozo.Shell.ViewModels
 
                     // Only success closes with true. The other error cases leave the dialog open
                     // so the code can be changed and resubmitted.
-                    if (actResult.ResultCode == ResultCode.Success)
+                    if (actResult.Code == ResultCode.Success)
                     {
                         TryClose(true);
                     }

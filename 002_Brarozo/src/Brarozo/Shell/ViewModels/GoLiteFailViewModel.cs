@@ -25,7 +25,7 @@ namespace Brarozo.Shell.ViewModels
         /// </summary>
         public void OpenProxySettings()
         {
-            App.Global.ShowSettings(4, SettingCategoryComponent.Proxy);
+            App.Global.ShowSettings(4, global::A.SettingsSections.Proxy);
         }
     }
 }

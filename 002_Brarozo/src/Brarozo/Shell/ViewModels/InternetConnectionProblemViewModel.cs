@@ -14,7 +14,7 @@ namespace Brarozo.Shell.ViewModels
         {
             // Unlike the other proxy dialog, this one closes with true before the settings open.
             TryClose(true);
-            App.Global.ShowSettings(4, SettingCategoryComponent.Proxy);
+            App.Global.ShowSettings(4, global::A.SettingsSections.Proxy);
         }
 
     }

@@ -8,6 +8,7 @@ using System.Windows;
 using System.Windows.Media;
 using Caliburn.PresentationFramework.RoutedMessaging;
 using Brarozo.Shell.Infrastructure;
+using Brarozo.Shell.Components.Publisher.Implementation;
 using Brarozo.Shell.Infrastructure.CaliburnExtensions;
 using Brarozo.Shell.Infrastructure.Utilities;
 using Brarozo.Shell.Properties;
@@ -16,7 +17,6 @@ using solreVan.Core.Coroutine;
 using solreVan.Core.Utilities;
 using solreVan.Publishing.Contracts;
 using log4net;
-using MessageBox = Brarozo.Shell.Infrastructure.Utilities.MessageBox;
 
 namespace Brarozo.Shell.ViewModels
 {
@@ -30,9 +30,9 @@ namespace Brarozo.Shell.ViewModels
     [Rescue("OnError")]
     internal class PublisherConnectionViewModel : BaseWindowViewModel<PublisherConnectionView>
     {
-        private readonly PublisherPluginHost publisherPluginHost;
+        private readonly A.AC publisherPluginHost;
 
-        public PublisherConnectionViewModel(PublisherPluginHost publisherPluginHost)
+        public PublisherConnectionViewModel(A.AC publisherPluginHost)
         {
             this.publisherPluginHost = publisherPluginHost;
         }
@@ -96,7 +96,7 @@ namespace Brarozo.Shell.ViewModels
         /// </summary>
         private void InitializeConnections()
         {
-            var publishers = publisherPluginHost.PublisherImports;
+            var publishers = publisherPluginHost.Publishers;
             var publisherInfoViewModels = publishers.Select(p => p.GetMetadata()).Select(publisherInfo => PublisherInfoViewModel.ToViewModel(publisherInfo));
             PublisherInfos = new ObservableCollection<PublisherInfoViewModel>(publisherInfoViewModels.ToList());
 
@@ -275,7 +275,7 @@ namespace Brarozo.Shell.ViewModels
             // the context receives null.
             publisher.Context = new PublishingContext(this.View as Window);
             
-            var action = new QtTestConnectionOperation(publisher, settings);
+            var action = new PublishVerifyTask(publisher, settings);
 
             var cr = new AsyncResult(action);
             cr.Completed += (sender, args) =>
@@ -284,10 +284,10 @@ namespace Brarozo.Shell.ViewModels
                 // through to the red status below.
                 if (args.Error == null)
                 {
-                    if (action.Result != null)
+                    if (action.Value != null)
                     {
                         this.StatusImage = Infrastructure.ImageUri.Checked;
-                        this.StatusMessage = action.Result.Message ?? Brarozo.Shell.Properties.Resources.PublisherConnectionView_Connection_verified_;
+                        this.StatusMessage = action.Value.Message ?? Brarozo.Shell.Properties.Resources.PublisherConnectionView_Connection_verified_;
                         // Opaque light blue (A 255, R 25, G 184, B 255) marks a verified
                         // connection.
                         this.MessageBrush = new SolidColorBrush(new Color

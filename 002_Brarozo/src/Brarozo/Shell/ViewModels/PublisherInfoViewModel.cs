@@ -4,7 +4,6 @@ using System.Linq;
 using Caliburn.PresentationFramework;
 using solreVan.Core.Utilities;
 using solreVan.Publishing.Contracts;
-using PublisherType = Brarozo.Shell.Infrastructure.Model.PublisherType;
 namespace Brarozo.Shell.ViewModels
 {
     /// <summary>
@@ -91,18 +90,18 @@ namespace Brarozo.Shell.ViewModels
                 {
                     if (this.CustomSettingsFields.Count > 0)
                     {
-                        foreach (var field in this.CustomSettingsFields)
+                        foreach (var @field in this.CustomSettingsFields)
                         {
-                            if (field.FieldType == SettingFieldType.CheckBoxfield)
+                            if (@field.FieldType == SettingFieldType.CheckBoxfield)
                             {
                                 // An empty checkbox field is written back as "False", so reading
                                 // this property changes the field itself.
-                                if (string.IsNullOrEmpty(field.Value))
+                                if (string.IsNullOrEmpty(@field.Value))
                                 {
-                                    field.Value = false.ToString();
+                                    @field.Value = false.ToString();
                                 }
                             }
-                            customSettingsFieldsValues.Add(field.Name, field.Value);
+                            customSettingsFieldsValues.Add(@field.Name, @field.Value);
                         }
                     }
                 }

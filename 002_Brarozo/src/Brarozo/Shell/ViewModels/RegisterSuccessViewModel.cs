@@ -1,7 +1,6 @@
 using Caliburn.PresentationFramework;
 using System.Windows;
 using Brarozo.Shell.Infrastructure.CaliburnExtensions;
-using Brarozo.Shell.Properties;
 
 using solreVan.Core.Coroutine;
 using solreVan.Core.Utilities;

@@ -269,7 +269,7 @@ namespace Brarozo.Shell.ViewModels
 
 		public BitmapImage ScreenShot
 		{
-			get { return _screenShot; }
+			get { return (BitmapImage)_screenShot; }
 			set
 			{
 				if (_screenShot != value)
@@ -298,7 +298,7 @@ namespace Brarozo.Shell.ViewModels
 						a.Parent = this;
 				}
 			}
-			Parent.UpdateActionNumbering();
+			Parent.RenumberTreeSteps();
 			NotifyOfPropertyChange(() => Annotations);
 			NotifyOfPropertyChange(() => Actions);
 		}
@@ -355,7 +355,7 @@ namespace Brarozo.Shell.ViewModels
 			get { return (CaptureMode == CaptureMode.Screen) ? ScreenHeight : AppHeight; }
 		}
 
-		public ApplicationSettings Settings
+		public Infrastructure.AppSettings Settings
 		{
 			get { return App.Global.AppSettings;  }
 		}
@@ -436,7 +436,7 @@ namespace Brarozo.Shell.ViewModels
 			// click.
 			if (Keyboard.Modifiers == ModifierKeys.Control)
 			{
-				Parent.OnSelectScreenDown(this);
+				Parent.ToggleCtrlScreen(this);
 				if (!IsSelected && IsActive)
 				{
 					IsSelected = true;
@@ -445,7 +445,7 @@ namespace Brarozo.Shell.ViewModels
 			}
 			else if (Keyboard.Modifiers == ModifierKeys.Shift)
 			{
-				Parent.OnSelectScreenGroupDown(this);
+				Parent.FilterActiveScreensCtrl(this);
 				return;
 			}
 			
@@ -453,8 +453,8 @@ namespace Brarozo.Shell.ViewModels
 			{
 				IsSelected = true;
 				if (Parent != null)
-					Parent.ClearSelectedScreens(false);
-				Parent.OnSelectScreenDown(this);
+					Parent.FilterActiveScreensAll(false);
+				Parent.ToggleCtrlScreen(this);
 				return;
 			}
 			// A plain press on an already active screen keeps the other selections. They are
@@ -476,18 +476,18 @@ namespace Brarozo.Shell.ViewModels
 			
 			IsSelected = true;
 			if (Parent != null)
-				Parent.ClearSelectedScreens(false);
-			Parent.OnSelectScreenDown(this);
+				Parent.FilterActiveScreensAll(false);
+			Parent.ToggleCtrlScreen(this);
 		}
 
 		public bool CanBeMovedUp
 		{
-			get { return Parent.CanScreenMoveUp(this); }
+			get { return Parent.ScreenMoveUpCommandCanExecute(this); }
 		}
 
 		public bool CanBeMovedDown
 		{
-			get { return Parent.CanScreenMoveDown(this); }
+			get { return Parent.ScreenMoveDownCommandCanExecute(this); }
 		}
 
 		public bool CanAddChild
@@ -497,12 +497,12 @@ namespace Brarozo.Shell.ViewModels
 
 		public void MoveUp()
 		{
-			Parent.OnScreenMoveUp(this);
+			Parent.ScreenMoveUpCommandAction(this);
 		}
 
 		public void MoveDown()
 		{
-			Parent.OnScreenMoveDown(this);
+			Parent.ScreenMoveDownCommandAction(this);
 		}
 
 		public void AddChild()
@@ -522,11 +522,11 @@ namespace Brarozo.Shell.ViewModels
 
 			// The add and the renumbering go to the undo list as one block. The item is recorded
 			// there before it is added.
-			App.Global.Undo.AddToUndoList(() => 
+			App.Global.Undo.ExecuteCheckpoint(() => 
 				{ 
-					App.Global.Undo.AddItemToUndoList(Annotations, a);
+					App.Global.Undo.RegisterAdd(Annotations, a);
 					Annotations.Add(a); 
-					Parent.UpdateActionNumbering();
+					Parent.RenumberTreeSteps();
 				});
 
 			if (ScreenChanged != null)
@@ -566,7 +566,7 @@ namespace Brarozo.Shell.ViewModels
 			}
 			else
 			{
-				App.Global.Undo.AddToUndoList(this, () => IncludeInOutput);
+				App.Global.Undo.RegisterChange(this, () => IncludeInOutput);
 				IncludeInOutput = !IncludeInOutput;
 			}
 		}
@@ -583,7 +583,7 @@ namespace Brarozo.Shell.ViewModels
 			if (prev < 0)
 				prev = 0;
 				
-			App.Global.Undo.RemoveFromUndoList(Annotations, action);
+			App.Global.Undo.RegisterRemove(Annotations, action);
 			Annotations.Remove(action);
 
 			// Actions is rebuilt after the removal, so prev indexes the remaining actions. The
@@ -593,7 +593,7 @@ namespace Brarozo.Shell.ViewModels
 				((ActionViewModel)Actions[prev]).IsSelected = true;
 			}
 			
-			Parent.UpdateActionNumbering();
+			Parent.RenumberTreeSteps();
 
 
 			// Notify the parent in case we have currently active Annotations, so we can update our resizable thumb.
@@ -616,7 +616,7 @@ namespace Brarozo.Shell.ViewModels
 		{
 			if (CanMoveActionUp(action))
 			{
-				App.Global.Undo.AddToUndoList(() =>
+				App.Global.Undo.ExecuteCheckpoint(() =>
 				{
 					// OrderNumber is 1-based, so OrderNumber - 2 is the 0-based index of the
 					// action just above. For action 3 this is Actions[1], which is action 2.
@@ -624,15 +624,15 @@ namespace Brarozo.Shell.ViewModels
 
 					// Both old numbers are recorded before either is changed, so undo can restore
 					// the pair.
-					App.Global.Undo.AddToUndoList(action, 
+					App.Global.Undo.RegisterChange(action, 
 						() => action.OrderNumber, 
 						action.OrderNumber);
 
-					App.Global.Undo.AddToUndoList(rhs, 
+					App.Global.Undo.RegisterChange(rhs, 
 						() => rhs.OrderNumber, 
 						rhs.OrderNumber);
 
-					App.Global.Undo.AddToUndoList(Annotations, rhs);
+					App.Global.Undo.RegisterReposition(Annotations, rhs);
 
 					action.OrderNumber = action.OrderNumber - 1;
 					// Uses the already decremented value, so rhs takes the action's old number and
@@ -644,7 +644,7 @@ namespace Brarozo.Shell.ViewModels
 						Annotations.IndexOf(action),
 						Annotations.IndexOf(rhs));
 
-					Parent.UpdateActionNumbering();
+					Parent.RenumberTreeSteps();
 
 					// Actions is a fresh snapshot on every read, so bindings only see the new
 					// order when told.
@@ -657,21 +657,21 @@ namespace Brarozo.Shell.ViewModels
 		{
 			if (CanMoveActionDown(action))
 			{
-				App.Global.Undo.AddToUndoList(() =>
+				App.Global.Undo.ExecuteCheckpoint(() =>
 				{
 					// Actions[OrderNumber] is the 0-based index of the next action. For action 2
 					// this is Actions[2], which is action 3.
 					var lhs = (ActionViewModel)Actions[action.OrderNumber];
 
-					App.Global.Undo.AddToUndoList(action, 
+					App.Global.Undo.RegisterChange(action, 
 						() => action.OrderNumber, 
 						action.OrderNumber);
 
-					App.Global.Undo.AddToUndoList(lhs, 
+					App.Global.Undo.RegisterChange(lhs, 
 						() => lhs.OrderNumber, 
 						lhs.OrderNumber);
 
-					App.Global.Undo.AddToUndoList(Annotations, lhs);
+					App.Global.Undo.RegisterReposition(Annotations, lhs);
 
 					action.OrderNumber = action.OrderNumber + 1;
 					lhs.OrderNumber = action.OrderNumber - 1;
@@ -679,7 +679,7 @@ namespace Brarozo.Shell.ViewModels
 						Annotations.IndexOf(action),
 						Annotations.IndexOf(lhs));
 
-					Parent.UpdateActionNumbering();
+					Parent.RenumberTreeSteps();
 
 					NotifyOfPropertyChange(() => Actions);    
 				});
@@ -708,7 +708,7 @@ namespace Brarozo.Shell.ViewModels
 		private string _screenShotFileName;
 		private bool _includeInOutput;
 		private DateTime? _timestamp;
-		private BitmapImage _screenShot;
+		private object _screenShot; // object, not BitmapImage, so the class loads where WPF is absent
 		private DocumentViewModel _parent;
 		private string _exportedScreenPath;
 		private double _exportedScreenWidth;

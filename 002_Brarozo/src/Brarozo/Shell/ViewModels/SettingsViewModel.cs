@@ -11,6 +11,7 @@ namespace Brarozo.Shell.ViewModels
     using Brarozo.Shell.Infrastructure.Dialogs;
     using Brarozo.Shell.Infrastructure.Utilities;
     using Brarozo.Shell.Models;
+    using Brarozo.Shell.Services.Dropbox;
     using Brarozo.Shell.Properties;
     using Brarozo.Shell.Views;
     using Newtonsoft.Json;
@@ -50,17 +51,17 @@ namespace Brarozo.Shell.ViewModels
         /// <summary>
         /// The dropbox service.
         /// </summary>
-        private readonly A.FB _dropboxService;
+        private readonly IDropboxHelper _dropboxService;
 
         /// <summary>
         /// The licensing service.
         /// </summary>
-        private readonly A.TF _licensingService;
+        private readonly Services.Licensing.ILicensingService _licensingService;
 
         /// <summary>
         /// The license information.
         /// </summary>
-        private A.KF _licenseInfo;
+        private A.AccountLicense _licenseInfo;
 
         /// <summary>
         /// Whether the background Dropbox connection polling should stop.
@@ -101,8 +102,8 @@ namespace Brarozo.Shell.ViewModels
         public SettingsViewModel(A.YG changeTrackingService,
             Brarozo.Shell.Infrastructure.CaliburnExtensions.IViewModelFactory viewModelFactory,
             A.AC publishingPluginHost,
-            A.FB dropboxService,
-            A.TF licensingService)
+            IDropboxHelper dropboxService,
+            Services.Licensing.ILicensingService licensingService)
         {
             A.CH serviceChangedHandler = null;
             DisplayName = global::A.DM.A(26820);
@@ -195,7 +196,7 @@ namespace Brarozo.Shell.ViewModels
         /// <summary>
         /// Gets or sets the license information.
         /// </summary>
-        public A.KF LicenseInfo {
+        public A.AccountLicense LicenseInfo {
             get {
                 return _licenseInfo;
             }
@@ -436,8 +437,8 @@ namespace Brarozo.Shell.ViewModels
         /// <summary>
         /// Gets the application settings.
         /// </summary>
-        [A.LF]
-        public A.S AppSettings
+        [A.ControlledProperty]
+        public Brarozo.Shell.Infrastructure.AppSettings AppSettings
         {
             get { return App.Global.AppSettings; }
         }
@@ -445,7 +446,7 @@ namespace Brarozo.Shell.ViewModels
         /// <summary>
         /// Gets or sets the publisher connections.
         /// </summary>
-        [A.LF]
+        [A.ControlledProperty]
         public ObservableCollection<PublisherConnectionSettingViewModel>
             PublisherConnections
         {
@@ -485,7 +486,7 @@ namespace Brarozo.Shell.ViewModels
         /// <summary>
         /// Gets or sets the record hot key.
         /// </summary>
-        [A.LF]
+        [A.ControlledProperty]
         public HotKeyViewModel RecordHotKey
         {
             set
@@ -509,7 +510,7 @@ namespace Brarozo.Shell.ViewModels
         /// <summary>
         /// Gets or sets the open hot key.
         /// </summary>
-        [A.LF]
+        [A.ControlledProperty]
         public HotKeyViewModel OpenHotKey
         {
             set
@@ -534,7 +535,7 @@ namespace Brarozo.Shell.ViewModels
         /// <summary>
         /// Gets or sets the stop hot key.
         /// </summary>
-        [A.LF]
+        [A.ControlledProperty]
         public HotKeyViewModel StopHotKey
         {
             set
@@ -559,7 +560,7 @@ namespace Brarozo.Shell.ViewModels
         /// <summary>
         /// Gets or sets the pause hot key.
         /// </summary>
-        [A.LF]
+        [A.ControlledProperty]
         public HotKeyViewModel PauseHotKey
         {
             set
@@ -584,7 +585,7 @@ namespace Brarozo.Shell.ViewModels
         /// <summary>
         /// Gets or sets the note hot key.
         /// </summary>
-        [A.LF]
+        [A.ControlledProperty]
         public HotKeyViewModel NoteHotKey
         {
             set
@@ -609,7 +610,7 @@ namespace Brarozo.Shell.ViewModels
         /// <summary>
         /// Gets or sets the snap hot key.
         /// </summary>
-        [A.LF]
+        [A.ControlledProperty]
         public HotKeyViewModel SnapHotKey
         {
             set
@@ -634,7 +635,7 @@ namespace Brarozo.Shell.ViewModels
         /// <summary>
         /// Gets or sets the proxy setting.
         /// </summary>
-        [A.LF]
+        [A.ControlledProperty]
         public ProxyViewModel ProxySetting
         {
             get
@@ -695,7 +696,7 @@ namespace Brarozo.Shell.ViewModels
         {
             PublisherConnections = new ObservableCollection<PublisherConnectionSettingViewModel>(
                 SettingsViewModelUtils.BuildPublisherConnectionSettingViewModels(
-                AppSettings.PublisherConnections, _publishingPluginHost.B));
+                AppSettings.PublisherConnections, _publishingPluginHost.Publishers));
             NotifyOfPropertyChange(() => PublisherConnections);
         }
 
@@ -713,16 +714,16 @@ namespace Brarozo.Shell.ViewModels
         /// <param name="settingEnums">
         /// The setting enums.
         /// </param>
-        public void DisableSettingsExcept(A.V settingEnums)
+        public void DisableSettingsExcept(A.SettingsSections settingEnums)
         {
             // Each section is enabled only when every bit of its enum member is present in the
             // argument. A value with none of these bits disables all six sections.
-            EnableEditorSetting = (settingEnums & global::A.V.Editor) == global::A.V.Editor;
-            EnableOutputSetting = (settingEnums & global::A.V.Output) == global::A.V.Output;
-            EnableHotkeySetting = (settingEnums & global::A.V.Hotkeys) == global::A.V.Hotkeys;
-            EnableDefectTrackersSetting = (settingEnums & global::A.V.DefectTrackers) == global::A.V.DefectTrackers;
-            EnableProxySetting = (settingEnums & global::A.V.Proxy) == global::A.V.Proxy;
-            EnableDropboxSetting = (settingEnums & global::A.V.Dropbox) == global::A.V.Dropbox;
+            EnableEditorSetting = (settingEnums & global::A.SettingsSections.Editor) == global::A.SettingsSections.Editor;
+            EnableOutputSetting = (settingEnums & global::A.SettingsSections.Output) == global::A.SettingsSections.Output;
+            EnableHotkeySetting = (settingEnums & global::A.SettingsSections.Hotkeys) == global::A.SettingsSections.Hotkeys;
+            EnableDefectTrackersSetting = (settingEnums & global::A.SettingsSections.DefectTrackers) == global::A.SettingsSections.DefectTrackers;
+            EnableProxySetting = (settingEnums & global::A.SettingsSections.Proxy) == global::A.SettingsSections.Proxy;
+            EnableDropboxSetting = (settingEnums & global::A.SettingsSections.Dropbox) == global::A.SettingsSections.Dropbox;
         }
 
         #endregion
@@ -757,14 +758,14 @@ namespace Brarozo.Shell.ViewModels
             base.OnViewAttached(view, context);
             // The handler marshals to the UI thread, so the agent may raise this event from any
             // thread.
-            App.Global.LicensingAgent.A += 
+            App.Global.LicensingAgent.LicenseValidated += 
                 LicensingAgent_OnLicenseValidationCompleted;
             // When the agent's status already equals A.UF.B, the license info is fetched directly
             // instead of waiting for the event.
             bool flag =
                 App.Global.LicensingAgent.ValidationStatus == global::A.UF.B;
             if (flag) {
-                LicenseInfo = _licensingService.H();
+                LicenseInfo = _licensingService.GetCurrentLicense();
             }
         }
 
@@ -775,7 +776,7 @@ namespace Brarozo.Shell.ViewModels
         /// The license information.
         /// </param>
         private void LicensingAgent_OnLicenseValidationCompleted(
-            A.KF licenseInfo)
+            A.AccountLicense licenseInfo)
         {
             // Both properties are bound in the view, so they are set on the UI thread.
             Executor.OnUIThread(delegate {
@@ -887,7 +888,7 @@ namespace Brarozo.Shell.ViewModels
             // This uses AppSettings.ProxySetting after it was replaced above, so it sees the new
             // values. The settings are then saved and the window closes with a true result.
             global::A.O.A(AppSettings.ProxySetting);
-            App.Global.SettingService.B();
+            App.Global.SettingService.Save();
             TryClose(true);
         }
 
@@ -900,10 +901,10 @@ namespace Brarozo.Shell.ViewModels
             // raises OnLicenseActivated. False while ForceActivation is set closes the window and
             // shuts the application down.
             bool? flag =
-                App.Global.LicensingAgent.A(true, View);
+                App.Global.LicensingAgent.ShowActivation(true, View);
             if (flag.HasValue) {
                 if (flag.Value) {
-                    LicenseInfo = _licensingService.H();
+                    LicenseInfo = _licensingService.GetCurrentLicense();
                     // The field is read once into a local, so the invocation list cannot change
                     // between the check and the call. Handlers receive null event args and must
                     // not rely on them.
@@ -973,7 +974,7 @@ namespace Brarozo.Shell.ViewModels
             // collection.
             publisherConnectionViewModel.CurrentPublisherConnections = 
                 PublisherConnections.ToList();
-            publisherConnectionViewModel.EditMode = EditMode.B;
+            publisherConnectionViewModel.EditMode = EditMode.Add;
 
             // A null dialog result counts as cancelled, and nothing is added.
             var flag =
@@ -1080,7 +1081,7 @@ namespace Brarozo.Shell.ViewModels
                 _viewModelFactory.Resolve<PublisherConnectionViewModel>();
             publisherConnectionViewModel.CurrentPublisherConnections = 
                 PublisherConnections.ToList();
-            publisherConnectionViewModel.EditMode = EditMode.A;
+            publisherConnectionViewModel.EditMode = EditMode.Edit;
             publisherConnectionViewModel.EditingConnection = connection;
             publisherConnectionViewModel.Url = connection.Url;
             publisherConnectionViewModel.ConnectionName = connection.ConnectionName;
@@ -1102,7 +1103,7 @@ namespace Brarozo.Shell.ViewModels
 
                 // connection.PublisherName was already overwritten at 1034 on this same object, so
                 // the icon lookup uses the newly selected publisher.
-                connectionModel.SmallIconUri = _publishingPluginHost.B.Select(p => p.GetMetadata()).FirstOrDefault(p => p.DisplayName == connection.PublisherName).SmallIconUri;
+                connectionModel.SmallIconUri = _publishingPluginHost.Publishers.Select(p => p.GetMetadata()).FirstOrDefault(p => p.DisplayName == connection.PublisherName).SmallIconUri;
                 // Names may have changed in the edit, so the list is re-sorted and the collection
                 // replaced.
                 var publishers =
@@ -1280,7 +1281,7 @@ namespace Brarozo.Shell.ViewModels
             string dropboxAuthorizeUrl = "";
 
             try {
-                dropboxAuthorizeUrl = _dropboxService.A();
+                dropboxAuthorizeUrl = _dropboxService.AuthorizuUrl();
             }
             catch (Exception ex) {
                 OnDropboxError(ex, global::A.DM.A(26468));
@@ -1306,8 +1307,8 @@ namespace Brarozo.Shell.ViewModels
                 while (!_cancelDropboxConnection) {
                     try
                     {
-                        var userToken = _dropboxService.C();
-                        var accountInfo = _dropboxService.B();
+                        var userToken = _dropboxService.GetLogin();
+                        var accountInfo = _dropboxService.GetAccountInfo();
 
                         // ok we get connected now
                         Executor.OnUIThread(delegate {

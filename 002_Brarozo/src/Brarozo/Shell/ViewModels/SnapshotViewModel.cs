@@ -27,8 +27,8 @@ namespace Brarozo.Shell.ViewModels
 
         // Holding for UI binding source
         private BitmapSource screenBitmapSource;
-        private IList<CropRegion> regions;
-        private CropRegion highlighted;
+        private IList<WindowRegion> regions;
+        private WindowRegion highlighted;
         private CaptureAction snapshotMode;
         private AreaScroll? captureOrientation;
         private ICommand captureScrollCommand;
@@ -116,7 +116,7 @@ namespace Brarozo.Shell.ViewModels
 
         #endregion
 
-        public CropRegion HighlightedRegion
+        public WindowRegion HighlightedRegion
         {
             get { return highlighted; }
             set
@@ -129,7 +129,7 @@ namespace Brarozo.Shell.ViewModels
             }
         }
 
-        public IList<CropRegion> Regions
+        public IList<WindowRegion> Regions
         {
             get { return regions; }
             set
@@ -195,7 +195,7 @@ namespace Brarozo.Shell.ViewModels
         /// </summary>
         private void OnCropped(object param)
         {
-            var region = (CropRegion)param;
+            var region = (WindowRegion)param;
 
             Canvas canvas = new Canvas
             {

@@ -4,14 +4,19 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using A;
+using Brarozo.Shell.Services;
+using Brarozo.Shell.Services.Export;
 using Brarozo.Shell.ViewModels;
-using MigraDoc.DocumentObjectModel;
-using MigraDoc.DocumentObjectModel.IO;
-using MigraDoc.DocumentObjectModel.Tables;
-using MigraDoc.Rendering;
-using PdfSharp.Pdf;
-using Font = MigraDoc.DocumentObjectModel.Font;
-using PageOrientation = MigraDoc.DocumentObjectModel.Orientation;
+using MigraDocCore.DocumentObjectModel;
+using MigraDocCore.DocumentObjectModel.IO;
+using MigraDocCore.DocumentObjectModel.MigraDoc.DocumentObjectModel.Shapes;
+using MigraDocCore.DocumentObjectModel.Tables;
+using MigraDocCore.Rendering;
+using PdfSharpCore.Utils;
+using SixLabors.ImageSharp.PixelFormats;
+using Font = MigraDocCore.DocumentObjectModel.Font;
+using PageOrientation = MigraDocCore.DocumentObjectModel.Orientation;
 
 namespace solreVan.Publishing.Pdf
 {
@@ -21,7 +26,7 @@ namespace solreVan.Publishing.Pdf
     /// one section holding the title and a properties table (description, screen list,
     /// environment), followed by one page per screen.
     /// </summary>
-    internal class PdfPublisher : Da80fbc6c91a4dcaad16d7c0eaa9202c2
+    internal class PdfPublisher : ExportResult
     {
         private const double PageWidthInches = 8.5;
         private const double PageHeightInches = 11;
@@ -34,9 +39,10 @@ namespace solreVan.Publishing.Pdf
         private const double EnvironmentTableWidthInches = 10;
         private const double ScreenTableWidthInches = 10;
 
-        public PdfPublisher(IStatusReport relation) : base(relation)
+        public PdfPublisher(IExportService relation) : base(relation)
         {
-            
+            // MigraDocCore loads the screen images through ImageSharp.
+            ImageSource.ImageSourceImpl = new ImageSharpImageSource<Rgba32>();
         }
 
         #region Implementation of IProcessSolreVanArtifacts
@@ -45,26 +51,26 @@ namespace solreVan.Publishing.Pdf
         /// Exports the artifacts to PDF.
         /// </summary>
         /// <returns>A string[].</returns>
-        protected override string[] Ac11fb7167154ad1a93f62594b6d62f8()
+        protected override string[] Export()
         {
             //MigraDoc document
-            var proz = CreateDocument(W76ad4946d5714e9cbfa76afc6a04c05b.Document);
+            var proz = CreateDocument(Service.Document);
 
             // persist tmp doc for debugging
-            DdlWriter.WriteToFile(proz, Path.Combine(AppContext.TempFolder, Added6b0efbf08642dcac5aa3d745e86954));
+            DdlWriter.WriteToFile(proz, Path.Combine(solreVan.Core.AppContext.TempFolder, DM.Added6b0efbf08642dcac5aa3d745e86954));
 
             //create the renderer
-            var renderer = new PdfDocumentRenderer(true, PdfFontEmbedding.Default) { Document = proz };
+            var renderer = new PdfDocumentRenderer(true) { Document = proz };
 
             //render the document
             renderer.RenderDocument();
 
             //save it
-            renderer.PdfDocument.Save(W76ad4946d5714e9cbfa76afc6a04c05b.DestinationFile);
+            renderer.PdfDocument.Save(Service.DestinationFile);
 
             // The result holds only the path of the saved PDF. The DDL copy in the temp folder is
             // not listed.
-            return new[] { W76ad4946d5714e9cbfa76afc6a04c05b.DestinationFile };
+            return new[] { Service.DestinationFile };
         }
 
         /// <summary>
@@ -107,7 +113,7 @@ namespace solreVan.Publishing.Pdf
             section.PageSetup.StartingNumber = 1;
 
             // add the header if specified
-            if (W76ad4946d5714e9cbfa76afc6a04c05b.IncludeHeader)
+            if (Service.IncludeHeader)
             {
                 // AddHeader and AddFooter attach to LastSection, so they must run after AddTitle
                 // has created the section. Because it is the only section, its primary header and
@@ -116,7 +122,7 @@ namespace solreVan.Publishing.Pdf
             }
 
             // add the footer if specified
-            if (W76ad4946d5714e9cbfa76afc6a04c05b.IncludeFooter)
+            if (Service.IncludeFooter)
             {
                 AddFooter(proz);
             }
@@ -187,7 +193,7 @@ namespace solreVan.Publishing.Pdf
             var headerHyperLinkText2 = headerParagraph.AddHyperlink(ConstantText.QualaVioUrl, HyperlinkType.Web);
             FormattedText headerHyperLinkFormattedText2 = headerHyperLinkText2.AddFormattedText(ConstantText.QualaVio);
 
-            headerHyperLinkFormattedText2.Font.Color = MigraDoc.DocumentObjectModel.Colors.Blue;
+            headerHyperLinkFormattedText2.Font.Color = MigraDocCore.DocumentObjectModel.Colors.Blue;
             headerHyperLinkFormattedText2.Underline = Underline.Single;
 
             //second cell
@@ -288,10 +294,10 @@ namespace solreVan.Publishing.Pdf
             propertyRow.Cells[1].AddParagraph(artifact.Description ?? string.Empty);
 
             //Title Border
-            environmentTable.SetEdge(0, 0, 1, 1, Edge.Box, BorderStyle.Single, 0.75, MigraDoc.DocumentObjectModel.Colors.Black);
+            environmentTable.SetEdge(0, 0, 1, 1, Edge.Box, BorderStyle.Single, 0.75, MigraDocCore.DocumentObjectModel.Colors.Black);
 
             //Property border
-            environmentTable.SetEdge(1, 0, 1, 1, Edge.Box, BorderStyle.Single, 0.75, MigraDoc.DocumentObjectModel.Colors.Black);
+            environmentTable.SetEdge(1, 0, 1, 1, Edge.Box, BorderStyle.Single, 0.75, MigraDocCore.DocumentObjectModel.Colors.Black);
 
             // Row 0 holds the description and the screen list starts at row 1. AddScreenListRows
             // returns how many rows the list used, and the environment block starts right after
@@ -516,10 +522,10 @@ namespace solreVan.Publishing.Pdf
             }
 
             // Environment Border
-            environmentTable.SetEdge(0, environmentRowStart, 1, rowCount, Edge.Box, BorderStyle.Single, 0.75, MigraDoc.DocumentObjectModel.Colors.Black);
+            environmentTable.SetEdge(0, environmentRowStart, 1, rowCount, Edge.Box, BorderStyle.Single, 0.75, MigraDocCore.DocumentObjectModel.Colors.Black);
 
             //property border
-            environmentTable.SetEdge(1, environmentRowStart, 1, rowCount, Edge.Box, BorderStyle.Single, 0.75, MigraDoc.DocumentObjectModel.Colors.Black);
+            environmentTable.SetEdge(1, environmentRowStart, 1, rowCount, Edge.Box, BorderStyle.Single, 0.75, MigraDocCore.DocumentObjectModel.Colors.Black);
 
             // This counts the rows of the environment block, label row included. It is 1 when the
             // block was skipped.
@@ -570,7 +576,7 @@ namespace solreVan.Publishing.Pdf
                 {
                     Text titleText = screenParagraph.AddText(stringValue);
                 }
-                Text titleText1 = screenParagraph.AddText(DM.A224f5b40be2c4c1eafc11455466e51b0 + DisplayDate(stateViewModel.Timestamp, stateViewModel.Title));
+                Text titleText1 = screenParagraph.AddText(DM.A224f5b40be2c4c1eafc11455466e51b0 + AppendTimestamp(stateViewModel.Timestamp, stateViewModel.Title));
                 screenParagraph.Format.Font.Bold = true;
                 screenNumber = screenNumber + 1;
                 // Only annotations whose runtime type is exactly ActionViewModel are listed;
@@ -581,12 +587,12 @@ namespace solreVan.Publishing.Pdf
                     annotationNumber++;
                     var actionViewModel = (ActionViewModel)annotation;
                     var actionRow = screenListTable.AddRow();
-                    actionRow.Format.Borders.Top.Color = MigraDoc.DocumentObjectModel.Colors.White;
-                    actionRow.Format.Borders.Bottom.Color = MigraDoc.DocumentObjectModel.Colors.White;
+                    actionRow.Format.Borders.Top.Color = MigraDocCore.DocumentObjectModel.Colors.White;
+                    actionRow.Format.Borders.Bottom.Color = MigraDocCore.DocumentObjectModel.Colors.White;
 
                     var paragraph = actionRow.Cells[1].AddParagraph();
                     paragraph.AddFormattedText(DM.Aaf2f041c59fa432896107894d71d6693 + actionViewModel.DisplayOrderNumber + DM.A224f5b40be2c4c1eafc11455466e51b0, new Font() { Bold = true });
-                    var lines = new List<string>() { DisplayDate(actionViewModel.Timestamp, actionViewModel.ActionDescription) };
+                    var lines = new List<string>() { AppendTimestamp(actionViewModel.Timestamp, actionViewModel.ActionDescription) };
                     AddBulletLines(paragraph, lines);
                     if (actionViewModel.HasAlert)
                     {
@@ -596,7 +602,7 @@ namespace solreVan.Publishing.Pdf
                         var alertCell = alertRow.Cells[1];
                         var alertParagraph = alertCell.AddParagraph();
                         alertParagraph.Style = DM.Afd7ac334b52b4768aa698f659dbd8a717;
-                        alertParagraph.AddFormattedText(DM.Ae424a8497c5b414f9a72dda70b09ae37 + actionViewModel.AlertText).Font.Color = MigraDoc.DocumentObjectModel.Colors.Red;
+                        alertParagraph.AddFormattedText(DM.Ae424a8497c5b414f9a72dda70b09ae37 + actionViewModel.AlertText).Font.Color = MigraDocCore.DocumentObjectModel.Colors.Red;
                         rowCount = rowCount + 1;
                     }
 
@@ -605,10 +611,10 @@ namespace solreVan.Publishing.Pdf
             }
 
             // Screen List Border
-            screenListTable.SetEdge(0, screenListRowStart, 1, rowCount, Edge.Box, BorderStyle.Single, 0.75, MigraDoc.DocumentObjectModel.Colors.Black);
+            screenListTable.SetEdge(0, screenListRowStart, 1, rowCount, Edge.Box, BorderStyle.Single, 0.75, MigraDocCore.DocumentObjectModel.Colors.Black);
 
             //property border
-            screenListTable.SetEdge(1, screenListRowStart, 1, rowCount, Edge.Box, BorderStyle.Single, 0.75, MigraDoc.DocumentObjectModel.Colors.Black);
+            screenListTable.SetEdge(1, screenListRowStart, 1, rowCount, Edge.Box, BorderStyle.Single, 0.75, MigraDocCore.DocumentObjectModel.Colors.Black);
 
             // This is the number of rows the block spans, counting the label row. The caller adds
             // 1 to get the first row of the next block.
@@ -632,7 +638,7 @@ namespace solreVan.Publishing.Pdf
             // add the state title
             titleParagraph.Format.LeftIndent = new Unit(0.2, UnitType.Centimeter);
             titleParagraph.Format.RightIndent = new Unit(0.2, UnitType.Centimeter);
-            titleParagraph.AddFormattedText(DM.Aa1a40d964e094b118e2ba8c91f291079 + pageNumber + DM.A224f5b40be2c4c1eafc11455466e51b0 + DisplayDate(stateViewModel.Timestamp, stateViewModel.Title ?? string.Empty), TextFormat.Bold).Font.Size = 12;
+            titleParagraph.AddFormattedText(DM.Aa1a40d964e094b118e2ba8c91f291079 + pageNumber + DM.A224f5b40be2c4c1eafc11455466e51b0 + AppendTimestamp(stateViewModel.Timestamp, stateViewModel.Title ?? string.Empty), TextFormat.Bold).Font.Size = 12;
             titleParagraph.AddLineBreak();
             titleParagraph.AddLineBreak();
             // create the table
@@ -660,10 +666,10 @@ namespace solreVan.Publishing.Pdf
             if (stateViewModel.IncludeInOutput)
             {
                 // Add the screen
-                var screenImage = headerRow.Cells[0].AddImage(stateViewModel.ExportedScreenPath);
+                var screenImage = headerRow.Cells[0].AddImage(ImageSource.FromFile(stateViewModel.ExportedScreenPath));
                 // The exported pixel size is scaled for the export Dpi, and the result is applied
                 // as points. The 8-inch screen column is 576 points wide.
-                var screenSize = new System.Windows.Size(stateViewModel.ExportedScreenWidth, stateViewModel.ExportedScreenHeight).GetScaledDimensions(W76ad4946d5714e9cbfa76afc6a04c05b.Dpi);
+                var screenSize = new System.Windows.Size(stateViewModel.ExportedScreenWidth, stateViewModel.ExportedScreenHeight).GetScaledDimensions(Service.Dpi);
                 screenImage.Width = new Unit(screenSize.Width, UnitType.Point);
                 screenImage.Height = new Unit(screenSize.Height, UnitType.Point);
             }
@@ -689,7 +695,7 @@ namespace solreVan.Publishing.Pdf
                 var actionViewModel = (ActionViewModel)annotation;
                 var formattedText = annotationParagraph1.AddFormattedText(string.Format(DM.Aadfc9a3059e54fc3bdd2d495faefc3b6, actionViewModel.DisplayOrderNumber), new Font() { Bold = true });
 
-                var annotationText = DisplayDate(actionViewModel.Timestamp, actionViewModel.ActionDescription ?? string.Empty);
+                var annotationText = AppendTimestamp(actionViewModel.Timestamp, actionViewModel.ActionDescription ?? string.Empty);
                 // The length test uses the bare ActionDescription, but the text written is the
                 // DisplayDate result. A description of 18 characters or fewer is added as it is.
                 // Longer ones are cut into an 18-character first line and 25-character lines after
@@ -709,7 +715,7 @@ namespace solreVan.Publishing.Pdf
                 {
                     annotationParagraph1.AddLineBreak();
                     var alertFormattedText = annotationParagraph1.AddFormattedText(DM.Ae424a8497c5b414f9a72dda70b09ae37);
-                    alertFormattedText.Font.Color = new MigraDoc.DocumentObjectModel.Color(255, 0, 0);
+                    alertFormattedText.Font.Color = new MigraDocCore.DocumentObjectModel.Color(255, 0, 0);
                     // Alerts are split the same way as descriptions, but with 20 characters on the
                     // first line.
                     if (actionViewModel.AlertText.Length <= 20)

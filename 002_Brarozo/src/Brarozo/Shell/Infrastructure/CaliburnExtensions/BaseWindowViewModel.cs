@@ -37,6 +37,14 @@ namespace Brarozo.Shell.Infrastructure.CaliburnExtensions
         protected override void OnViewClosed(object sender, EventArgs e)
         {
             OnClosed(sender, e);
+            Dispose();
+        }
+
+        /// <summary>
+        /// Releases what the model holds for its view, once the window has closed.
+        /// </summary>
+        public virtual void Dispose()
+        {
         }
 
         protected virtual void OnClosing(object sender, CancelEventArgs e)

@@ -2,6 +2,8 @@ using Castle.MicroKernel.Registration;
 using Castle.Windsor;
 using A;
 using solreVan;
+using Brarozo.Shell.Services;
+using Brarozo.Shell.Services.Document.Zipper;
 
 namespace Brarozo.Shell.Infrastructure.Startup
 {
@@ -10,8 +12,9 @@ namespace Brarozo.Shell.Infrastructure.Startup
         static partial void RegisterDocuments(IWindsorContainer container)
         {
             container.Register(
-                Component.For<MF>().ImplementedBy<DocumentService>().LifestyleSingleton(),
-                Component.For<IZipService>().ImplementedBy<ZipService>().LifestyleSingleton());
+                Component.For<IDocumentService>().ImplementedBy<DocumentService>().LifestyleSingleton(),
+                Component.For<IZipService>().ImplementedBy<ZipService>().LifestyleSingleton(),
+                Component.For<ICapturingService>().ImplementedBy<CapturingService>().LifestyleSingleton());
         }
     }
 }

@@ -1,6 +1,7 @@
 using Castle.MicroKernel.Registration;
 using Castle.Windsor;
 using Brarozo.Shell.App;
+using Brarozo.Shell.Services;
 using Brarozo.Shell.Services.Advertisement;
 
 namespace Brarozo.Shell.Infrastructure.Startup
@@ -10,7 +11,8 @@ namespace Brarozo.Shell.Infrastructure.Startup
         static partial void RegisterEditor(IWindsorContainer container)
         {
             container.Register(
-                Component.For<IUndoStack>().Instance(Global.Undo),
+                Component.For<A.UndoStack>().Instance(Global.Undo),
+                Component.For<IEventAggregationService>().ImplementedBy<EventAggregationService>().LifestyleSingleton(),
                 Component.For<IAdvertisementService>().ImplementedBy<AdvertisementService>().LifestyleSingleton());
         }
     }

@@ -3,6 +3,7 @@ using Castle.Windsor;
 using A;
 using Brarozo.Shell.Infrastructure.CaliburnExtensions;
 using Brarozo.Shell.Infrastructure.Dialogs;
+using Brarozo.Shell.Services.Dropbox;
 
 namespace Brarozo.Shell.Infrastructure.Startup
 {
@@ -23,7 +24,8 @@ namespace Brarozo.Shell.Infrastructure.Startup
                 // The file and folder dialogs and their view models.
                 Classes.FromThisAssembly().IncludeNonPublicTypes().InSameNamespaceAs<IDialogFactory>()
                     .WithServiceSelf().WithService.Select().LifestyleTransient(),
-                Component.For<AC>().ImplementedBy<MEFLoader>().LifestyleSingleton());
+                Component.For<AC>().ImplementedBy<MEFLoader>().LifestyleSingleton(),
+                Component.For<IDropboxHelper>().ImplementedBy<solreVan.DropboxHelper>().LifestyleTransient());
             RegisterSettings(container);
             RegisterLicensing(container);
             RegisterDocuments(container);

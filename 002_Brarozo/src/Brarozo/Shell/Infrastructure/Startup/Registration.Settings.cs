@@ -8,7 +8,11 @@ namespace Brarozo.Shell.Infrastructure.Startup
     {
         static partial void RegisterSettings(IWindsorContainer container)
         {
-            container.Register(Component.For<IOptionSettingsService>().ImplementedBy<OptionSettingsService>().LifestyleSingleton());
+            container.Register(
+                Component.For<IOptionSettingsService>().ImplementedBy<OptionSettingsService>().LifestyleSingleton(),
+                Component.For<IApplicationService>().ImplementedBy<ApplicationService>().LifestyleSingleton(),
+                // Each settings window tracks its own changes.
+                Component.For<global::A.YG>().LifestyleTransient());
         }
     }
 }

@@ -241,6 +241,14 @@ namespace Brarozo.Shell.Infrastructure.Utilities
             window.SetLeft(position.X);
         }
 
+        /// <summary>
+        /// Takes the caption and the sizing frame off the window, so it covers just its own area.
+        /// </summary>
+        public static void RemoveParentBorder(this Window window)
+        {
+            SetStyle(window, GWL_STYLE, 0xC00000 | 0x40000, false);
+        }
+
         private static void SetStyle(Window window, int index, int flag, bool on)
         {
             if (window == null) return;

@@ -7,10 +7,14 @@ namespace Brarozo.Shell.Services.Dropbox
         private const string EncryptedAppKey = "YOUR_ENCRYPTED_APP_KEY";
         private const string EncryptedAppSecret = "YOUR_ENCRYPTED_APP_SECRET";
 
+        /// <summary>
+        /// The app's Dropbox key and secret are not in the source, only placeholders: they are
+        /// used as they stand, with no decoding (the DropNet stand-in serves one local app).
+        /// </summary>
         static DropboxUtils()
         {
-            AppKey = Brarozo.Shell.Infrastructure.Utilities.EncryptionUtils.B("YOUR_ENCRYPTED_DROPBOX_APP_KEY");
-            AppSecret = Brarozo.Shell.Infrastructure.Utilities.EncryptionUtils.B("YOUR_ENCRYPTED_DROPBOX_APP_SECRET");
+            AppKey = "YOUR_ENCRYPTED_DROPBOX_APP_KEY";
+            AppSecret = "YOUR_ENCRYPTED_DROPBOX_APP_SECRET";
         }
 
         public static string AppKey { get; private set; }

@@ -3,11 +3,11 @@ namespace Brarozo.Shell.Services.Dropbox
     public interface IDropboxAdapter
     {
         /// <summary>
-        /// The remote path comes first and the local file path second. Both are strings, so the
-        /// compiler will not catch them being swapped.
+        /// The local file path comes first and the remote folder second; returns a link to the
+        /// stored file.
         /// </summary>
-        string UploadFile(string path, string localFilePath);
+        string UploadFile(string sourceFilePath, string destinationPath);
 
-        void RevokeToken(string accountId);
+        void DeleteFile(string destinationPath);
     }
 }

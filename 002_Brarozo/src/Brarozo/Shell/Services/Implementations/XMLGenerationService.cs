@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using DocumentFormat.OpenXml.Wordprocessing;
+using Brarozo.Shell.Services.Export;
+using Brarozo.Shell.Services.Export;
 using Brarozo.Shell.ViewModels;
 using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Packaging;
@@ -12,7 +14,7 @@ using System.Windows;
 
 namespace Brarozo.Shell.Services.Implementations
 {
-    partial class XMLGenerationService : IOutputGenerationService
+    partial class XMLGenerationService : ExportResult
     {
         static class ApplicationConstants
         {
@@ -384,23 +386,23 @@ namespace Brarozo.Shell.Services.Implementations
             }
         }
 
-        public XMLGenerationService(IOutputSettings settings) : base(settings)
+        public XMLGenerationService(IExportService settings) : base(settings)
         {
         }
 
-        protected override string[] SaveDataAsOutput()
+        protected override string[] Export()
         {
             // Disposing the package at the end of the using block writes it to DestinationFile, so
             // the returned path is complete only after the block exits.
-            using (WordprocessingDocument wordProcessingDocument = GenerateXmlOutput(this.DocumentInformation.Document, this.DocumentInformation.DestinationFile))
+            using (WordprocessingDocument wordProcessingDocument = GenerateXmlOutput(this.Service.Document, this.Service.DestinationFile))
             {
                 MainDocumentPart mainPart = wordProcessingDocument.AddMainDocumentPart();
                 // The numbering part is added before the body is generated, because the numbered
                 // paragraphs in the body refer to numbering id 1.
                 GenerateMainDocumentPartContent(mainPart);
-                GenerateDocument(this.DocumentInformation.Document, mainPart);
+                GenerateDocument(this.Service.Document, mainPart);
             }
-            return new string[] { this.DocumentInformation.DestinationFile };
+            return new string[] { this.Service.DestinationFile };
         }
 
 
@@ -610,7 +612,7 @@ namespace Brarozo.Shell.Services.Implementations
                 // screenNumber. Excluded screens show a plain bold number.
                 Run runItemHeading = Converter.Run(isBold: true, isUnderlined: screen.IncludeInOutput, text: string.Format("{0}", screenNumber));
                 // The leading tab separates the screen number from its timestamp and title.
-                Run run = Converter.Run(text: string.Format("\t{0}", base.GetTimestampString(screen.Timestamp, screen.Title)));
+                Run run = Converter.Run(text: string.Format("\t{0}", base.AppendTimestamp(screen.Timestamp, screen.Title)));
                 Paragraph paragraphItemHeading = screen.IncludeInOutput
                     ? Converter.Paragraph(JustificationValues.Left, 0, 0, Converter.Link(runItemHeading, screenNumber.ToString()), run)
                     : Converter.Paragraph(JustificationValues.Left, 0, 0, runItemHeading, run);
@@ -631,9 +633,9 @@ namespace Brarozo.Shell.Services.Implementations
             List<OpenXmlElement> sectionElements = new List<OpenXmlElement>();
             // Header and footer references go into the list before the page size and margins,
             // because the section-properties schema puts references first.
-            if (DocumentInformation.IncludeHeader)
+            if (Service.IncludeHeader)
                 sectionElements.Add(AddHeaderPart(mainPart, document));
-            if (DocumentInformation.IncludeFooter)
+            if (Service.IncludeFooter)
                 sectionElements.Add(AddFooterPart(mainPart));
 
             // Landscape orientation needs the width to be the larger side. The constants give
@@ -844,7 +846,7 @@ namespace Brarozo.Shell.Services.Implementations
                 // DisplayOrderNumber comes from the action itself, not from its position in the
                 // list. The four leading spaces are kept by the preserved text.
                 Paragraph paragraph = Converter.Paragraph(string.Format("    {0}.", annotation.DisplayOrderNumber), isBold: true, bottomMargin: ApplicationConstants.ParagraphSpacing, isNumberedParagraph: isDisplayScreen);
-                paragraph.AppendChild<Run>(Converter.Run(text: GetTimestampString(annotation.Timestamp, annotation.ActionDescription)));
+                paragraph.AppendChild<Run>(Converter.Run(text: AppendTimestamp(annotation.Timestamp, annotation.ActionDescription)));
                 var displayParagraph = tableCell.AppendChild<Paragraph>(paragraph);
 
                 if (annotation.HasAlert)

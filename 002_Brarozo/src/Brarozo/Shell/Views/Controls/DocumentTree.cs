@@ -104,8 +104,8 @@ namespace Brarozo.Shell.Views.Controls
             // screen that is now selected.
             if (e.Key == Key.Up || e.Key == Key.Down)
             {
-                this.Document.ClearContentSelection(false);
-                this.Document.QuicklySwitchCurrentScreen(this.Document.GetSelectedScreen());
+                this.Document.FilterActiveScreensAll(false);
+                this.Document.SelectScreen(this.Document.GetSelectedScreen());
             }
         }
         protected override void OnKeyDown(KeyEventArgs e)
@@ -115,11 +115,11 @@ namespace Brarozo.Shell.Views.Controls
             // screen.
             if (e.Key == Key.Home)
             {
-                this.Document.GoHome();
+                this.Document.SelectFirstActiveScreen();
             }
             else if (e.Key == Key.End)
             {
-                this.Document.GoEnd();
+                this.Document.SelectLastActiveScreen();
             }             
         }
     }

@@ -11,6 +11,7 @@ using A;
 using Brarozo.Shell.Infrastructure.Utilities;
 using Brarozo.Shell.Models;
 using Brarozo.Shell.ViewModels;
+using Brarozo.Shell.Views.Editor;
 
 namespace Brarozo.Shell.Views.Controls
 {
@@ -34,17 +35,17 @@ namespace Brarozo.Shell.Views.Controls
         /// <summary>
         /// Used to perform any necessary drawing actions for the current tool.
         /// </summary>
-        private CE activeElement;
+        private AnnotationView activeElement;
 
         /// <summary>
         /// Holds the newly added annotations.
         /// </summary>
-        private IList<CE> annotationElements;
+        private IList<AnnotationView> annotationElements;
 
         /// <summary>
         /// Child element that handles the croppping.
         /// </summary>
-        private FJ cropAdorner;
+        private CropAdorner cropAdorner;
 
         /// <summary>
         /// The backing store for the current screen.
@@ -103,14 +104,14 @@ namespace Brarozo.Shell.Views.Controls
         /// </summary>
         public SH()
         {
-            this.annotationElements = new List<CE>();
+            this.annotationElements = new List<AnnotationView>();
 
             // The canvas must be focusable for Focus() in OnMouseDown and for Delete to work, but
             // it is kept out of Tab navigation.
             this.Focusable = true;
             KeyboardNavigation.SetIsTabStop(this, false);
             KeyboardNavigation.SetTabNavigation(this, KeyboardNavigationMode.None);
-            WpfUtils.A(this, ApplicationCommands.Delete, this.DeleteSelectedElements);
+            WpfUtils.Command(this, ApplicationCommands.Delete, this.DeleteSelectedElements);
             this.LostKeyboardFocus += OnLostKeyboardFocus;
         }
 
@@ -259,7 +260,7 @@ namespace Brarozo.Shell.Views.Controls
         /// Gets the currently selected item.
         /// </summary>
         /// <value>The selected item.</value>
-        public CE SelectedItem
+        public AnnotationView SelectedItem
         {
             get
             {
@@ -272,11 +273,11 @@ namespace Brarozo.Shell.Views.Controls
         /// Crops the image on this canvas to the specified location.
         /// </summary>
         /// <param name="cropRect"></param>
-        public void A(Rect cropRect)
+        public void AddRectangle(Rect cropRect)
         {
             // Any crop adorner is removed first. This happens even when the crop is then
             // abandoned, and it also resets a Crop tool to None.
-            B();
+            UnselectElements();
 
             // Ensure the crop is constrained to the image's bounds.
             var actualLeft = Math.Max(cropRect.Left, this.ScreenPosition.X);
@@ -303,7 +304,7 @@ namespace Brarozo.Shell.Views.Controls
                 actualRight - actualLeft,
                 actualBottom - actualTop);
 
-            App.Global.Undo.G(() =>
+            App.Global.Undo.ExecuteCheckpoint(() =>
                 {
                     double actualWidth = actualCropRect.Width;
                     double actualHeight = actualCropRect.Height;
@@ -316,7 +317,7 @@ namespace Brarozo.Shell.Views.Controls
                     };
 
                     // Create a bitmap for keeping the screenshot.
-                    WriteableBitmap screenshotBitmap = CF.A(this.CurrentScreen);
+                    WriteableBitmap screenshotBitmap = AnnotationCanvasManagement.GetWriteableBitmap(this.CurrentScreen);
 
                     // Create an image that holds the screenshot.
                     Image screenShotImage = new Image()
@@ -330,9 +331,9 @@ namespace Brarozo.Shell.Views.Controls
                     tempCanvas.Children.Add(screenShotImage);
 
                     // Store the origional properties on the undo stack.
-                    App.Global.Undo.B(this.CurrentScreen, () => 
+                    App.Global.Undo.RegisterChange(this.CurrentScreen, () => 
                         this.CurrentScreen.Left);
-                    App.Global.Undo.B(this.CurrentScreen, () =>
+                    App.Global.Undo.RegisterChange(this.CurrentScreen, () =>
                         this.CurrentScreen.Top);
 
                     // These offsets are zero or negative, because the clamped crop never starts
@@ -351,10 +352,10 @@ namespace Brarozo.Shell.Views.Controls
                     // The crop is saved under a new Guid name with the old extension instead of
                     // overwriting the current file. That way the old name, which is recorded for
                     // undo just below, still refers to the uncropped image.
-                    L.A(tempCanvas, Path.Combine(this.CurrentScreen.Parent.UnzipDocumentFolder, guid));
+                    ImageUtils.SaveToFile(tempCanvas, Path.Combine(this.CurrentScreen.Parent.UnzipDocumentFolder, guid));
 
                     // Store the origional properties on the undo stack.
-                    App.Global.Undo.B(this.CurrentScreen, () =>
+                    App.Global.Undo.RegisterChange(this.CurrentScreen, () =>
                         this.CurrentScreen.ScreenShotFileName);
                     // Each property is recorded with Undo.B before it is assigned. Keep that order
                     // for any property added here, or undo will capture the new value instead of
@@ -362,25 +363,25 @@ namespace Brarozo.Shell.Views.Controls
                     this.CurrentScreen.ScreenShotFileName = guid;
 
                     // Store the origional properties on the undo stack.
-                    App.Global.Undo.B(this.CurrentScreen, () =>
+                    App.Global.Undo.RegisterChange(this.CurrentScreen, () =>
                         this.CurrentScreen.ScreenWidth);
-                    App.Global.Undo.B(this.CurrentScreen, () =>
+                    App.Global.Undo.RegisterChange(this.CurrentScreen, () =>
                         this.CurrentScreen.ScreenHeight);
-                    App.Global.Undo.B(this.CurrentScreen, () =>
+                    App.Global.Undo.RegisterChange(this.CurrentScreen, () =>
                         this.CurrentScreen.Left);
-                    App.Global.Undo.B(this.CurrentScreen, () =>
+                    App.Global.Undo.RegisterChange(this.CurrentScreen, () =>
                         this.CurrentScreen.Top);
-                    App.Global.Undo.B(this.CurrentScreen, () =>
+                    App.Global.Undo.RegisterChange(this.CurrentScreen, () =>
                         this.CurrentScreen.Height);
-                    App.Global.Undo.B(this.CurrentScreen, () =>
+                    App.Global.Undo.RegisterChange(this.CurrentScreen, () =>
                         this.CurrentScreen.Width);
-                    App.Global.Undo.B(this.CurrentScreen, () =>
+                    App.Global.Undo.RegisterChange(this.CurrentScreen, () =>
                         this.CurrentScreen.AppWidth);
-                    App.Global.Undo.B(this.CurrentScreen, () =>
+                    App.Global.Undo.RegisterChange(this.CurrentScreen, () =>
                         this.CurrentScreen.AppHeight);
-                    App.Global.Undo.B(this.CurrentScreen, () =>
+                    App.Global.Undo.RegisterChange(this.CurrentScreen, () =>
                         this.CurrentScreen.AppLeft);
-                    App.Global.Undo.B(this.CurrentScreen, () =>
+                    App.Global.Undo.RegisterChange(this.CurrentScreen, () =>
                         this.CurrentScreen.AppTop);
 
                     // Next correctly set up all the appropriate dimensional properties.
@@ -390,7 +391,7 @@ namespace Brarozo.Shell.Views.Controls
                     // The app offsets must be read here, before the assignment below sets AppLeft
                     // and AppTop to zero. They only apply in Application capture mode and are
                     // subtracted from each annotation position as well.
-                    if (this.CurrentScreen.CaptureMode == CaptureMode.Application)
+                    if (this.CurrentScreen.CaptureMode == Models.CaptureMode.Application)
                     {
                         appOffsetLeft = this.CurrentScreen.AppLeft;
                         appOffsetTop = this.CurrentScreen.AppTop;
@@ -411,9 +412,9 @@ namespace Brarozo.Shell.Views.Controls
                             ArrowViewModel arrow = (ArrowViewModel)annotation;
 
                             // Store the origional properties on the undo stack.
-                            App.Global.Undo.B(arrow, () =>
+                            App.Global.Undo.RegisterChange(arrow, () =>
                                 arrow.StartPoint);
-                            App.Global.Undo.B(arrow, () =>
+                            App.Global.Undo.RegisterChange(arrow, () =>
                                 arrow.EndPoint);
 
                             var newStartX = arrow.StartPoint.X + left;
@@ -426,9 +427,9 @@ namespace Brarozo.Shell.Views.Controls
                         }
 
                         // Store the origional properties on the undo stack.
-                        App.Global.Undo.B(annotation, () =>
+                        App.Global.Undo.RegisterChange(annotation, () =>
                             annotation.ActualLeft);
-                        App.Global.Undo.B(annotation, () =>
+                        App.Global.Undo.RegisterChange(annotation, () =>
                             annotation.ActualTop);
 
                         // For example, ActualLeft 200 with left -50 and appOffsetLeft 20 gives
@@ -447,11 +448,11 @@ namespace Brarozo.Shell.Views.Controls
         /// <summary>
         /// Removes the crop tool.
         /// </summary>
-        public void B()
+        public void UnselectElements()
         {
             if (this.cropAdorner != null)
             {
-                this.cropAdorner.B();
+                this.cropAdorner.RemoveSelf();
                 // The adorner is cleared before the tool is reset because setting
                 // CurrentDrawingTool calls ApplyDrawingTool, which calls B again; with the field
                 // already null, that nested call returns at once instead of removing the adorner
@@ -477,7 +478,7 @@ namespace Brarozo.Shell.Views.Controls
 
             // The old crop adorner is dropped and the view is rebuilt before events are rewired.
             // Unsubscribing the old screen stops its ScreenChanged from redrawing this canvas.
-            panel.B();
+            panel.UnselectElements();
             panel.I();
 
             if (e.OldValue != null)
@@ -508,7 +509,7 @@ namespace Brarozo.Shell.Views.Controls
         {
             // Changing the tool always drops the crop adorner. A Crop tool that is still set is
             // reset to None by B.
-            this.B();
+            this.UnselectElements();
 
             // Update the cursor.
             this.Cursor = this.CurrentDrawingTool != DrawingTool.None ? Cursors.Cross : Cursors.Arrow;
@@ -553,7 +554,7 @@ namespace Brarozo.Shell.Views.Controls
                 return;
             }
 
-            this.CurrentScreen.Parent.A();
+            this.CurrentScreen.Parent.FilterActiveScreens();
             this.drawingOrigin = e.GetPosition(this);
 
             // Only a press on the bare canvas clears the selection; a press on an annotation
@@ -597,13 +598,13 @@ namespace Brarozo.Shell.Views.Controls
                     if (this.cropAdorner == null)
                     {
                         AdornerLayer layer = AdornerLayer.GetAdornerLayer(this);
-                        this.cropAdorner = new FJ(this, this.drawingOrigin);
+                        this.cropAdorner = new CropAdorner(this, this.drawingOrigin);
                         layer.Add(this.cropAdorner);
                     }
                 }
                 else if (this.activeElement == null && this.CurrentDrawingTool != DrawingTool.Crop)
                 {
-                    App.Global.Undo.P(() => this.CreateDrawingElement());
+                    App.Global.Undo.ListenWhile(() => this.CreateDrawingElement());
 
                     if (this.activeElement != null)
                     {
@@ -613,7 +614,7 @@ namespace Brarozo.Shell.Views.Controls
                         this.annotationElements.Add(this.activeElement);
 
                         // Ensure that the elements are properly tracked on the undo stack.
-                        App.Global.Undo.C(this.CurrentScreen.Annotations, activeElement.UnderlyingAnnotation);
+                        App.Global.Undo.RegisterAdd(this.CurrentScreen.Annotations, activeElement.UnderlyingAnnotation);
                         this.CurrentScreen.Annotations.Add(activeElement.UnderlyingAnnotation);
 
                         // Set the z-index is necessary.
@@ -635,7 +636,7 @@ namespace Brarozo.Shell.Views.Controls
                 }
 
                 // Get the mouse position relative to the control and return the updated mouse position.
-                this.C(e.GetPosition(this));
+                this.Scroll(e.GetPosition(this));
             }
 
             // Set the capture if the mouse button is down.
@@ -657,11 +658,11 @@ namespace Brarozo.Shell.Views.Controls
 
             if (this.activeElement != null)
             {
-                this.activeElement.F();
+                this.activeElement.AnnotationSelected();
 
-                if (this.activeElement is XD)
+                if (this.activeElement is IEditable)
                 {
-                    ((XD)this.activeElement).A();
+                    ((IEditable)this.activeElement).FocusText();
                 }
 
                 this.activeElement = null;
@@ -680,7 +681,7 @@ namespace Brarozo.Shell.Views.Controls
         /// Captures the mouse in the zoom control.
         /// </summary>
         /// <param name="point">The point of capture.</param>
-        public void C(Point point)
+        public void Scroll(Point point)
         {
             this._zoomControl.A(point);
         }
@@ -689,13 +690,13 @@ namespace Brarozo.Shell.Views.Controls
         /// Raises an element to the top of the z-index.
         /// </summary>
         /// <param name="element">The element to be raised.</param>
-        public void D(CE element)
+        public void D(AnnotationView element)
         {
             // Z-indices among non-CJ elements run from 1 to their count. Raising from 2 of 4 moves
             // 3 and 4 down to 2 and 3, and the element becomes 4. An element already at the top is
             // left alone.
-            List<CE> elements = this.annotationElements
-                .Where(o => !(o is CJ))
+            List<AnnotationView> elements = this.annotationElements
+                .Where(o => !(o is BlackoutView))
                 .ToList();
 
             if (element.ZIndex == elements.Count)
@@ -703,18 +704,18 @@ namespace Brarozo.Shell.Views.Controls
                 return;
             }
 
-            App.Global.Undo.G(() =>
+            App.Global.Undo.ExecuteCheckpoint(() =>
                 {
                     // Make sure that the undo stack tracks the z-index changes.
                     foreach (var item in elements.Where(o => o.ZIndex > element.ZIndex))
                     {
-                        App.Global.Undo.B(item.UnderlyingAnnotation, () =>
+                        App.Global.Undo.RegisterChange(item.UnderlyingAnnotation, () =>
                             item.UnderlyingAnnotation.ZIndex);
 
                         item.ZIndex -= 1;
                     }
 
-                    App.Global.Undo.B(element.UnderlyingAnnotation, () =>
+                    App.Global.Undo.RegisterChange(element.UnderlyingAnnotation, () =>
                             element.UnderlyingAnnotation.ZIndex);
 
                     element.ZIndex = elements.Count;
@@ -725,12 +726,12 @@ namespace Brarozo.Shell.Views.Controls
         /// Sinks an element to the bottom of the z-index.
         /// </summary>
         /// <param name="element">The element to be sunk.</param>
-        public void E(CE element)
+        public void E(AnnotationView element)
         {
             // CJ elements are left out of the ordering, as in D. Sinking from 3 of 4 moves 1 and 2
             // up to 2 and 3, and the element becomes 1.
-            List<CE> elements = this.annotationElements
-                .Where(o => !(o is CJ))
+            List<AnnotationView> elements = this.annotationElements
+                .Where(o => !(o is BlackoutView))
                 .ToList();
 
             if (element.ZIndex == 1)
@@ -741,13 +742,13 @@ namespace Brarozo.Shell.Views.Controls
             // Make sure that the undo stack tracks the z-index changes.
             foreach (var item in elements.Where(o => o.ZIndex < element.ZIndex))
             {
-                App.Global.Undo.B(item.UnderlyingAnnotation, () =>
+                App.Global.Undo.RegisterChange(item.UnderlyingAnnotation, () =>
                     item.UnderlyingAnnotation.ZIndex);
 
                 item.ZIndex += 1;
             }
 
-            App.Global.Undo.B(element.UnderlyingAnnotation, () =>
+            App.Global.Undo.RegisterChange(element.UnderlyingAnnotation, () =>
                     element.UnderlyingAnnotation.ZIndex);
 
             element.ZIndex = 1;
@@ -760,7 +761,7 @@ namespace Brarozo.Shell.Views.Controls
         {   
             foreach (var shape in this.annotationElements)
             {
-                shape.H();
+                shape.DeselectAnnotation();
             }
 
             if (this.CurrentScreen != null)
@@ -780,9 +781,9 @@ namespace Brarozo.Shell.Views.Controls
             Point point = e.GetPosition(this);
 
             // Handle special case for the polygon.
-            if (this.activeElement is BJ)
+            if (this.activeElement is ArrowAnnotation)
             {
-                ((BJ)this.activeElement).T(point);
+                ((ArrowAnnotation)this.activeElement).SetEndPoint(point);
 
                 return;
             }
@@ -794,7 +795,7 @@ namespace Brarozo.Shell.Views.Controls
             double width = Math.Abs(point.X - this.drawingOrigin.Value.X);
             double height = Math.Abs(point.Y - this.drawingOrigin.Value.Y);
 
-            this.activeElement.C(x, y, width, height);
+            this.activeElement.Resize(x, y, width, height);
         }
 
         /// <summary>
@@ -804,20 +805,20 @@ namespace Brarozo.Shell.Views.Controls
         {
             // The selection is copied first, so the loop does not enumerate annotationElements
             // while deletions may remove entries from it, as G on this class does.
-            IList<CE> selectedItems = this.annotationElements
+            IList<AnnotationView> selectedItems = this.annotationElements
                 .Where(item => item.IsSelected)
                 .ToList();
 
             foreach (var item in selectedItems)
             {
-                item.G();
+                item.OnDelete();
             }
         }
 
         /// <summary>
         /// Handles scenario where shape is selected.
         /// </summary>
-        public void F(CE element)
+        public void F(AnnotationView element)
         {
             // An element that is already selected leaves the other selections alone. Only a newly
             // selected element clears the rest first.
@@ -832,21 +833,21 @@ namespace Brarozo.Shell.Views.Controls
         /// Removes an annotation.
         /// </summary>
         /// <param name="annotation">The annotation to remove.</param>
-        public void G(CE annotation)
+        public void G(AnnotationView annotation)
         {
             // The removal is recorded for undo before the model removal. Afterwards the non-CJ
             // indices above the removed one close the gap: removing 2 of 4 turns 3 and 4 into 2
             // and 3.
-            App.Global.Undo.G(() =>
+            App.Global.Undo.ExecuteCheckpoint(() =>
                 {
-                    App.Global.Undo.D(CurrentScreen.Annotations, annotation.UnderlyingAnnotation);
+                    App.Global.Undo.RegisterRemove(CurrentScreen.Annotations, annotation.UnderlyingAnnotation);
                     this.CurrentScreen.Annotations.Remove(annotation.UnderlyingAnnotation);
                     this.annotationElements.Remove(annotation);
                     this.Children.Remove(annotation);
 
-                    foreach (var item in this.annotationElements.Where(o => o.ZIndex > annotation.ZIndex && !(o is CJ)))
+                    foreach (var item in this.annotationElements.Where(o => o.ZIndex > annotation.ZIndex && !(o is BlackoutView)))
                     {
-                        App.Global.Undo.B(item.UnderlyingAnnotation, () =>
+                        App.Global.Undo.RegisterChange(item.UnderlyingAnnotation, () =>
                             item.UnderlyingAnnotation.ZIndex);
 
                         item.ZIndex -= 1;
@@ -861,16 +862,16 @@ namespace Brarozo.Shell.Views.Controls
         public void H()
         {
             // Only the first selected element leaves edit mode; the crop adorner is told as well.
-            CE selectedItem = this.SelectedItem;
+            AnnotationView selectedItem = this.SelectedItem;
 
             if (selectedItem != null)
             {
-                selectedItem.E();
+                selectedItem.EndEdit();
             }
 
             if (this.cropAdorner != null)
             {
-                this.cropAdorner.C();
+                this.cropAdorner.CancelCrop();
             }
         }
 
@@ -887,7 +888,7 @@ namespace Brarozo.Shell.Views.Controls
             if (this.CurrentScreen != null)
             {
                 // Add the background image to the canvas.
-                this.BackgroundImage = CF.A(this, this.CurrentScreen, this.annotationElements, this.IsFreeVersion);
+                this.BackgroundImage = this.GenerateImageAndSetSize(this.CurrentScreen, this.annotationElements, this.IsFreeVersion);
                 // ScreenPosition is read back from where CF.A placed the image; crop clamping and
                 // annotation offsets depend on it.
                 this.ScreenPosition = new Point(Canvas.GetLeft(this.BackgroundImage), Canvas.GetTop(this.BackgroundImage));

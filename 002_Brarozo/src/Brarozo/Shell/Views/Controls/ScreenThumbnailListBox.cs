@@ -78,8 +78,8 @@ using Brarozo.Shell.App;
                 if (this.SelectedIndex >= 0)
                 {
                     ((ScreenViewModel)this.Items[this.SelectedIndex]).IsSelected = true;
-                    this.Document.ClearContentSelection(false);
-                    this.Document.QuicklySwitchCurrentScreen((ScreenViewModel)this.Items[this.SelectedIndex]);
+                    this.Document.FilterActiveScreensAll(false);
+                    this.Document.SelectScreen((ScreenViewModel)this.Items[this.SelectedIndex]);
                 }            
             }
         }
@@ -91,7 +91,7 @@ using Brarozo.Shell.App;
                 // Exact match, so Ctrl+Shift+A does not count. The key is not marked handled.
                 if (System.Windows.Input.Keyboard.Modifiers == ModifierKeys.Control)
                 {
-                    this.Document.ClearContentSelection(true);
+                    this.Document.FilterActiveScreensAll(true);
                 }
             }
         }

@@ -9,7 +9,7 @@ namespace Brarozo.Shell.Views.Controls
     using Brarozo.Shell.App;
     
     /// <summary>
-    /// Tree container for one screen. Its child items are wrapped in ContentTree.
+    /// Tree container for one screen. Its child items (steps) are wrapped in ActionTreeView.
     /// </summary>
     class ScreenTree : EditableHeaderedItemsControl
     {
@@ -32,11 +32,11 @@ namespace Brarozo.Shell.Views.Controls
 
         protected override DependencyObject GetContainerForItemOverride()
         {
-            return new ContentTree();
+            return new A.ActionTreeView();
         }
         protected override bool IsItemItsOwnContainerOverride(object item)
         {
-            return item is ContentTree;
+            return item is A.ActionTreeView;
         }
         protected override void OnTextChanged()
         {
@@ -44,7 +44,7 @@ namespace Brarozo.Shell.Views.Controls
             // Title is registered with Global.Undo before the base call.
             if (this.headerTextBox != null)
             {
-                Global.Undo.RegisterProperty<ScreenViewModel,string>(Screen,()=>Screen.Title);
+                Global.Undo.RegisterChange(Screen, () => Screen.Title);
                 base.OnTextChanged();
             }
             
@@ -55,7 +55,7 @@ namespace Brarozo.Shell.Views.Controls
             if (Screen != null)
             {
                 // Clears the parent's content selection, then activates this screen.
-                Screen.Parent.ClearContentSelection(false);
+                Screen.Parent.FilterActiveScreensAll(false);
                 Screen.IsActive = true;
             }
         }

@@ -71,7 +71,7 @@ namespace Brarozo.Shell.Views.Editor
             var startThumbEllipse = (Ellipse)this.Template.FindName("PART_StartThumbEllipse", this);
             var endThumbEllipse = (Ellipse)this.Template.FindName("PART_EndThumbEllipse", this);
 
-            var model = (ArrowPointViewModel)this.DataContext;
+            var model = (A.ArrowAnnotation)this.DataContext;
 
             model.StartThumb = startThumb;
             model.EndThumb = endThumb;

@@ -3,8 +3,6 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using Microsoft.Expression.Controls;
-using Microsoft.Expression.Drawing.Core;
-using Microsoft.Expression.Drawing;
 using Brarozo.Shell.App;
 using Brarozo.Shell.Infrastructure.Utilities;
 using Brarozo.Shell.ViewModels;
@@ -120,12 +118,12 @@ namespace Brarozo.Shell.Views.Editor
         protected override void OnBeginResize()
         {
             // Position, size and anchor are all recorded before the resize changes any of them.
-            Global.Undo.Do(() => {
-                Global.Undo.Record(CalloutViewModel, () => CalloutViewModel.ActualLeft);
-                Global.Undo.Record(CalloutViewModel, () => CalloutViewModel.ActualTop);
-                Global.Undo.Record(CalloutViewModel, () => CalloutViewModel.ActualWidth);
-                Global.Undo.Record(CalloutViewModel, () => CalloutViewModel.ActualHeight);
-                Global.Undo.Record(CalloutViewModel, () => CalloutViewModel.AnchorPoint);
+            Global.Undo.ExecuteCheckpoint(() => {
+                Global.Undo.RegisterChange(CalloutViewModel, () => CalloutViewModel.ActualLeft);
+                Global.Undo.RegisterChange(CalloutViewModel, () => CalloutViewModel.ActualTop);
+                Global.Undo.RegisterChange(CalloutViewModel, () => CalloutViewModel.ActualWidth);
+                Global.Undo.RegisterChange(CalloutViewModel, () => CalloutViewModel.ActualHeight);
+                Global.Undo.RegisterChange(CalloutViewModel, () => CalloutViewModel.AnchorPoint);
             });
 
             if (_callout == null) return;
@@ -200,7 +198,7 @@ namespace Brarozo.Shell.Views.Editor
         {
             base.OnMouseLeftButtonUp(e);
 
-            Select();
+            AnnotationSelected();
 
             // Cleared after Select so the button-up keeps routing to parent elements.
             e.Handled = false;
@@ -211,7 +209,7 @@ namespace Brarozo.Shell.Views.Editor
             var model = (CalloutViewModel)UnderlyingAnnotation;
 
             // A move changes only the anchor, so only the anchor is recorded.
-            Global.Undo.Do(() => Global.Undo.Record(model, () => model.AnchorPoint));
+            Global.Undo.ExecuteCheckpoint(() => Global.Undo.RegisterChange(model, () => model.AnchorPoint));
         }
 
         public override void UpdateTextBoxBorderDirection()

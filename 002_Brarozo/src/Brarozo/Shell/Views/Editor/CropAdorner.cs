@@ -5,6 +5,7 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
+using A;
 using Brarozo.Shell.Views.Controls;
 
 namespace Brarozo.Shell.Views.Editor
@@ -19,7 +20,7 @@ namespace Brarozo.Shell.Views.Editor
         private Point? EndPoint;
         private bool _completeSelect;
         private readonly ICroppable owner;
-        private readonly CropThumbRef thumbRef;
+        private readonly CropRegionControl thumbRef;
         private readonly VisualCollection visualChildren;
         private bool inited;
 
@@ -31,9 +32,10 @@ namespace Brarozo.Shell.Views.Editor
         {
             this.owner = owner;
             StartPoint = startPoint;
-            thumbRef = new CropThumbRef(owner);
-            thumbRef.Crop += OnCrop;
-            thumbRef.Cancel += OnCancel;
+            thumbRef = new CropRegionControl { Visual = owner, Left = 0, Top = 0 };
+            thumbRef.CropEvent += OnCrop;
+            thumbRef.CancelEvent += OnCancel;
+            thumbRef.ChangedRegionEvent += delegate { InvalidateArrange(); };
 
             visualChildren = new VisualCollection(this);
             visualChildren.Add(thumbRef);            
@@ -47,7 +49,7 @@ namespace Brarozo.Shell.Views.Editor
 
         private void OnCancel(object sender, EventArgs e)
         {
-            owner.Cancel();
+            owner.UnselectElements();
         }
 
         protected override int VisualChildrenCount
@@ -96,7 +98,7 @@ namespace Brarozo.Shell.Views.Editor
             // pressed.
             if (StartPoint.HasValue && EndPoint.HasValue)
             {
-                owner.Crop(thumbRef.CropRegion);
+                owner.AddRectangle(new Rect(thumbRef.Left, thumbRef.Top, thumbRef.Width, thumbRef.Height));
             }
         }
 
@@ -113,13 +115,13 @@ namespace Brarozo.Shell.Views.Editor
                 {
                     // Min and Abs allow dragging in any direction. A start of (100,80) and an end
                     // of (40,120) give a 60x40 area at (40,80).
-                    thumbRef.Update(Math.Min(EndPoint.Value.X, StartPoint.Value.X),
+                    thumbRef.Resize(Math.Min(EndPoint.Value.X, StartPoint.Value.X),
                                        Math.Min(EndPoint.Value.Y, StartPoint.Value.Y),
                                        Math.Abs(EndPoint.Value.X - StartPoint.Value.X),
                                        Math.Abs(EndPoint.Value.Y - StartPoint.Value.Y));
 
                     // Tell the parent the size information of the current clipping area
-                    owner.UpdateSize(e.GetPosition((IInputElement)owner));
+                    owner.Scroll(e.GetPosition((IInputElement)owner));
                 }
             }
         }
@@ -142,7 +144,7 @@ namespace Brarozo.Shell.Views.Editor
 
         protected override Size ArrangeOverride(Size arrangeBounds)
         {
-            thumbRef.Arrange(new Rect(arrangeBounds));            
+            thumbRef.Arrange(double.IsNaN(thumbRef.Width) ? new Rect(arrangeBounds) : new Rect(thumbRef.Left, thumbRef.Top, thumbRef.Width, thumbRef.Height));            
             return arrangeBounds;
         }
 
@@ -170,7 +172,7 @@ namespace Brarozo.Shell.Views.Editor
 
         public void CancelCrop()
         {
-            thumbRef.CancelSelection();
+            thumbRef.IsSelected = false;
         }
     }
 }

@@ -6,7 +6,7 @@ using solreVan.Publishing.Generic;
 
 namespace Brarozo.Shell.Components.Publisher.Implementation
 {
-	internal class PublishSaveAsFileTask : PublishSingleConnectionTaskBase<PublishingResult>
+	internal class PublishSaveAsFileTask : A.ExecutionTask<PublishingResult>
 	{
 		private readonly DocumentViewModel viewModel;
 
@@ -19,7 +19,7 @@ namespace Brarozo.Shell.Components.Publisher.Implementation
 			this.stepAttachmentFunc = stepAttachmentFunc;
 		}
 
-		protected override PublishingResult PublishingAction(IPublisher publisher, PublisherSettings settings)
+		protected override PublishingResult DoExecute(IPublisher publisher, PublisherSettings settings)
 		{
 			// Runs before the record is built, so the publisher always receives settings stamped
 			// with the current assembly version.
@@ -55,7 +55,7 @@ namespace Brarozo.Shell.Components.Publisher.Implementation
 			{
 				// Reached when this connection's entry is missing, does not parse, or carries a
 				// different version.
-				System.Collections.Generic.Dictionary<string, string> dictionary = PublishingSettingsUtils.UpgradeSettings(metadata.DisplayName, settings.ConnectionName, settings.AdditionalSettingsValues);
+				System.Collections.Generic.Dictionary<string, string> dictionary = A.UpgradeFactory.Upgrade(metadata.DisplayName, settings.ConnectionName, settings.AdditionalSettingsValues);
 				if (dictionary.ContainsKey(settings.ConnectionName) && dictionary[settings.ConnectionName].TryToObject<PublisherSettingStorage>(out publisherSettingStorage))
 				{
 					// On a successful upgrade, all entries are removed, so only this connection's

@@ -2,7 +2,7 @@ using solreVan.Publishing.Contracts;
 
 namespace Brarozo.Shell.Components.Publisher.Implementation
 {
-	internal class PublishVerifyTask : PublishSingleConnectionTaskBase<VerificationResult>
+	internal class PublishVerifyTask : A.ExecutionTask<VerificationResult>
 	{
 		public PublishVerifyTask(IPublisher publisher, PublisherSettings settings)
 			: base(publisher, settings, false)
@@ -13,7 +13,7 @@ namespace Brarozo.Shell.Components.Publisher.Implementation
 		/// Only delegates to the publisher; unlike the save-as task, stored settings are not
 		/// upgraded first.
 		/// </summary>
-		protected override VerificationResult PublishingAction(IPublisher publisher, PublisherSettings settings)
+		protected override VerificationResult DoExecute(IPublisher publisher, PublisherSettings settings)
 		{
 			return publisher.Verify(settings);
 		}

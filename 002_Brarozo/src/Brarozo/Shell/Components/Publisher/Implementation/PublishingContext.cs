@@ -63,7 +63,7 @@ namespace Brarozo.Shell.Components.Publisher.Implementation
 		{
 			Executor.OnUIThread(delegate
 			{
-				(owner ?? Owner).ShowProgressIndicatorResult(message).Execute(null);
+				WindowUtils.WaitCursorResult(owner ?? Owner, message).Execute(null);
 			});
 		}
 
@@ -71,18 +71,34 @@ namespace Brarozo.Shell.Components.Publisher.Implementation
 		{
 			Executor.OnUIThread(delegate
 			{
-				(owner ?? Owner).GetHideProgressResult().Execute(null);
+				WindowUtils.GetHideProgressResult(owner ?? Owner).Execute(null);
 			});
 		}
 
-		public T ExecuteOnUIThread<T>(Action action)
+		public T ExecuteOnUIThread<T>(Func<T> action)
 		{
-			return default(T);
+			T result = default(T);
+			Executor.OnUIThread(delegate
+			{
+				result = action();
+			});
+			return result;
 		}
 
-		public T ExecuteOnUIThread<T>(Action[] actions)
+		/// <summary>
+		/// Runs the actions in order on the UI thread and returns the last one's result.
+		/// </summary>
+		public T ExecuteOnUIThread<T>(Func<T>[] actions)
 		{
-			return default(T);
+			T result = default(T);
+			Executor.OnUIThread(delegate
+			{
+				foreach (Func<T> action in actions)
+				{
+					result = action();
+				}
+			});
+			return result;
 		}
 
 		/// <summary>
@@ -115,7 +131,7 @@ namespace Brarozo.Shell.Components.Publisher.Implementation
 			Executor.OnUIThread(delegate
 			{
 				OpenFileDialogViewModel openFileDialogViewModel = parameter.ToViewModel<OpenFileDialogViewModel>();
-				openFileDialogViewModel.ShowDialog();
+				WindowUtils.ShowDialog(openFileDialogViewModel);
 				// A null Result, meaning the dialog closed without a choice, is treated the same
 				// as Cancel.
 				if (!openFileDialogViewModel.Result.HasValue || !openFileDialogViewModel.Result.Value)
@@ -141,7 +157,7 @@ namespace Brarozo.Shell.Components.Publisher.Implementation
 			Executor.OnUIThread(delegate
 			{
 				SaveFileDialogViewModel saveFileDialogViewModel = parameter.ToViewModel<SaveFileDialogViewModel>();
-				saveFileDialogViewModel.ShowDialog();
+				WindowUtils.ShowDialog(saveFileDialogViewModel);
 				if (!saveFileDialogViewModel.Result.HasValue || !saveFileDialogViewModel.Result.Value)
 				{
 				}
@@ -193,7 +209,7 @@ namespace Brarozo.Shell.Components.Publisher.Implementation
 			Executor.OnUIThread(delegate
 			{
 				OpenFolderDialogViewModel openFolderDialogViewModel = parameter.ToViewModel<OpenFolderDialogViewModel>();
-				openFolderDialogViewModel.ShowDialog();
+				WindowUtils.ShowDialog(openFolderDialogViewModel);
 				if (!openFolderDialogViewModel.Result.HasValue || !openFolderDialogViewModel.Result.Value)
 				{
 				}
@@ -413,18 +429,18 @@ namespace Brarozo.Shell.Components.Publisher.Implementation
 			{
 				// Throws a plain Exception with a resource message; DeleteFromDropbox uses the
 				// same message.
-				throw new Exception(Brarozo.Shell.Resources.Resources.PublishingContext_UploadToDropbox_Not_connected_to_dropbox);
+				throw new Exception(Brarozo.Shell.Properties.Resources.PublishingContext_UploadToDropbox_Not_connected_to_dropbox);
 			}
-			return dropboxAdapter.Upload(filePath, folder);
+			return dropboxAdapter.UploadFile(filePath, folder);
 		}
 
 		public void DeleteFromDropbox(string path)
 		{
 			if (!IsDropboxConnected)
 			{
-				throw new Exception(Brarozo.Shell.Resources.Resources.PublishingContext_UploadToDropbox_Not_connected_to_dropbox);
+				throw new Exception(Brarozo.Shell.Properties.Resources.PublishingContext_UploadToDropbox_Not_connected_to_dropbox);
 			}
-			dropboxAdapter.Delete(path);
+			dropboxAdapter.DeleteFile(path);
 		}
 	}
 }

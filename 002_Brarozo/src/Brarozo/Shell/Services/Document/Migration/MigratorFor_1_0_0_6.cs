@@ -5,7 +5,7 @@ namespace Brarozo.Shell.Services.Document.Migration {
     class MigratorFor_1_0_0_6 : IMigrator {
         public MigratorFor_1_0_0_6() { }
 
-        public Version MigratingVersion {
+        public Version SupportedContainerVersion {
             get { return new Version("1.0.0.6"); }
         }
 
@@ -17,8 +17,8 @@ namespace Brarozo.Shell.Services.Document.Migration {
             string xmlDocument = File.ReadAllText(documentFilePath);
 
             xmlDocument = xmlDocument.Replace(
-                "<EnvironmentInformation xmlns=\"Brarozo.Shell.Models\" xmlns:i=\"http://www.w3.org/2001/XMLSchema-instance\">",
-                "<EnvironmentInformation xmlns=\"Brarozo.Shell.Models\">"
+                "<Environment xmlns=\"Brarozo.Shell.Models\" xmlns:i=\"http://www.w3.org/2001/XMLSchema-instance\">",
+                "<Environment xmlns=\"Brarozo.Shell.Models\">"
                 ).Replace(
                 "<SystemInformation xmlns=\"Brarozo.Shell.Models\" xmlns:i=\"http://www.w3.org/2001/XMLSchema-instance\">",
                 "<SystemInformation xmlns=\"Brarozo.Shell.Models\">"

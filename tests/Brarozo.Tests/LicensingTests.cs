@@ -1,0 +1,103 @@
+using System.IO;
+using System.Security.Cryptography;
+using System.Security.Cryptography.Xml;
+using System.Xml;
+using A;
+using Brarozo.Shell.Services.Licensing;
+using Xunit;
+
+namespace Brarozo.Tests
+{
+  /// <summary>
+  /// The main program's licensing (A.YF behind the shell's ILicensingService) against the
+  /// licence-server stand-in, which refuses everything. The licence file is YF.EB, in the program's
+  /// folder (here the test host's); the tests that write it delete it again.
+  /// </summary>
+  public class LicensingTests
+  {
+    private static ILicensingService Service(LicensingServer.Server server)
+    {
+      SE.Address = server.Address;
+      return new YF();
+    }
+
+    [Fact]
+    public void CheckReportsAMissingLicenceFile()
+    {
+      File.Delete(YF.EB);
+
+      Assert.Equal(SF.K, new YF().ValidateLicense().Status);
+    }
+
+    [Fact]
+    public void LicenceFileNotSignedByTheShippedKeyIsRefused()
+    {
+      var doc = new XmlDocument();
+      doc.LoadXml("<license id=\"1\" expiration=\"2999-01-01T00:00:00\" type=\"Trial\" Email=\"a@b.c\" />");
+      using (var otherKey = new RSACryptoServiceProvider(2048))
+      {
+        var signedXml = new SignedXml(doc) { SigningKey = otherKey };
+        var reference = new Reference("");
+        reference.AddTransform(new XmlDsigEnvelopedSignatureTransform());
+        signedXml.AddReference(reference);
+        signedXml.ComputeSignature();
+        doc.DocumentElement.AppendChild(doc.ImportNode(signedXml.GetXml(), true));
+      }
+      File.WriteAllText(YF.EB, doc.OuterXml);
+      try
+      {
+        ILicensingService service = new YF();
+        Assert.Equal(SF.H, service.ValidateLicense().Status);
+        Assert.Null(service.GetCurrentLicense());
+      }
+      finally
+      {
+        File.Delete(YF.EB);
+      }
+    }
+
+    [Fact]
+    public void ActivationsAndDeactivationAreRefusedByTheLicenceServer()
+    {
+      using (var server = LicensingServer.Server.Start())
+      {
+        var service = Service(server);
+
+        Assert.Equal(ResultCode.AccountNotFound, service.ActivateFreeLicense("a@b.c", "secret").Code);
+        Assert.Equal(ResultCode.ActivationCodeNotFound, service.ActivateProLicense("CODE-1", "a@b.c", "secret").Code);
+        Assert.Equal(ResultCode.ProductActivationNotFound, service.DeactivateLicense("a@b.c", "CODE-1").Code);
+        Assert.False(File.Exists(YF.EB));
+      }
+    }
+
+    [Fact]
+    public void StoppedLicenceServerCannotBeReached()
+    {
+      var server = LicensingServer.Server.Start();
+      var service = Service(server);
+      server.Dispose();
+
+      Assert.Equal(ResultCode.CannotConnectToLicensingServer, service.ActivateFreeLicense("a@b.c", "secret").Code);
+    }
+
+    [Fact]
+    public void UpdateCheckFindsNoNewVersion()
+    {
+      using (var server = LicensingServer.Server.Start())
+      {
+        SE.Address = server.Address;
+        var agent = new UpdateAgent();
+        agent.CheckForUpdate();
+
+        Assert.Equal(UF.B, agent.Status);
+        Assert.False(agent.CheckHasNewVersion());
+      }
+    }
+
+    [Fact]
+    public void ComputerIdIsStable()
+    {
+      Assert.Equal(new YF().ComputerId, new YF().ComputerId);
+    }
+  }
+}
