@@ -22,7 +22,7 @@ namespace Brarozo.Shell.Infrastructure.Startup
                 Component.For<IViewModelFactory>().ImplementedBy<ViewModelFactory>().LifestyleSingleton(),
                 Component.For<IDialogFactory>().ImplementedBy<DialogFactory>().LifestyleSingleton(),
                 // The file and folder dialogs and their view models.
-                Classes.FromThisAssembly().IncludeNonPublicTypes().InSameNamespaceAs<IDialogFactory>()
+                ShellClasses().InSameNamespaceAs<IDialogFactory>()
                     .WithServiceSelf().WithService.Select().LifestyleTransient(),
                 Component.For<AC>().ImplementedBy<MEFLoader>().LifestyleSingleton(),
                 Component.For<IDropboxHelper>().ImplementedBy<solreVan.DropboxHelper>().LifestyleTransient());

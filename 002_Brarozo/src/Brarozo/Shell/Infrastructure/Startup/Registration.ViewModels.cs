@@ -1,3 +1,4 @@
+using System.Linq;
 using Castle.MicroKernel;
 using Castle.MicroKernel.Registration;
 using Brarozo.Shell.ViewModels;
@@ -6,6 +7,29 @@ namespace Brarozo.Shell.Infrastructure.Startup
 {
     public static partial class Registration
     {
+        /// <summary>
+        /// This assembly's classes, non-public included, for the convention registrations. A class
+        /// whose base, property or constructor types can't be loaded is left out, since it can't be
+        /// created either (under Mono, the classes built on WPF types).
+        /// </summary>
+        private static FromTypesDescriptor ShellClasses()
+        {
+            System.Type[] types;
+            try { types = typeof(Registration).Assembly.GetTypes(); }
+            catch (System.Reflection.ReflectionTypeLoadException e) { types = e.Types; }
+            return Classes.From(types.Where(type =>
+            {
+                try
+                {
+                    return type != null && typeof(object).IsAssignableFrom(type)
+                        && type.GetProperties().All(property => property.GetIndexParameters() != null)
+                        && type.GetConstructors().All(constructor => constructor.GetParameters() != null);
+                }
+                catch (System.IO.FileNotFoundException) { return false; }
+                catch (System.TypeLoadException) { return false; }
+            }));
+        }
+
         private partial class ViewModelsRegistration
         {
             /// <summary>
@@ -14,7 +38,7 @@ namespace Brarozo.Shell.Infrastructure.Startup
             /// </summary>
             public void Register(IKernelInternal kernel)
             {
-                kernel.Register(Classes.FromThisAssembly().IncludeNonPublicTypes()
+                kernel.Register(ShellClasses()
                     .Where(type => !type.IsNested && IsInViewModelsNamespace(type) && type != typeof(ControlViewModel))
                     .WithServiceSelf().WithService.Select().Configure(ConfigureLifestyle));
             }
@@ -28,7 +52,7 @@ namespace Brarozo.Shell.Infrastructure.Startup
             /// </summary>
             public void Register(IKernelInternal kernel)
             {
-                kernel.Register(Classes.FromThisAssembly().IncludeNonPublicTypes()
+                kernel.Register(ShellClasses()
                     .Where(type => !type.IsNested && IsInControlViewModelNamespace(type))
                     .WithServiceSelf().WithService.Select()
                     .Configure(component =>

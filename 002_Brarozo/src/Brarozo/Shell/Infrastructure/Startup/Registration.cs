@@ -123,7 +123,7 @@ namespace Brarozo.Shell.Infrastructure.Startup
                 // Scans every type in this assembly, non-public included, whose namespace starts
                 // with the shell's root view model's (ControlViewModel). Every match is configured
                 // transient; types already registered by the registrations before are skipped.
-                array[0] = Brarozo.Shell.Infrastructure.Startup.Registration.Select(Classes.FromThisAssembly().IncludeNonPublicTypes().Where(IsInShellViewModelNamespace).WithService).Configure(ConfigureTransient);
+                array[0] = Brarozo.Shell.Infrastructure.Startup.Registration.Select(ShellClasses().Where(IsInShellViewModelNamespace).WithService).Configure(ConfigureTransient);
                 IKernel registeredKernel = iKernelInternal.Register(array);
             }
 
