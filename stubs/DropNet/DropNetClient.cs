@@ -34,7 +34,7 @@ namespace DropNet
         }
 
         /// <summary>Where the user looks at the account signed in to: its local folder.</summary>
-        public string BuildAuthorizeUrl(UserLogin userLogin, string callback = null)
+        public string BuildAuthorizeUrl(UserLogin userLogin)
         {
             if (userLogin == null || string.IsNullOrEmpty(userLogin.Token)) throw Error("Missing request token.");
             return new Uri(AccountFolder(Environment.UserName) + Path.DirectorySeparatorChar).AbsoluteUri;

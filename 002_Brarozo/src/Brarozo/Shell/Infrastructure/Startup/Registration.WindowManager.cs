@@ -14,7 +14,10 @@ namespace Brarozo.Shell.Infrastructure.Startup
         static partial void RegisterWindowManager(IWindsorContainer container)
         {
             container.Register(
-                Component.For<IWindowManager>().ImplementedBy<ShellWindowManager>().LifestyleSingleton(),
+                // Taken through ShellClasses like the view models, so where WPF can't load the
+                // window manager is left to Caliburn's.
+                ShellClasses().Where(type => type == typeof(ShellWindowManager))
+                    .WithService.Select((type, baseTypes) => new[] { typeof(IWindowManager) }).LifestyleSingleton(),
                 Component.For<IValidator>().ImplementedBy<DataAnnotationsValidator>().LifestyleSingleton());
         }
     }

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text;
 using DocumentFormat.OpenXml.Wordprocessing;
 using Brarozo.Shell.Services.Export;
-using Brarozo.Shell.Services.Export;
 using Brarozo.Shell.ViewModels;
 using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Packaging;
@@ -458,7 +457,7 @@ namespace Brarozo.Shell.Services.Implementations
 
         public void GenerateDocument(DocumentViewModel document, MainDocumentPart mainPart)
         {
-            Document doc = new Document();
+            DocumentFormat.OpenXml.Wordprocessing.Document doc = new DocumentFormat.OpenXml.Wordprocessing.Document();
             doc.Body = GenerateBodyContent(document, mainPart);
 
             // The section properties are appended after all body content, since they must be the
