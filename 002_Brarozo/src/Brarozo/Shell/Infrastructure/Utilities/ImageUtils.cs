@@ -34,13 +34,7 @@ namespace Brarozo.Shell.Infrastructure.Utilities
         /// </summary>
         public static void SaveToFile(FrameworkElement element, string path)
         {
-            var size = new Size(element.Width, element.Height);
-            element.Measure(size);
-            element.Arrange(new Rect(size));
-            element.UpdateLayout();
-
-            var bitmap = new RenderTargetBitmap((int)Math.Ceiling(size.Width), (int)Math.Ceiling(size.Height), 96, 96, PixelFormats.Pbgra32);
-            bitmap.Render(element);
+            var bitmap = Brarozo.Shell.Services.Export.BitmapUtils.Render(element);
 
             BitmapEncoder encoder;
             switch (Path.GetExtension(path).ToLowerInvariant())
