@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
+using A;
 using Brarozo.Shell.App;
 using Brarozo.Shell.Infrastructure.Dialogs;
 using Brarozo.Shell.Infrastructure.Utilities;
@@ -10,6 +11,11 @@ namespace Brarozo.Shell.ViewModels
 {
     internal partial class ControlViewModel
     {
+        public void ShowSettings()
+        {
+            Global.ShowSettings(0, SettingsSections.All);
+        }
+
         /// <summary>
         /// Imports a settings file written by the export (the file asked for when no path is
         /// given) and saves the settings; the hot keys are registered again. False when cancelled.
