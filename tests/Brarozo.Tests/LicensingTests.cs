@@ -1,4 +1,6 @@
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Security.Cryptography.Xml;
 using System.Xml;
@@ -15,12 +17,6 @@ namespace Brarozo.Tests
   /// </summary>
   public class LicensingTests
   {
-    private static ILicensingService Service(LicensingServer.Server server)
-    {
-      SE.Address = server.Address;
-      return new YF();
-    }
-
     [Fact]
     public void CheckReportsAMissingLicenceFile()
     {
@@ -61,7 +57,8 @@ namespace Brarozo.Tests
     {
       using (var server = LicensingServer.Server.Start())
       {
-        var service = Service(server);
+        SE.Address = server.Address;
+        ILicensingService service = new YF();
 
         Assert.Equal(ResultCode.AccountNotFound, service.ActivateFreeLicense("a@b.c", "secret").Code);
         Assert.Equal(ResultCode.ActivationCodeNotFound, service.ActivateProLicense("CODE-1", "a@b.c", "secret").Code);
@@ -73,9 +70,14 @@ namespace Brarozo.Tests
     [Fact]
     public void StoppedLicenceServerCannotBeReached()
     {
-      var server = LicensingServer.Server.Start();
-      var service = Service(server);
-      server.Dispose();
+      // The endpoint of a stand-in that isn't running: a free port nothing listens on. (Under Mono
+      // a stopped WCF host's port may still accept connections for a while.)
+      var probe = new TcpListener(IPAddress.Loopback, 0);
+      probe.Start();
+      var port = ((IPEndPoint)probe.LocalEndpoint).Port;
+      probe.Stop();
+      SE.Address = "http://127.0.0.1:" + port + "/LicensingService.svc";
+      ILicensingService service = new YF();
 
       Assert.Equal(ResultCode.CannotConnectToLicensingServer, service.ActivateFreeLicense("a@b.c", "secret").Code);
     }
