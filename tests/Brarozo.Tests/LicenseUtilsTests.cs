@@ -15,6 +15,22 @@ namespace Brarozo.Tests
 {
   public class LicenseUtilsTests
   {
+    /// <summary>
+    /// Signs the licence with a key made here and dropped at once, so it is not the shipped key's.
+    /// </summary>
+    internal static void SignWithThrowawayKey(XmlDocument doc)
+    {
+      using (var otherKey = new RSACryptoServiceProvider(2048))
+      {
+        var signedXml = new SignedXml(doc) { SigningKey = otherKey };
+        var reference = new Reference("");
+        reference.AddTransform(new XmlDsigEnvelopedSignatureTransform());
+        signedXml.AddReference(reference);
+        signedXml.ComputeSignature();
+        doc.DocumentElement.AppendChild(doc.ImportNode(signedXml.GetXml(), true));
+      }
+    }
+
     private static string TempFile(string name)
     {
       var dir = Path.Combine(Path.GetTempPath(), "lic-" + Guid.NewGuid().ToString("N"));
@@ -41,15 +57,7 @@ namespace Brarozo.Tests
       doc.LoadXml("<license id=\"1\" expiration=\"2999-01-01T00:00:00\" type=\"Subscription\" Email=\"a@b.c\" ActivationCode=\"X\" ComputerID=\"Y\" />");
       var unsigned = TempFile("unsigned.lic");
       File.WriteAllText(unsigned, doc.OuterXml);
-      using (var otherKey = new RSACryptoServiceProvider(2048))
-      {
-        var signedXml = new SignedXml(doc) { SigningKey = otherKey };
-        var reference = new Reference("");
-        reference.AddTransform(new XmlDsigEnvelopedSignatureTransform());
-        signedXml.AddReference(reference);
-        signedXml.ComputeSignature();
-        doc.DocumentElement.AppendChild(doc.ImportNode(signedXml.GetXml(), true));
-      }
+      SignWithThrowawayKey(doc);
       var foreign = TempFile("foreign.lic");
       File.WriteAllText(foreign, doc.OuterXml);
 

@@ -1,8 +1,6 @@
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
-using System.Security.Cryptography;
-using System.Security.Cryptography.Xml;
 using System.Xml;
 using A;
 using Brarozo.Shell.Services.Licensing;
@@ -30,15 +28,7 @@ namespace Brarozo.Tests
     {
       var doc = new XmlDocument();
       doc.LoadXml("<license id=\"1\" expiration=\"2999-01-01T00:00:00\" type=\"Trial\" Email=\"a@b.c\" />");
-      using (var otherKey = new RSACryptoServiceProvider(2048))
-      {
-        var signedXml = new SignedXml(doc) { SigningKey = otherKey };
-        var reference = new Reference("");
-        reference.AddTransform(new XmlDsigEnvelopedSignatureTransform());
-        signedXml.AddReference(reference);
-        signedXml.ComputeSignature();
-        doc.DocumentElement.AppendChild(doc.ImportNode(signedXml.GetXml(), true));
-      }
+      LicenseUtilsTests.SignWithThrowawayKey(doc);
       File.WriteAllText(YF.EB, doc.OuterXml);
       try
       {
