@@ -6,6 +6,7 @@ using System.Linq;
 using System.Net;
 using System.Text;
 using Newtonsoft.Json.Linq;
+using solreVan.Core.Utilities;
 using solreVan.Publishing.Contracts;
 using solreVan.Publishing.Contracts.Adapter;
 using Xunit;
@@ -55,6 +56,8 @@ namespace Brarozo.Tests
       Assert.Equal(new[] { "Severity", "Assigned To", "Found In" }, fields.Select(f => f.Name));
       Assert.Equal((FieldType.DropDownWithMandatoryValue, true, 4), (fields[0].FieldType, fields[0].ShowInSubmissionScreen, fields[0].AcceptedValues.Count));
       Assert.Equal(FieldType.TextField, fields[2].FieldType);
+      // Mapped as the dialog maps it: its saved pick-list default is put back only where editable.
+      Assert.True(fields[0].ToViewModel<solreVan.Publishing.Generic.FieldViewModel>().IsDefaultValueEditable);
     }
 
     [Fact]

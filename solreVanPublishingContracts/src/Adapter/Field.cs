@@ -19,7 +19,8 @@ namespace solreVan.Publishing.Contracts.Adapter
         public bool HasDependentFields { get; set; }
         public bool IsRequired { get; set; }
         public bool IsEditable { get; set; }
-        public bool IsDefaultValueEditable { get; set; }
+        // Editable unless an adapter locks the default (FogBugz's preset priority or assignee).
+        public bool IsDefaultValueEditable { get; set; } = true;
         public bool ShowInSubmissionScreen { get; set; }
         public string ParentFieldName { get; set; }
         public string ParentFieldValue { get; set; }
