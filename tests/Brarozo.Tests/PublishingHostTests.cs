@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Threading;
@@ -11,6 +12,7 @@ using Brarozo.Shell.Services.Dropbox;
 using Brarozo.Shell.ViewModels;
 using Caliburn.PresentationFramework.RoutedMessaging;
 using DropNet.Exceptions;
+using solreVan.Core.Coroutine;
 using solreVan.Publishing.Bugzilla;
 using solreVan.Publishing.Contracts;
 using solreVan.Publishing.Contracts.Adapter;
@@ -19,6 +21,7 @@ using Xunit;
 namespace Brarozo.Tests
 {
   /// <summary>The shell's side of publishing: the connection check, the submit task and Dropbox.</summary>
+  [Collection("Caliburn start")] // the start captures the UI thread for the whole run
   public class PublishingHostTests
   {
     /// <summary>
@@ -72,6 +75,59 @@ namespace Brarozo.Tests
         Assert.IsType<PublishingException>(failed.Error);
         Assert.True(failed.WasCancelled);
         Assert.Null(bad.Value);
+      }
+    }
+
+    /// <summary>A UI thread: runs what is sent to it, one at a time; Send hands back what it threw, as a dispatcher does.</summary>
+    private class UiThread : SynchronizationContext
+    {
+      private readonly BlockingCollection<System.Action> _work = new BlockingCollection<System.Action>();
+      public readonly Thread Thread;
+
+      public UiThread()
+      {
+        Thread = new Thread(() => { SetSynchronizationContext(this); foreach (var work in _work.GetConsumingEnumerable()) work(); }) { IsBackground = true };
+        Thread.Start();
+      }
+
+      public override void Send(SendOrPostCallback d, object state)
+      {
+        if (Thread.CurrentThread == Thread) { d(state); return; }
+        Exception error = null;
+        var done = new ManualResetEventSlim();
+        _work.Add(() => { try { d(state); } catch (Exception ex) { error = ex; } done.Set(); });
+        done.Wait();
+        if (error != null) throw error;
+      }
+
+      public override void Post(SendOrPostCallback d, object state) { _work.Add(() => d(state)); }
+    }
+
+    [Fact]
+    public void TheConnectionCheckCompletesOnceOnTheUIThread()
+    {
+      using (var server = TrackerServer.Server.Start())
+      {
+        // The start, on the UI thread, captures it as Caliburn's (ShellApplication → ConfigureWindsor).
+        var ui = new UiThread();
+        ui.Send(state => Brarozo.Shell.Infrastructure.Startup.Registration.ConfigureWindsor(new Castle.Windsor.WindsorContainer()), null);
+
+        // As the connection view checks a connection; its handler fails once (off the UI thread
+        // it would fail at its brushes every time).
+        var task = new PublishVerifyTask(new AdapterPublisher(), new PublisherSettings { ConnectionName = "b", Url = server.BaseUrl + "/bugzilla", UserName = "tester@example.com", Password = "secret", TimeoutInMillis = 20000 });
+        var check = new AsyncResult(task);
+        var calls = new List<Thread>();
+        var taskDone = new ManualResetEventSlim();
+        check.Completed += (s, e) =>
+        {
+          calls.Add(Thread.CurrentThread);
+          task.Completed += (t, a) => taskDone.Set(); // after the check's own handler on the task
+          if (calls.Count == 1) throw new InvalidOperationException("status not shown");
+        };
+        check.Execute(new ResultExecutionContext(null, null, null));
+
+        Assert.True(taskDone.Wait(20000));
+        Assert.Equal(new[] { ui.Thread }, calls);
       }
     }
 

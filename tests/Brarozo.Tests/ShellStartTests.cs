@@ -9,10 +9,14 @@ using Brarozo.Shell.Infrastructure.Startup;
 using Brarozo.Shell.ViewModels;
 using Castle.Windsor;
 using Caliburn.PresentationFramework.ApplicationModel;
+using Caliburn.PresentationFramework.Screens;
+using Caliburn.PresentationFramework.ViewModels;
+using System.Windows;
 using Xunit;
 
 namespace Brarozo.Tests
 {
+    [Collection("Caliburn start")] // the start captures the UI thread for the whole run
     public class ShellStartTests
     {
         [Fact]
@@ -39,6 +43,37 @@ namespace Brarozo.Tests
             var model = factory.Resolve<IOpenFileDialogViewModel>();
             var dialog = container.Resolve<IDialogFactory>().CreateFileDialog<OpenFileDialog, IOpenFileDialogViewModel>(model);
             Assert.Same(model, dialog.ViewModel);
+        }
+
+        /// <summary>A screen whose view binds a member that OnInitialize makes, as the editor's commands are.</summary>
+        private class CommandScreen : Screen
+        {
+            public object SaveCommand { get; private set; }
+            protected override void OnInitialize() { SaveCommand = new object(); }
+        }
+
+        private class RecordingBinder : IViewModelBinder
+        {
+            public object BoundCommand;
+            public void Bind(object viewModel, DependencyObject view, object context) { BoundCommand = ((CommandScreen)viewModel).SaveCommand; }
+        }
+
+        private class WindowManager : DefaultWindowManager
+        {
+            public WindowManager(IViewModelBinder binder) : base(null, binder) { }
+            public void BindView(object model) { Bind(model, null, null); }
+        }
+
+        [Fact]
+        public void TheWindowManagerInitializesAScreenBeforeItsViewIsBound()
+        {
+            var binder = new RecordingBinder();
+            var screen = new CommandScreen();
+
+            new WindowManager(binder).BindView(screen);
+
+            Assert.NotNull(binder.BoundCommand);
+            Assert.Same(screen.SaveCommand, binder.BoundCommand);
         }
 
         [Fact]

@@ -5,7 +5,8 @@ namespace solreVan.Core.Coroutine
 {
   /// <summary>
   /// A coroutine step that runs a function, in the background or on the UI thread, and keeps
-  /// what it returned in Output. A thrown exception completes the step with that error.
+  /// what it returned in Output. A thrown exception completes the step with that error. It
+  /// completes on the UI thread.
   /// </summary>
   public class ActionResult : IResult
   {
@@ -35,7 +36,7 @@ namespace solreVan.Core.Coroutine
         {
           error = ex;
         }
-        Completed(this, new ResultCompletionEventArgs { Error = error });
+        Executor.OnUIThread(() => Completed(this, new ResultCompletionEventArgs { Error = error }));
       };
       if (_background)
         Executor.OnBackgroundThread(run);

@@ -1,10 +1,11 @@
 using System;
+using System.Threading;
 using Caliburn.PresentationFramework.RoutedMessaging;
 
 namespace solreVan.Core.Coroutine
 {
   /// <summary>
-  /// Runs another result off the UI thread and completes when it does.
+  /// Runs another result off the UI thread and completes, on the UI thread, when it does.
   /// </summary>
   public class AsyncResult : IResult
   {
@@ -19,7 +20,14 @@ namespace solreVan.Core.Coroutine
 
     public void Execute(ResultExecutionContext context)
     {
-      _inner.Completed += (sender, e) => Completed(this, e);
+      // Completes once, on the UI thread: a handler's exception that comes back through the inner
+      // result as its error doesn't complete it again.
+      var completed = 0;
+      EventHandler<ResultCompletionEventArgs> complete = (sender, e) =>
+      {
+        if (Interlocked.Exchange(ref completed, 1) == 0) Executor.OnUIThread(() => Completed(this, e));
+      };
+      _inner.Completed += complete;
       Executor.OnBackgroundThread(() =>
       {
         try
@@ -28,7 +36,7 @@ namespace solreVan.Core.Coroutine
         }
         catch (Exception ex)
         {
-          Completed(this, new ResultCompletionEventArgs { Error = ex });
+          complete(_inner, new ResultCompletionEventArgs { Error = ex });
         }
       });
     }

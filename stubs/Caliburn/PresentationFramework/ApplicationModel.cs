@@ -71,8 +71,7 @@ namespace Caliburn.PresentationFramework.ApplicationModel
                 window.Closing += screen.ViewClosing;
                 window.Closed += screen.ViewClosed;
             }
-            _binder.Bind(rootModel, view, context);
-            if (screen != null) screen.Activate();
+            Bind(rootModel, view, context);
             return window;
         }
 
@@ -82,10 +81,19 @@ namespace Caliburn.PresentationFramework.ApplicationModel
             var page = view as Page ?? new Page { Content = view };
             if (rootModel is IHaveDisplayName)
                 page.SetBinding(Page.TitleProperty, new Binding("DisplayName") { Source = rootModel });
-            _binder.Bind(rootModel, view, context);
+            Bind(rootModel, view, context);
+            return page;
+        }
+
+        /// <summary>
+        /// Initializes and activates a screen before its view is bound, so that the view's bindings
+        /// read the members the screen makes in OnInitialize.
+        /// </summary>
+        protected void Bind(object rootModel, DependencyObject view, object context)
+        {
             var screen = rootModel as Screen;
             if (screen != null) screen.Activate();
-            return page;
+            _binder.Bind(rootModel, view, context);
         }
 
         /// <summary>The active window of the application, else its main window.</summary>
