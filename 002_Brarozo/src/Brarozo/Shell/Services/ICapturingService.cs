@@ -24,6 +24,16 @@ namespace Brarozo.Shell.Services
         void Capture(CaptureAction action);
 
         /// <summary>
+        /// Puts the screen in place of the last one (a snapshot's crop).
+        /// </summary>
+        void ReplaceLastScreen(Models.Screen screen);
+
+        /// <summary>
+        /// The windows on the screen now, as regions of the whole-desktop image.
+        /// </summary>
+        IList<WindowRegion> GetWindowRegions();
+
+        /// <summary>
         /// Adds the text as a step on the last screen.
         /// </summary>
         void AddNote(string text);
@@ -37,6 +47,11 @@ namespace Brarozo.Shell.Services
         /// Ends the session and returns its folder.
         /// </summary>
         string Stop();
+
+        /// <summary>
+        /// Ends the session and removes its folder.
+        /// </summary>
+        void Discard();
 
         /// <summary>
         /// A document of the session folder's screens, the last lastScreensKept of them (all when
