@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using Brarozo.Shell.App;
@@ -77,7 +78,8 @@ namespace Brarozo.Shell.ViewModels
         /// <summary>
         /// Record asks for the applications (ProcessPickerView) and starts a session that the Snap,
         /// Note, Pause and Stop keys drive. The other modes take one screen with the bar hidden and
-        /// open it in a new editor.
+        /// open it in a new editor; SelectedArea and Region first crop it (SnapshotView), and a
+        /// snapshot left without a choice drops the capture.
         /// </summary>
         private void Capture(CaptureAction action)
         {
@@ -98,18 +100,50 @@ namespace Brarozo.Shell.ViewModels
                 return;
             }
 
+            bool snapshot = action == CaptureAction.SelectedArea || action == CaptureAction.Region;
+            IList<WindowRegion> regions = null;
             var view = (Window)GetView(null);
             view.Hide();
             try
             {
                 CapturingService.Start(Enumerable.Empty<string>());
                 CapturingService.Capture(action);
+                if (snapshot) regions = CapturingService.GetWindowRegions();
             }
             finally
             {
                 view.Show();
             }
+            if (snapshot && !Snapshot(action, regions))
+            {
+                CapturingService.Discard();
+                return;
+            }
             OpenCapture(CapturingService.Stop());
+        }
+
+        /// <summary>
+        /// Shows the screen just taken (SnapshotView) to pick an area or window of it; a crop takes
+        /// the screen's place in the session. False when nothing was picked (Escape). A scroll
+        /// direction keeps the screen as taken: no scrolling capture is made.
+        /// </summary>
+        private bool Snapshot(CaptureAction action, IList<WindowRegion> regions)
+        {
+            var snapshot = _viewModelFactory.Resolve<SnapshotViewModel>();
+            try
+            {
+                // Record keeps the screen's capture time, which goes back with the crop.
+                snapshot.Document = DocumentModelMapper.ToViewModel(CapturingService.LoadFromPointOnward(CapturingService.OutputPath, 1, CaptureAction.Record));
+                snapshot.SnapshotMode = action;
+                snapshot.Regions = regions;
+                if (WindowUtils.ShowDialog(snapshot) != true) return false;
+                if (snapshot.CaptureOrientation == null) CapturingService.ReplaceLastScreen(DocumentModelMapper.ToModel(snapshot.Document).Screens.Single());
+                return true;
+            }
+            finally
+            {
+                _viewModelFactory.Release(snapshot);
+            }
         }
 
         /// <summary>
