@@ -47,6 +47,12 @@ namespace Brarozo.Tests
             InProgramFolder(LoadCapturedSession);
         }
 
+        [Fact]
+        public void SnapshotCropIsKeptBySession()
+        {
+            InProgramFolder(KeepSnapshotCrop);
+        }
+
         private static void SaveAndReadBack()
         {
             var folder = AppUtils.CreateTempFolder();
@@ -150,6 +156,48 @@ namespace Brarozo.Tests
             var all = capturing.LoadFromPointOnward(outputPath, 0, null);
             Assert.Equal(3, all.Screens.Count);
             Assert.True(all.Screens.All(s => s.Timestamp == null));
+        }
+
+        /// <summary>
+        /// As the control bar takes a selected area: SnapshotViewModel's OnCropped (WPF, not loadable
+        /// here, nor is DocumentModelMapper.ToModel) crops the screen as below, and the session takes
+        /// it back; Escape drops the capture.
+        /// </summary>
+        private static void KeepSnapshotCrop()
+        {
+            var capturing = new CapturingService();
+            capturing.Start(new string[0]);
+            using (var image = new System.Drawing.Bitmap(40, 30))
+            {
+                capturing.AddScreen(image, new System.Drawing.Rectangle(-40, 0, 40, 30), "");
+            }
+            var screen = capturing.LoadFromPointOnward(capturing.OutputPath, 1, CaptureAction.Record).Screens.Single();
+            using (var area = new System.Drawing.Bitmap(12, 8))
+            {
+                area.Save(Path.Combine(screen.Parent.UnzipDocumentFolder, "area.png"));
+            }
+            screen.ScreenShotFileName = "area.png";
+            screen.ScreenWidth = screen.Width = screen.AppWidth = 12;
+            screen.ScreenHeight = screen.Height = screen.AppHeight = 8;
+            screen.Left = screen.Top = screen.AppLeft = screen.AppTop = 0;
+            screen.Title = "Selected area";
+
+            capturing.ReplaceLastScreen(screen);
+
+            var outputPath = capturing.Stop();
+            var kept = capturing.LoadFromPointOnward(outputPath, 0, CaptureAction.Record).Screens.Single();
+            Assert.Equal(new object[] { "area.png", 12.0, 8.0, 0.0, "Selected area" }, new object[] { kept.ScreenShotFileName, kept.Width, kept.ScreenHeight, kept.Left, kept.Title });
+            Assert.True(kept.Timestamp.HasValue);
+            Assert.Equal(new[] { "0001.screen.xml", "area.png", "environment.xml" }, Directory.GetFiles(outputPath).Select(Path.GetFileName).OrderBy(n => n));
+
+            capturing.Start(new string[0]);
+            using (var image = new System.Drawing.Bitmap(40, 30))
+            {
+                capturing.AddScreen(image, new System.Drawing.Rectangle(0, 0, 40, 30), "");
+            }
+            var dropped = capturing.OutputPath;
+            capturing.Discard();
+            Assert.False(Directory.Exists(dropped));
         }
 
         /// <summary>
