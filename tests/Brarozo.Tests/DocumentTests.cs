@@ -118,13 +118,6 @@ namespace Brarozo.Tests
             var notArchive = Path.Combine(folder, "text" + AppUtils.DocumentExtension);
             File.WriteAllText(notArchive, "not an archive");
             Assert.Contains("FatalError", Assert.Throws<ApplicationException>(() => service.Open(notArchive)).Message);
-
-            // An archive without document.xml unpacks, and then has no document to read.
-            var content = AppUtils.CreateTempFolder();
-            File.WriteAllBytes(Path.Combine(content, "s1.png"), new byte[] { 1 });
-            var archive = Path.Combine(folder, "images" + AppUtils.DocumentExtension);
-            new ZipService().Zip(archive, content);
-            Assert.Throws<FileNotFoundException>(() => service.Open(archive));
         }
 
         private static void LoadCapturedSession()

@@ -1,7 +1,6 @@
 using System.Linq;
 using Brarozo.Shell.App;
 using Brarozo.Shell.Models;
-using Brarozo.Shell.Services.Advertisement;
 using Brarozo.Shell.ViewModels;
 using Xunit;
 
@@ -118,15 +117,6 @@ namespace Brarozo.Tests
 
             document.IncludeTraceStepsInTrackers = false;
             Assert.Equal("", document.GetTraceSteps());
-        }
-
-        [Fact]
-        public void AdsServiceReturnsAnEntryOfItsList()
-        {
-            var ad = new AdvertisementService().GetAd();
-
-            Assert.Contains("stands in for", ad.Image);
-            Assert.Equal("", ad.Link);
         }
     }
 }

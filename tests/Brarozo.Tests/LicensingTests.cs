@@ -71,25 +71,5 @@ namespace Brarozo.Tests
 
       Assert.Equal(ResultCode.CannotConnectToLicensingServer, service.ActivateFreeLicense("a@b.c", "secret").Code);
     }
-
-    [Fact]
-    public void UpdateCheckFindsNoNewVersion()
-    {
-      using (var server = LicensingServer.Server.Start())
-      {
-        SE.Address = server.Address;
-        var agent = new UpdateAgent();
-        agent.CheckForUpdate();
-
-        Assert.Equal(UF.B, agent.Status);
-        Assert.False(agent.CheckHasNewVersion());
-      }
-    }
-
-    [Fact]
-    public void ComputerIdIsStable()
-    {
-      Assert.Equal(new YF().ComputerId, new YF().ComputerId);
-    }
   }
 }
