@@ -120,6 +120,20 @@ namespace Brarozo.Tests
             Assert.Equal("", document.GetTraceSteps());
         }
 
+        // Only the model -> view model half loads here: ToModel reads ScreenViewModel.ScreenShot, a WPF type.
+        [Fact]
+        public void OpenedAnnotationKeepsItsPositionAndSize()
+        {
+            var document = new Document();
+            var screen = new Screen { Title = "S1" };
+            screen.Annotations.Add(new Callout { Left = 3, Top = 4, Width = 10, Height = 5 });
+            document.Screens.Add(screen);
+
+            var callout = (CalloutViewModel)DocumentModelMapper.ToViewModel(document).Screens[0].Annotations.Single();
+
+            Assert.Equal((3.0, 4.0, 10.0, 5.0), (callout.ActualLeft, callout.ActualTop, callout.ActualWidth, callout.ActualHeight));
+        }
+
         [Fact]
         public void AdsServiceReturnsAnEntryOfItsList()
         {

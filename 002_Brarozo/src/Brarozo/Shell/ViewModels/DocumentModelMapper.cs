@@ -75,6 +75,26 @@ namespace Brarozo.Shell.ViewModels
         {
             object target = pairs[source.GetType()].CreateInstance();
             source.MapProperties(target);
+            // Position and size go by other names (Left on the model, ActualLeft on the view
+            // model); a step keeps its hot spot instead.
+            var model = source as Annotation;
+            if (model != null && !(model is Models.Action))
+            {
+                var viewModel = (AnnotationViewModel)target;
+                viewModel.ActualLeft = model.Left;
+                viewModel.ActualTop = model.Top;
+                viewModel.ActualWidth = model.Width;
+                viewModel.ActualHeight = model.Height;
+            }
+            var annotation = source as AnnotationViewModel;
+            if (annotation != null && !(annotation is ActionViewModel))
+            {
+                model = (Annotation)target;
+                model.Left = annotation.ActualLeft;
+                model.Top = annotation.ActualTop;
+                model.Width = annotation.ActualWidth;
+                model.Height = annotation.ActualHeight;
+            }
             foreach (var property in target.GetType().GetProperties().Where(p => p.CanWrite && Nested.Contains(p.PropertyType)))
             {
                 var sourceProperty = source.GetType().GetProperty(property.Name);
