@@ -778,7 +778,7 @@ namespace Brarozo.Shell.ViewModels
             if (IsDocumentModified)
             {
                 ActivateWindow();
-                return WindowUtils.ShowWarning(Resources.ActiontraceWarningDocumentIsNotSaved);
+                return WindowUtils.ShowMessage(Resources.ActiontraceWarningDocumentIsNotSaved, null, MessageBoxButton.YesNoCancel, DialogIcon.Warning);
             }
 
             return MessageBoxResult.No;
