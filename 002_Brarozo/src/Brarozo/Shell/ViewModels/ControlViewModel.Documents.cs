@@ -38,7 +38,7 @@ namespace Brarozo.Shell.ViewModels
                 HookKeyPressEvent();
             }
             var editor = _viewModelFactory.Resolve<EditorViewModel>();
-            Executor.Execute(editor.GetOpenFileCoroutine(filePath));
+            Executor.Execute(editor.GetOpenFileCoroutine(filePath), editor.OnError);
         }
 
         /// <summary>
@@ -119,7 +119,7 @@ namespace Brarozo.Shell.ViewModels
         private void OpenCapture(string outputPath)
         {
             var editor = _viewModelFactory.Resolve<EditorViewModel>();
-            Executor.Execute(editor.GetOpenCapturedSessionCoroutine(outputPath, Global.AppSettings.KeepScreens ? Global.AppSettings.LastScreensKept : 0));
+            Executor.Execute(editor.GetOpenCapturedSessionCoroutine(outputPath, Global.AppSettings.KeepScreens ? Global.AppSettings.LastScreensKept : 0), editor.OnError);
         }
 
         /// <summary>
