@@ -50,6 +50,16 @@ namespace Brarozo.Shell.Views.Controls
             e.Handled = true;
         }
 
+        private void IncludeFromThumbnail_Click(object sender, RoutedEventArgs e)
+        {
+            ((ScreenViewModel)((FrameworkElement)sender).DataContext).IncludeFromThumbnail();
+        }
+
+        private void DeleteFromThumbnail_Click(object sender, RoutedEventArgs e)
+        {
+            ((ScreenViewModel)((FrameworkElement)sender).DataContext).DeleteFromThumbnail();
+        }
+
         private void dispatcherTimer_Tick(object sender, EventArgs e)
         {   
             int maxItemCount = this.baseList.Items.Count;
