@@ -18,7 +18,8 @@ namespace Brarozo.Shell.ViewModels
 
         /// <summary>
         /// Imports a settings file written by the export (the file asked for when no path is
-        /// given) and saves the settings; the hot keys are registered again. False when cancelled.
+        /// given) and saves the settings; the hot keys are registered again. False when cancelled,
+        /// or when the file holds no settings, which is reported.
         /// </summary>
         public bool ShowImportSettingsForm(string filePath)
         {
@@ -39,7 +40,13 @@ namespace Brarozo.Shell.ViewModels
                 }
             }
 
-            Global.SettingService.Update(File.ReadAllText(filePath).ToObject<Dictionary<string, object>>());
+            Dictionary<string, object> settings;
+            if (!File.ReadAllText(filePath).TryToObject(out settings) || settings == null)
+            {
+                WindowUtils.ShowError(Resources.UnsupportedFileFormat);
+                return false;
+            }
+            Global.SettingService.Update(settings);
             ResetHotKeys();
             return true;
         }
