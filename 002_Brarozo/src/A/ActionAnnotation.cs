@@ -604,7 +604,8 @@ namespace A
             else if (!AlertSelected)
             {
                 // Highlights the Alert Icon only, if the mouse is down on it
-                Action.Alerts[0].IsSelected = true;
+                if (Action.Alerts.Count > 0)
+                    Action.Alerts[0].IsSelected = true;
                 Action.Parent.IsActive = true;
                 // Runs after the first alert's view model is selected; clicking an alert that is
                 // already selected does nothing here.
@@ -653,7 +654,8 @@ namespace A
                 this._actionEditablePopup.IsOpen = false;
 
             // Selecting the alert of the current action
-            this.Action.Alerts[0].IsSelected = true;
+            if (this.Action.Alerts.Count > 0)
+                this.Action.Alerts[0].IsSelected = true;
             SelectAlert();
 
             // Setting the alert text and 
