@@ -176,6 +176,8 @@ namespace A
                 string strCharValue; 
                 if(objChar != null) { 
                     strCharValue = objChar.Attribute(DM.A(22966)).Value; 
+                } else if(String.IsNullOrWhiteSpace(keyCode)) { 
+                    return objKeyword.Attribute(DM.A(22919)).Value.Replace(DM.A(23138), keyword); 
                 } else { 
                     string strDecoded = Encoding.ASCII.GetString(new byte[]{byte.Parse(keyCode)}); 
                     strCharValue = strDecoded; 
