@@ -249,9 +249,9 @@ namespace A
         /// <returns>The change in the move.</returns>
         private Point CalculateDelta(double x, double y)
         {
-            // Each end is clamped on its own. Per axis, the delta with the larger magnitude is
+            // Each end is clamped on its own. Per axis, the delta with the smaller magnitude is
             // returned. Example: Width 100, start.X 90, end.X 20, x +20 gives a start delta of 10
-            // and an end delta of 20, so 20 is returned.
+            // and an end delta of 20, so 10 is returned.
             Point newStart = new Point(_startPoint.X + x, _startPoint.Y + y);
             newStart = ClampPoint(newStart);
             Point startDelta = new Point(newStart.X - _startPoint.X, newStart.Y - _startPoint.Y);
@@ -260,11 +260,11 @@ namespace A
             newEnd = ClampPoint(newEnd);
             Point endDelta = new Point(newEnd.X - _endPoint.X, newEnd.Y - _endPoint.Y);
 
-            // LessThan is strict, so when the magnitudes are equal the start delta is taken.
+            // LessThan is strict, so when the magnitudes are equal the end delta is taken.
             x = Brarozo.Shell.Infrastructure.Utilities.DoubleUtils.LessThan(
-                Math.Abs(startDelta.X), Math.Abs(endDelta.X)) ? endDelta.X : startDelta.X;
+                Math.Abs(startDelta.X), Math.Abs(endDelta.X)) ? startDelta.X : endDelta.X;
             y = Brarozo.Shell.Infrastructure.Utilities.DoubleUtils.LessThan(
-                Math.Abs(startDelta.Y), Math.Abs(endDelta.Y)) ? endDelta.Y : startDelta.Y;
+                Math.Abs(startDelta.Y), Math.Abs(endDelta.Y)) ? startDelta.Y : endDelta.Y;
             return new Point(x, y);
         }
 
