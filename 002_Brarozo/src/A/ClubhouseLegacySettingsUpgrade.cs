@@ -53,7 +53,7 @@ namespace A
                             FieldName = story.Key,
                             ParentFieldName = "BoardTeam",
                             ParentFieldValue = teamStories.Key,
-                            ShowInSubmissionScreen = selectedBoardTeams[teamStories.Key].FirstOrDefault(x => x == story.Key) != null
+                            ShowInSubmissionScreen = selectedBoardTeams.ContainsKey(teamStories.Key) && selectedBoardTeams[teamStories.Key].FirstOrDefault(x => x == story.Key) != null
                         }
                     );
                 }
