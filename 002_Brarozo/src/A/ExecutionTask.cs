@@ -54,11 +54,17 @@ namespace A
             catch (Exception ex)
             {
                 // If SaveAdditionalSettings throws after a successful DoExecute, it runs a second
-                // time here and the failure is reported. If it throws here, Completed is never
-                // raised.
+                // time here and the failure is reported. If it throws here, that failure is
+                // ignored and the original error is reported.
                 if (_submittedData)
                 {
-                    SaveAdditionalSettings();
+                    try
+                    {
+                        SaveAdditionalSettings();
+                    }
+                    catch (Exception)
+                    {
+                    }
                 }
                 // Failures are reported with Error set and WasCancelled true.
                 OnCompleted(new ResultCompletionEventArgs
