@@ -102,12 +102,15 @@ namespace Brarozo.Tests
       {
         { "Project", "p1" },
         { "PublisherSetting_p1_SelectedCustomFields", new List<string> { "ixArea" }.ToXml() },
-        { "PublisherSetting_p1_CustomFieldDefaults", new Dictionary<string, string> { { "ixArea", "a1" }, { "ixFixFor", "m1" } }.ToXml() }
+        { "PublisherSetting_p1_CustomFieldDefaults", new Dictionary<string, string> { { "ixArea", "a1" }, { "ixFixFor", "m1" } }.ToXml() },
+        // Defaults of a project whose field choice was never saved.
+        { "PublisherSetting_p2_CustomFieldDefaults", new Dictionary<string, string> { { "ixArea", "a2" } }.ToXml() }
       });
       var storage = Storage(fogBugz, "fb");
       Assert.Equal("p1", storage.GetLastSelectedFoundationFieldAndValue("ixProject"));
       Assert.Equal(new[] { ("ixArea", "a1", true), ("ixFixFor", "m1", false) },
         storage.GetDependentFieldSettingsForField("ixProject", "p1").Select(f => (f.FieldName, f.DefaultValue, f.ShowInSubmissionScreen)));
+      Assert.Equal(("ixArea", "a2", false), storage.GetDependentFieldSettingsForField("ixProject", "p2").Select(f => (f.FieldName, f.DefaultValue, f.ShowInSubmissionScreen)).Single());
 
       // The old Jira publisher kept its settings as FogBugzSettings, written with their type name.
       var old = new FogBugzSettings { SelectedProjectId = "p2" };

@@ -61,7 +61,7 @@ namespace A
                             FieldName = formField.Key,
                             ParentFieldName = c_LastSelectedFoundationField,
                             ParentFieldValue = projectFieldDefaults.Key,
-                            ShowInSubmissionScreen = selectedCustomFields[projectFieldDefaults.Key].FirstOrDefault(x => x == formField.Key) != null
+                            ShowInSubmissionScreen = (selectedCustomFields.ContainsKey(projectFieldDefaults.Key) && selectedCustomFields[projectFieldDefaults.Key].FirstOrDefault(x => x == formField.Key) != null)
                                 || _foundationFields.FirstOrDefault(x => x == formField.Key) != null
                         }
                     );
