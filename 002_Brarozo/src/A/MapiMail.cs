@@ -68,6 +68,7 @@ namespace A
 		}
 
 		void ShowDialog(object state) {
+			bool signalled = false;
 			try {
 				// The recipient block is freed when the using block ends, after SendMail returns,
 				// because MAPI reads it during the call.
@@ -83,6 +84,7 @@ namespace A
 					// The signal is set just before SendMail, because SendMail stays blocked while
 					// the compose window is open.
 					bool t = sentSignal.Set();
+					signalled = true;
 					int d = MapiNative.SendMail(System.IntPtr.Zero, System.IntPtr.Zero, objMapi, MapiNative.MapiLogonUI | 8, 0);
 					// Attachment memory must outlive SendMail and is released only after it
 					// returns.
@@ -97,6 +99,9 @@ namespace A
 					}
 				}
 			} catch (System.Exception) {
+				if(!signalled) {
+					sentSignal.Set();
+				}
 				((System.Action<string>)state).Invoke(DM.A(23390));
 			}
 		}
