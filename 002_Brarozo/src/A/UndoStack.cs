@@ -311,11 +311,11 @@ namespace A {
                         break;
                     case ChangeType.AddElement:
                         RemoveElement(stack, target.TargetObject, target.Value);
-                        // The type array selects the Remove(T) overload and needs the collection's
-                        // runtime type to be generic. The inverse was recorded first, capturing
-                        // the element's index before removal.
+                        // The type array selects the Remove(T) overload, using the item type of the
+                        // Collection<T> the runtime type derives from. The inverse was recorded
+                        // first, capturing the element's index before removal.
                         ListenWhile(() => target.TargetObject.CallMethod("Remove",
-                            new[] { target.TargetObject.GetType().GetGenericArguments()[0] }, target.Value));
+                            new[] { CollectionItemType(target.TargetObject) }, target.Value));
                         break;
                     case ChangeType.RemoveElement:
                         AddElement(stack, target.TargetObject, target.Value);
@@ -378,6 +378,13 @@ namespace A {
 
         private void EnterNullCheckpoint() {
             _checkpoint = new Checkpoint();
+        }
+
+        private static Type CollectionItemType(object collection) {
+            var type = collection.GetType();
+            while (!type.IsGenericType || type.GetGenericTypeDefinition() != typeof(Collection<>))
+                type = type.BaseType;
+            return type.GetGenericArguments()[0];
         }
 
         /// <summary>
