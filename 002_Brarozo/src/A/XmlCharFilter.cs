@@ -29,9 +29,14 @@ namespace A
 
             for (var i = 0; i < input.Length; i++)
             {
-                // Each UTF-16 code unit is tested on its own. The two halves of a surrogate pair
-                // fall in 0xD800–0xDFFF, so such characters are dropped.
-                if (IsValidChar((int)input[i])) 
+                // Each UTF-16 code unit is tested on its own, except that a well-formed surrogate pair
+                // is kept whole, as it encodes a character in 0x10000–0x10FFFF.
+                if (char.IsSurrogatePair(input, i))
+                {
+                    builder.Append(input, i, 2);
+                    i++;
+                }
+                else if (IsValidChar((int)input[i])) 
                 {
                     builder.Append(input[i]);       // 有效字符
                 }
