@@ -49,6 +49,10 @@ namespace Brarozo.Shell.Components.Publisher.Implementation
 			// With no stored values, a fresh storage is used.
 			if (settings.AdditionalSettingsValues == null || settings.AdditionalSettingsValues.Keys.Count == 0)
 			{
+				if (settings.AdditionalSettingsValues == null)
+				{
+					settings.AdditionalSettingsValues = new System.Collections.Generic.Dictionary<string, string>();
+				}
 				publisherSettingStorage = new PublisherSettingStorage();
 			}
 			else if (!settings.AdditionalSettingsValues.ContainsKey(settings.ConnectionName) || (!settings.AdditionalSettingsValues[settings.ConnectionName].TryToObject<PublisherSettingStorage>(out publisherSettingStorage) || publisherSettingStorage.Version != AssemblyUtils.Version))
