@@ -428,7 +428,7 @@ namespace Brarozo.Shell.Services.Implementations
                 new Numbering(
                     new AbstractNum(
                         new Level(
-                            new NumberingFormat() { Val = NumberFormatValues.Bullet },
+                            new NumberingFormat() { Val = NumberFormatValues.Decimal },
                             new LevelText() { Val = "%1." },
                             new PreviousParagraphProperties(new Indentation() { Left = ApplicationConstants.SectionIndentation.ToString() }),
                             new NumberingSymbolRunProperties(new RunFonts() { Hint = FontTypeHintValues.Default, Ascii = ApplicationConstants.FONT, HighAnsi = ApplicationConstants.FONT })
@@ -676,7 +676,6 @@ namespace Brarozo.Shell.Services.Implementations
                     new LeftMargin() { Width = "0", Type = TableWidthUnitValues.Dxa },
                     new BottomMargin() { Width = "0", Type = TableWidthUnitValues.Dxa },
                     new RightMargin() { Width = "0", Type = TableWidthUnitValues.Dxa }),
-                new TableCellVerticalAlignment() { Val = TableVerticalAlignmentValues.Bottom },
                 new TableBorders(
                     new TopBorder() { Val = BorderValues.None },
                     new LeftBorder() { Val = BorderValues.None },
@@ -738,6 +737,8 @@ namespace Brarozo.Shell.Services.Implementations
 
             TableCell tc1 = Converter.TableCell(p1, ApplicationConstants.HeaderLeftColumnWidth);
             TableCell tc2 = Converter.TableCell(p2, ApplicationConstants.HeaderRightColumnWidth);
+            tc1.TableCellProperties.AppendChild<TableCellVerticalAlignment>(new TableCellVerticalAlignment() { Val = TableVerticalAlignmentValues.Bottom });
+            tc2.TableCellProperties.AppendChild<TableCellVerticalAlignment>(new TableCellVerticalAlignment() { Val = TableVerticalAlignmentValues.Bottom });
 
             // Create a new table instance
             var table = new DocumentFormat.OpenXml.Wordprocessing.Table(
