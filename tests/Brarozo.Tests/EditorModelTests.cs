@@ -78,6 +78,11 @@ namespace Brarozo.Tests
             Redo(document);
             Assert.Equal(new[] { second }, document.Screens);
             Assert.False(Global.Undo.DoesRedo);
+
+            // The first step of a screen that holds none yet.
+            var fresh = new ScreenViewModel { Parent = document };
+            fresh.AddChild();
+            Assert.Single(fresh.Actions);
         }
 
         [Theory]

@@ -213,7 +213,7 @@ namespace Brarozo.Shell.ViewModels
 		{
 			// Returns a new collection on each read, in Annotations order. Adding to or removing
 			// from it does not change Annotations.
-			get { return new ObservableCollection<AnnotationViewModel>(_annotations.Where(a => a is ActionViewModel)); }
+			get { return new ObservableCollection<AnnotationViewModel>(Annotations.Where(a => a is ActionViewModel)); }
 		}
 
 		/// <summary>
