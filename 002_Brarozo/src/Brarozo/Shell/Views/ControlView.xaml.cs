@@ -470,7 +470,7 @@ namespace Brarozo.Shell.Views
             // No hiding while pinned in view, while the capture-modes popup is open, before the
             // storyboards load, when floating, or under the mouse.
             if (KeepInView || PopupView || WindowDockAni == null || WindowDockHideAni == null
-                || dockMode == DockMode.Floating || this.IsMouseDirectlyOver)
+                || dockMode == DockMode.Floating || this.IsMouseOver)
             {
                 return;
             }
