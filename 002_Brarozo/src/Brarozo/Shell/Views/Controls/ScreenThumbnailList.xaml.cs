@@ -77,9 +77,9 @@ namespace Brarozo.Shell.Views.Controls
             }
             else
             {
-                // Ticks that arrive while the requested start still equals the loaded start do
+                // Ticks that arrive while the requested range still equals the loaded range do
                 // nothing.
-                if (this.localStartRange == this.startRange) ///not change the position of slider.
+                if (this.localStartRange == this.startRange && this.localEndRange == this.endRange) ///not change the position of slider.
                 {
                     return;
                 }
