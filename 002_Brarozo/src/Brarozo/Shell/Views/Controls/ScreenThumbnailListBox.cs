@@ -56,6 +56,7 @@ using Brarozo.Shell.App;
         }
         protected override void OnItemsChanged(System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
         {
+            base.OnItemsChanged(e);
             if (e.NewItems != null)
             {
                 // Only a single added item scrolls, to its slot: OrderNumber 3 gives offset 3 ×
