@@ -791,6 +791,7 @@ namespace solreVan.Publishing.Pdf
                         if (remainingText.Length < newCharacterCount)
                         {
                             Text text2 = paragraph.AddText(DM.A1c16685d9a1b46eea110182261581cdb + remainingText);
+                            isFirstRow = false;
                             continue;
                         }
                         // Worked example with limits of 18 and 25: a 60-character row is written
