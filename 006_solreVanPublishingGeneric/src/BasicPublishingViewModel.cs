@@ -175,7 +175,7 @@ namespace solreVan.Publishing.Generic
                                                                     settings.GetLastSelectedFoundationFieldAndValue(
                                                                         @field.Name);
                                                                 //Verify that this saved project is still available in the server, if not it will set to default value. 
-                                                                if (@field.AcceptedValues.Count(x => x.Id == lastSelectedProject) ==1)
+                                                                if (@field.AcceptedValues != null && @field.AcceptedValues.Count(x => x.Id == lastSelectedProject) ==1)
                                                                 {
                                                                     @field.Value = @field.DefaultValue =
                                                                         settings
@@ -501,7 +501,10 @@ namespace solreVan.Publishing.Generic
             }
 
             //update dependent fields dependency in parent view model
-            selectedFieldViewModel.DependentFieldNames[selectedFieldViewModel.Value] = dependentFields.Select(x => x.Name).ToArray();
+            if (dependentFields != null)
+            {
+                selectedFieldViewModel.DependentFieldNames[selectedFieldViewModel.Value] = dependentFields.Select(x => x.Name).ToArray();
+            }
 
             //get all FieldViewModels from debug and clone it
             var newFoundationFields = new List<FieldViewModel>();
