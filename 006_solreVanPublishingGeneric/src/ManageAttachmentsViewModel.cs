@@ -237,7 +237,19 @@ namespace solreVan.Publishing.Generic
                 {
                     // imageQuality is the string from the save dialog and is converted to the enum
                     // here.
-                    var files = _exportAttachmentsFunc(path, imageQuality: imageQuality.ToEnum<AttachmentImageQuality>());
+                    string[] files;
+                    try
+                    {
+                        files = _exportAttachmentsFunc(path, imageQuality: imageQuality.ToEnum<AttachmentImageQuality>());
+                    }
+                    catch (Exception ex)
+                    {
+                        Executor.OnUIThread(() =>
+                        {
+                            HandleException(ex);
+                        });
+                        return null;
+                    }
                     Executor.OnUIThread(() =>
                     {
                         Context.HideProgressIndicator(View);
@@ -295,6 +307,14 @@ namespace solreVan.Publishing.Generic
                     	   return null;
                     }
                     
+                    catch (Exception ex)
+                    {
+                        Executor.OnUIThread(() =>
+                        {
+                            HandleException(ex);
+                        });
+                        return null;
+                    }
                     // An empty export only hides the progress indicator and leaves the option
                     // unchanged.
                     if (files == null || files.Length == 0)
