@@ -55,7 +55,7 @@ namespace solreVan.Publishing.Generic
         {
             base.OnApplyTemplate();
 
-            var values = SelectedValue.Split(',');
+            var values = (SelectedValue ?? string.Empty).Split(',');
             _acceptedValues.Where(a => values.Any(v => v == a.Id)).Each(v => SelectedItems.Add(v));
         }
 
