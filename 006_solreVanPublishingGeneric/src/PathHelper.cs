@@ -26,6 +26,9 @@ namespace solreVan.Publishing.Generic {
                     if (error == 2250) {
                         return GetUncFromLocalDirectory( originalPath );
                     }
+                    if (error != 0) {
+                        return originalPath;
+                    }
                     // Keeps the part after the root, so "Z:\a\b.txt" becomes "a\b.txt" and is
                     // joined to the share name the drive points to.
                     string path = IOPath.GetFullPath( originalPath ).Substring( IOPath.GetPathRoot( originalPath ).Length );
@@ -41,6 +44,9 @@ namespace solreVan.Publishing.Generic {
             }
             string fileName = IOPath.GetFileName( originalPath );
             string theDirName = IOPath.GetDirectoryName( originalPath );
+            if (theDirName == null) {
+                return originalPath;
+            }
 
             // Backslashes and quotes are escaped because the directory is put inside a quoted WQL
             // string.
