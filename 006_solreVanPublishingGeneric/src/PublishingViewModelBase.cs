@@ -179,7 +179,7 @@ namespace solreVan.Publishing.Generic {
             get {
                 if (AttachmentOption == AttachmentOptionEnum.AttachToTracker) {
                     LoadOriginalAttachments();
-                    solreVanOutputFiles = OriginalAttachments;
+                    solreVanOutputFiles = new ObservableCollection<Attachment>( OriginalAttachments.ToList() );
                 }
                 return solreVanOutputFiles.Concat( AdditionalFiles ).ToList();
             }
