@@ -25,6 +25,8 @@ namespace solreVan.Publishing.Hpqc.Models
                         if (matchingRule != null)
                         {
                             var dependentField = Fields.SingleOrDefault(field => field.Name == rule.SecondaryField.Name);
+                            if (dependentField == null)
+                                continue;
                             // Lookup values become entries whose ID and Name are both the string
                             // value.
                             dependentField.AcceptedValues = new ObservableCollection<NameIDValue>(matchingRule.SecondaryList.ToNameIDValueCollection());
