@@ -343,7 +343,7 @@ namespace solreVan.Publishing.Hpqc.ViewModels
                     if (f.OriginalID != f.ListID)
                     {
                         // SingleOrDefault throws if two available lists share the same id.
-                        LookupList list = SelectedProject.AvailableLists.SingleOrDefault(l => l.ListId == f.OriginalID);
+                        LookupList list = SelectedProject.AvailableLists.SingleOrDefault(l => l.ListId == f.ListID);
 
                         f.AcceptedValues = list != null ? new ObservableCollection<NameIDValue>(LookupListExtension.ToNameIDValueCollection(list)) : null;
                     }
