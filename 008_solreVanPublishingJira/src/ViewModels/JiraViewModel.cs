@@ -410,7 +410,7 @@ namespace solreVan.Publishing.Jira.ViewModels
 
             // The "as" cast yields null when the agent returns something else, and CopyFromModel
             // then receives null.
-            yield return new ActionResult(CreateBindingProjectDetailAction(searchAction.Output as solreVan.Publishing.Jira.Models.Project), true);
+            yield return new ActionResult(CreateBindingProjectDetailAction(searchAction.Output as solreVan.Publishing.Jira.Models.Project), false);
             Context.HideProgressIndicator(View);
         }
 
