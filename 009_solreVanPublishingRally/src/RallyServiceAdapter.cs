@@ -73,10 +73,9 @@ namespace solreVan.Publishing.Rally
 			}
 			catch (AggregateException ex)
 			{
-				// Task.WaitAll wraps task failures in AggregateException; rethrowing the first
-				// inner exception surfaces the real cause, and it is not passed through
-				// WrapException.
-				throw ex.InnerException ?? ex.Flatten();
+				// Task.WaitAll wraps task failures in AggregateException; the first inner
+				// exception is the real cause, and it is passed through WrapException.
+				throw WrapException(ex.InnerException ?? ex.Flatten());
 			}
 			catch (Exception ex)
 			{
@@ -139,7 +138,7 @@ namespace solreVan.Publishing.Rally
 			}
 			catch (AggregateException ex)
 			{
-				throw ex.InnerException ?? ex.Flatten();
+				throw WrapException(ex.InnerException ?? ex.Flatten());
 			}
 			catch (Exception ex)
 			{
