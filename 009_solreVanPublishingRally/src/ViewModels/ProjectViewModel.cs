@@ -110,6 +110,8 @@ namespace solreVan.Publishing.Rally.ViewModels
         /// </summary>
         public void MergeFields(Collection<Field> fieldSettings)
         {
+            if (Fields == null) return;
+
             foreach (var field in Fields)
             {
                 // A field with no saved setting ends with a null value and keeps its current
