@@ -117,7 +117,7 @@ namespace solreVan.Publishing.Rally.ViewModels
                 if ((field.Type == FieldType.List) && (projectField != null) && (projectField.Value != null))
                 {
                     //reset
-                    foreach (var value in field.AcceptedValues.Where(v => v.IsSelected))
+                    foreach (var value in clonedField.AcceptedValues.Where(v => v.IsSelected))
                     {
                         value.IsSelected = false;
                     }
@@ -125,7 +125,7 @@ namespace solreVan.Publishing.Rally.ViewModels
                     var selectedValues = ((string)projectField.Value).Split(',');
                     foreach (var selected in selectedValues)
                     {
-                        var selectedField = field.AcceptedValues.FirstOrDefault(v => v.Ref == selected);
+                        var selectedField = clonedField.AcceptedValues.FirstOrDefault(v => v.Ref == selected);
                         if (selectedField != null)
                         {
                             selectedField.IsSelected = true;
