@@ -251,7 +251,7 @@ namespace solreVan.Publishing.Rally.ViewModels {
             yield return loadingProjectAction;
             // Runs after the fetch completes, so Output is the fetched Project. It is null if the
             // adapter returned some other type.
-            yield return new ActionResult(CreateBindingProjectDetailAction(loadingProjectAction.Output as Project), true);
+            yield return new ActionResult(CreateBindingProjectDetailAction(loadingProjectAction.Output as Project), false);
             Context.HideProgressIndicator(View);
         }
 
