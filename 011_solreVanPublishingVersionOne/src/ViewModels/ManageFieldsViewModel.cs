@@ -128,8 +128,8 @@ namespace solreVan.Publishing.VersionOne.ViewModels
                 {
                     try
                     {
-                        // The wait cursor is cleared only on success. If GetAcceptedValue throws,
-                        // the override stays set after the error box.
+                        // The wait cursor is cleared on success, and also before the error box if
+                        // GetAcceptedValue throws.
                         Mouse.OverrideCursor = Cursors.Wait;
                         field.AcceptedValues = new ObservableCollection<AcceptedValue>(_versionOneAdapter.GetAcceptedValues(field.ListType));
                         Mouse.OverrideCursor = null;
@@ -138,6 +138,7 @@ namespace solreVan.Publishing.VersionOne.ViewModels
                     }
                     catch (Exception exception)
                     {
+                        Mouse.OverrideCursor = null;
                         MessageBoxResult result = Context.Error(exception.Message);
                     }
                 }
