@@ -18,7 +18,9 @@ namespace Brarozo.LicenseUtils.Views.Converters
 
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            return parameter;
+            if (value is bool && (bool)value)
+                return Enum.Parse(targetType, parameter.ToString(), true);
+            return Binding.DoNothing;
         }
     }
 }
