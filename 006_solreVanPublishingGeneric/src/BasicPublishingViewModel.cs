@@ -713,6 +713,10 @@ namespace solreVan.Publishing.Generic
         protected PublisherSettingStorage GetSettings()
         {
             PublisherSettingStorage result = null;
+            if (PublisherSettings.AdditionalSettingsValues == null)
+            {
+                PublisherSettings.AdditionalSettingsValues = new Dictionary<string, string>();
+            }
             // Settings are kept as XML per connection name. A missing, empty, or unparsable entry
             // yields fresh storage.
             if (PublisherSettings.AdditionalSettingsValues == null ||
@@ -734,8 +738,7 @@ namespace solreVan.Publishing.Generic
         {
             if (settings == null) throw new ArgumentNullException("settings");
             settings.Version = AssemblyUtils.Version;
-            // The indexer assumes AdditionalSettingsValues is non-null. GetSettings can reach this
-            // with a null dictionary.
+            // The indexer assumes AdditionalSettingsValues is non-null; GetSettings creates it.
             PublisherSettings.AdditionalSettingsValues[PublisherSettings.ConnectionName] = settings.ToXml();
         }
 
