@@ -388,7 +388,7 @@ namespace solreVan.Publishing.Hpqc.ViewModels
 
             // route to Binding
             yield return new ActionResult(
-                CreateBindingProjectDetailAction(action.Output as Project), true);
+                CreateBindingProjectDetailAction(action.Output as Project), false);
 
             Context.HideProgressIndicator(View);
 
