@@ -134,9 +134,8 @@ namespace solreVan.Publishing.Jira
             catch (AggregateException ax)
             {
                 // A failed task surfaces from WaitAll as an AggregateException. The first inner
-                // exception is rethrown as is, without PrepareException, so a SOAP or web fault
-                // from a lookup reaches the caller unwrapped.
-                throw ax.InnerException ?? ax.Flatten();
+                // exception is the real cause, and it is passed through PrepareException.
+                throw PrepareException(ax.InnerException ?? ax.Flatten());
             }
             catch (Exception ex)
             {
