@@ -346,7 +346,7 @@ namespace solreVan.Publishing.Bugzilla
           jsonParams = JsonConvert.SerializeXNode(xAttachment, Newtonsoft.Json.Formatting.None, true);
           // Each attachment is a separate POST after the bug exists. If one fails, the bug stays
           // created with the earlier attachments, and the error goes through InterpretException.
-          string attachmentResponse = GetResponseHeader(loginUrl, jsonParams, settings.TimeoutInMillis);
+          GetResponseHeader(loginUrl, jsonParams, settings.TimeoutInMillis);
         }
 
         return result;

@@ -512,7 +512,7 @@ namespace solreVan.Publishing.Tfs {
                             // Only attachments not marked AttachAsLink are uploaded as files.
                             // Location is handed to the work item attachment as the file to
                             // upload.
-                            int attachmentIndex = workItem.Attachments.Add(new WorkItemAttachment(attachment.Location));
+                            workItem.Attachments.Add(new WorkItemAttachment(attachment.Location));
                         }
 
                         //Update fields.

@@ -284,7 +284,7 @@ namespace solreVan.Publishing.VersionOne
                     var memoryStream = new MemoryStream(content);
 
                     // Write the attachment to the server
-                    var v1Attachment = versionOneInstance.Create.Attachment(fileName, defect, fileName, memoryStream);
+                    versionOneInstance.Create.Attachment(fileName, defect, fileName, memoryStream);
                 }
 
                 // Return a reference to the created issue

@@ -241,7 +241,7 @@ namespace A
                     // unsaved edit.
                     ActionDescriptionText = this.Action.ActionDescription;
                     this._actionEditablePopup.IsOpen = true;
-                    bool success = this._actionTextBox.Focus();
+                    this._actionTextBox.Focus();
                     this._actionTextBox.CaretIndex = ActionDescriptionText.Length;
                     this._actionViewPopup.IsOpen = false;
                     // Selecting the view model also reaches ActionSelected through
@@ -468,7 +468,7 @@ namespace A
                     this.AlertText = this.Action.AlertText; //to restore the current text
                     this._alertStatePopup.IsOpen = false;
                     SelectAlert();
-                    bool success = EditorBoard.Focus();
+                    EditorBoard.Focus();
                     args.Handled = true;
                 };
             
@@ -481,7 +481,7 @@ namespace A
                 // Discards the unsaved description by reloading the stored one.
                 this.ActionDescriptionText = this.Action.ActionDescription; //to restore the current description
                 this._actionEditablePopup.IsOpen = false;
-                bool success = EditorBoard.Focus();
+                EditorBoard.Focus();
             };
 
             Button actionSaveButton = (Button)this.Template.FindName("PART_ActionSaveBtn", this);
@@ -587,7 +587,7 @@ namespace A
                 this.AlertText = this.Action.AlertText;
 
                 this._alertStatePopup.IsOpen = true;
-                bool success = this._alertTextBox.Focus();
+                this._alertTextBox.Focus();
 
                 // AlertText can be null when the view model holds none; the caret then goes to 0.
                 _alertTextBox.CaretIndex = (AlertText == null) ? 0 : AlertText.Length;
@@ -610,7 +610,7 @@ namespace A
                 // Runs after the first alert's view model is selected; clicking an alert that is
                 // already selected does nothing here.
                 SelectAlert();
-                bool success = EditorBoard.Focus();
+                EditorBoard.Focus();
             }
         }
 
@@ -719,7 +719,7 @@ namespace A
             // EditorBoard is checked here, while the other handlers call Focus on it directly.
             if (EditorBoard != null)
             {
-                bool success = EditorBoard.Focus();
+                EditorBoard.Focus();
             }
 
         }
@@ -749,7 +749,7 @@ namespace A
                 Action.Alerts[0].IsSelected = true;
             }
 
-            bool success = EditorBoard.Focus();
+            EditorBoard.Focus();
         }
 
         /// <summary>

@@ -41,7 +41,7 @@ namespace A
 			MapiMail mail = new MapiMail(subject, body);
 			foreach(string file in files) {
 				if(System.IO.File.Exists(file)) {
-					int index = mail.Attachments.Add((object)file);
+					mail.Attachments.Add(file);
 				}
 			}
 			return mail;
@@ -57,12 +57,11 @@ namespace A
 		/// message is built, not until the compose window closes.
 		/// </summary>
 		public void Show(System.Action<string> onError) {
-			System.Threading.Thread c = new System.Threading.Thread(new System.Threading.ParameterizedThreadStart(this.ShowDialog));
-			c.IsBackground = true;
-			System.Threading.Thread a = c;
-			a.SetApartmentState(System.Threading.ApartmentState.STA);
-			a.Start((object)onError);
-			bool d = sentSignal.WaitOne();
+			System.Threading.Thread thread = new System.Threading.Thread(new System.Threading.ParameterizedThreadStart(this.ShowDialog));
+			thread.IsBackground = true;
+			thread.SetApartmentState(System.Threading.ApartmentState.STA);
+			thread.Start(onError);
+			sentSignal.WaitOne();
 			// The signal is reset so that a later Show call waits again.
 			sentSignal.Reset();
 		}
@@ -83,7 +82,7 @@ namespace A
 					}
 					// The signal is set just before SendMail, because SendMail stays blocked while
 					// the compose window is open.
-					bool t = sentSignal.Set();
+					sentSignal.Set();
 					signalled = true;
 					int d = MapiNative.SendMail(System.IntPtr.Zero, System.IntPtr.Zero, objMapi, MapiNative.MapiLogonUI | 8, 0);
 					// Attachment memory must outlive SendMail and is released only after it

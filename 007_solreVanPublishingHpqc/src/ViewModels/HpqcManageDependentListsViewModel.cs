@@ -183,7 +183,7 @@ namespace solreVan.Publishing.Hpqc.ViewModels
             // The fields are cleared before the row is removed.
             dataContext.PrimaryField = null;
             dataContext.SecondaryField = null;
-            var result = DependenceRules.Remove(dataContext);
+            DependenceRules.Remove(dataContext);
             _dependenceRules.Remove(rule);
             // Rules are renumbered so IDs stay contiguous from 1. For example, removing rule 2 of
             // 3 turns the old rule 3 into rule 2.

@@ -317,7 +317,7 @@ namespace solreVan.Publishing.Jira.ViewModels
         private void DeleteField(object arg)
         {
             FieldViewModel fieldToDelete = arg as FieldViewModel;
-            bool isSucceeded = Fields.Remove(fieldToDelete);
+            Fields.Remove(fieldToDelete);
             // HideActionColumn is derived from Fields, so it must be raised again after any add or
             // remove; the Fields setter only raises it when the whole collection is replaced.
             this.NotifyOfPropertyChange(() => HideActionColumn);

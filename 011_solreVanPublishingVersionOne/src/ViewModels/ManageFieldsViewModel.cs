@@ -164,7 +164,7 @@ namespace solreVan.Publishing.VersionOne.ViewModels
                 {
                      // The index must be read before Remove, or it would be lost.
                      var index = Fields.IndexOf(field);   
-                     var removeResult = Fields.Remove(field);
+                     Fields.Remove(field);
                      NotifyOfPropertyChange(() => Fields);
 
                      var editField = new FieldViewModel();
@@ -199,7 +199,7 @@ namespace solreVan.Publishing.VersionOne.ViewModels
         {
             if (param != null)
             {
-                var removeResult = Fields.Remove((FieldViewModel) param);
+                Fields.Remove((FieldViewModel) param);
                 NotifyOfPropertyChange(() => Fields);
             }
         }

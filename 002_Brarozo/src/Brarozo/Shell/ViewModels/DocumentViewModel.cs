@@ -329,7 +329,6 @@ namespace Brarozo.Shell.ViewModels
                 if (selectedObject != value)
                 {
                     selectedObject = value;
-                    var screenViewModel = GetSelectedScreen();
                     NotifyOfPropertyChange(() => SelectedObject);
                 }
             }
@@ -453,8 +452,8 @@ namespace Brarozo.Shell.ViewModels
                 // The membership is recorded before Remove so the undo can put the screen back.
                 // Renumbering follows because the document-wide step numbers count across screens.
                 App.Global.Undo.RegisterRemove(Screens, screen);
-                bool removed = Screens.Remove(screen);
-                bool removeFromActive = ActiveScreens.Remove(screen);
+                Screens.Remove(screen);
+                ActiveScreens.Remove(screen);
                 RenumberTreeSteps();
             });
         }
@@ -465,17 +464,17 @@ namespace Brarozo.Shell.ViewModels
 
             // The description section is always written. The trace steps and environment sections
             // are written only when their flags allow it.
-            StringBuilder text1 = str.AppendFormat("{0}{1}{2}{1}{1}", Markers.Heading1, Markers.NewLine, Description);
+            str.AppendFormat("{0}{1}{2}{1}{1}", Markers.Heading1, Markers.NewLine, Description);
 
             if (IncludeTraceStepsInTrackers)
             {
-                StringBuilder text2 = str.AppendFormat("{0}{1}{2}{1}{1}", Markers.Heading1, Markers.NewLine, GetTraceSteps());
+                str.AppendFormat("{0}{1}{2}{1}{1}", Markers.Heading1, Markers.NewLine, GetTraceSteps());
             }
 
             if (Environment.IsIncludedAny)
             {
                 // Environment is appended through its ToString.
-                StringBuilder text3 = str.AppendFormat("{0}{1}{2}", Markers.Heading1, Environment, Markers.NewLine);
+                str.AppendFormat("{0}{1}{2}", Markers.Heading1, Environment, Markers.NewLine);
             }
 
             return str.ToString();
@@ -507,10 +506,10 @@ namespace Brarozo.Shell.ViewModels
                 // Consecutive screens are separated by a blank line.
                 if (screenOrder > 1)
                 {
-                    var newLine = str.AppendLine();
+                    str.AppendLine();
                 }
 
-                var screenLine = str.AppendLine(AppendTimestampToTextIfAny(screen.Timestamp, string.Format("{0}{1}. {2}", Markers.Heading2, screenOrder++, screen.Title)));
+                str.AppendLine(AppendTimestampToTextIfAny(screen.Timestamp, string.Format("{0}{1}. {2}", Markers.Heading2, screenOrder++, screen.Title)));
 
                 foreach (AnnotationViewModel annotation in screen.Annotations)
                 {
@@ -521,7 +520,7 @@ namespace Brarozo.Shell.ViewModels
 
                         if (!String.IsNullOrWhiteSpace(action.AlertText))
                         {
-                            var alertLine = str.AppendLine(string.Format(candidateTemplate, action.AlertText));
+                            str.AppendLine(string.Format(candidateTemplate, action.AlertText));
                         }
 
                     }
@@ -704,8 +703,8 @@ namespace Brarozo.Shell.ViewModels
                     App.Global.Undo.RegisterChange(screen, () => screen.IsSelected);
 
                     App.Global.Undo.RegisterRemove(Screens, screen);
-                    bool removed = Screens.Remove(screen);
-                    bool removeFromActive = ActiveScreens.Remove(screen);
+                    Screens.Remove(screen);
+                    ActiveScreens.Remove(screen);
                 }
 
                 // Throws InvalidOperationException if no screen is selected at this point.
@@ -742,8 +741,8 @@ namespace Brarozo.Shell.ViewModels
                 }
 
                 App.Global.Undo.RegisterRemove(Screens, currentScreen);
-                bool currentRemoved = Screens.Remove(currentScreen);
-                bool currentRemovedFromActive = ActiveScreens.Remove(currentScreen);
+                Screens.Remove(currentScreen);
+                ActiveScreens.Remove(currentScreen);
                 RenumberTreeSteps();
             });
         }
@@ -799,7 +798,7 @@ namespace Brarozo.Shell.ViewModels
                 if (ActiveScreens.Count > 1)
                 {
                     item.IsActive = false;
-                    var removed = ActiveScreens.Remove(item);
+                    ActiveScreens.Remove(item);
                     // When the selected screen is deactivated, selection moves to the most
                     // recently added active screen.
                     if (item.IsSelected == true)

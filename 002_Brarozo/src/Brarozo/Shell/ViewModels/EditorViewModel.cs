@@ -383,7 +383,7 @@ namespace Brarozo.Shell.ViewModels
             View.Topmost = true;
             View.Topmost = false;
 
-            var isFocus = View.Focus();
+            View.Focus();
         }
 
         #region Undo/Redo
@@ -1227,7 +1227,7 @@ namespace Brarozo.Shell.ViewModels
 
                         modelupgrade.OnLicenseActivated += LicenseOnLicenseActivated;
 
-                        var resultupgrade = WindowUtils.ShowDialog(modelupgrade);
+                        WindowUtils.ShowDialog(modelupgrade);
                     }
                     finally
                     {
@@ -1306,7 +1306,7 @@ namespace Brarozo.Shell.ViewModels
                                     message += string.Format(Resources.SubmitSuccessRecordIdFormat, publishingResult.RecordId);
                                 }
 
-                                var messageResult = WindowUtils.ShowMessage(View, message);
+                                WindowUtils.ShowMessage(View, message);
                                 WindowUtils.ActivateWindow(View);
                             }
 
@@ -1724,7 +1724,7 @@ namespace Brarozo.Shell.ViewModels
             {
                 // Changes to export settings take effect only after a restart, so the user is
                 // told.
-                var dialogResult = WindowUtils.ShowMessage(View, Resources.ImportSettingsMessageChangeNeedToRestartToBeActive);
+                WindowUtils.ShowMessage(View, Resources.ImportSettingsMessageChangeNeedToRestartToBeActive);
             }
         }
 

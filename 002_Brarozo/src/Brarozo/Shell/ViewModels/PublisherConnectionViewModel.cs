@@ -365,7 +365,7 @@ namespace Brarozo.Shell.ViewModels
 
             if (previousConnection != null)
             {
-                var result = WindowUtils.ShowError($"Connection '{ConnectionName}' already exist");
+                WindowUtils.ShowError($"Connection '{ConnectionName}' already exist");
                 return;
             }
 

@@ -1056,7 +1056,7 @@ namespace Brarozo.Shell.ViewModels
                 // If the deleted row was the default, the first remaining row becomes the default.
                 // Deleting a non-default row keeps the current default. Deleting the last row
                 // leaves no default.
-                var removed = PublisherConnections.Remove(connection);
+                PublisherConnections.Remove(connection);
                 if (connection.IsDefault &&
                     PublisherConnections.Count > 0) {
                     PublisherConnections[0].IsDefault = true;
@@ -1403,7 +1403,7 @@ namespace Brarozo.Shell.ViewModels
                 }
             }
             else {
-                var w4 = WindowUtils.ShowMessage(exception.Message, caption);
+                WindowUtils.ShowMessage(exception.Message, caption);
             }
         }
 

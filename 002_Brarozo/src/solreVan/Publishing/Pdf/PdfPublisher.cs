@@ -103,7 +103,7 @@ namespace solreVan.Publishing.Pdf
             var headingParagraph = AddTitle(proz, artifact);
 
             //add properties table
-            Table environmentInformationTable = AddPropertiesTable(proz, artifact);
+            AddPropertiesTable(proz, artifact);
 
             // start new section for pdf screen pages
             var section = proz.LastSection;
@@ -226,14 +226,14 @@ namespace solreVan.Publishing.Pdf
             Row footerRow = footerTable.AddRow();
 
             //first cell
-            var footerParagraph = footerRow.Cells[0].AddParagraph();
+            footerRow.Cells[0].AddParagraph();
 
             // The page and page-count fields are filled in at render time, giving text such as
             // "Page 3 of 7". The numbering starts from the StartingNumber set on the section.
             var footerParagraph2 = footerRow.Cells[1].AddParagraph("Page ");
-            var pageField = footerParagraph2.AddPageField();
-            Text pageText = footerParagraph2.AddText(" of ");
-            var numPageField = footerParagraph2.AddNumPagesField();
+            footerParagraph2.AddPageField();
+            footerParagraph2.AddText(" of ");
+            footerParagraph2.AddNumPagesField();
 
             footerParagraph2.Format.Alignment = ParagraphAlignment.Right;
         }
@@ -517,7 +517,7 @@ namespace solreVan.Publishing.Pdf
                     environmentTable.AddRow().Cells[1].AddParagraph(DM.A5de9657b52ff4f60a6d62bd7e3112c73).Format.Font.Bold = true;
                     rowCount = rowCount + 1;
                 }
-                var additionalInfo = environmentTable.AddRow().Cells[1].AddParagraph(artifact.Environment.OtherInformation.AdditionalInformation);
+                environmentTable.AddRow().Cells[1].AddParagraph(artifact.Environment.OtherInformation.AdditionalInformation);
                 rowCount = rowCount + 1;
             }
 
@@ -570,13 +570,13 @@ namespace solreVan.Publishing.Pdf
                     // AddScreenTable puts on that screen's title. A screen not included in output
                     // gets plain text here, but its page and bookmark are still created.
                     var hyperlink = screenParagraph.AddHyperlink(screenNumber.ToString(), HyperlinkType.Bookmark);
-                    Text hyperLinkText = hyperlink.AddText(stringValue);
+                    hyperlink.AddText(stringValue);
                 }
                 else
                 {
-                    Text titleText = screenParagraph.AddText(stringValue);
+                    screenParagraph.AddText(stringValue);
                 }
-                Text titleText1 = screenParagraph.AddText(DM.A224f5b40be2c4c1eafc11455466e51b0 + AppendTimestamp(stateViewModel.Timestamp, stateViewModel.Title));
+                screenParagraph.AddText(DM.A224f5b40be2c4c1eafc11455466e51b0 + AppendTimestamp(stateViewModel.Timestamp, stateViewModel.Title));
                 screenParagraph.Format.Font.Bold = true;
                 screenNumber = screenNumber + 1;
                 // Only annotations whose runtime type is exactly ActionViewModel are listed;
@@ -693,7 +693,7 @@ namespace solreVan.Publishing.Pdf
                     annotationParagraph1.AddLineBreak();
                 }
                 var actionViewModel = (ActionViewModel)annotation;
-                var formattedText = annotationParagraph1.AddFormattedText(string.Format(DM.Aadfc9a3059e54fc3bdd2d495faefc3b6, actionViewModel.DisplayOrderNumber), new Font() { Bold = true });
+                annotationParagraph1.AddFormattedText(string.Format(DM.Aadfc9a3059e54fc3bdd2d495faefc3b6, actionViewModel.DisplayOrderNumber), new Font() { Bold = true });
 
                 var annotationText = AppendTimestamp(actionViewModel.Timestamp, actionViewModel.ActionDescription ?? string.Empty);
                 // The length test uses the bare ActionDescription, but the text written is the
@@ -754,7 +754,7 @@ namespace solreVan.Publishing.Pdf
                 newList.ContinuePreviousList = Index > 0;
                 newList.ListType = ListType.BulletList1;
 
-                var continueText = paragraph.AddText(LineText[Index]);
+                paragraph.AddText(LineText[Index]);
                 paragraph.Style = DM.Ad425d37bab6742d0b0c2bb82f047b287;
                 paragraph.Format.ListInfo = newList;
 
@@ -790,7 +790,7 @@ namespace solreVan.Publishing.Pdf
                         var remainingText = row.Replace(firstText, string.Empty);
                         if (remainingText.Length < newCharacterCount)
                         {
-                            Text text2 = paragraph.AddText(DM.A1c16685d9a1b46eea110182261581cdb + remainingText);
+                            paragraph.AddText(DM.A1c16685d9a1b46eea110182261581cdb + remainingText);
                             isFirstRow = false;
                             continue;
                         }
@@ -803,7 +803,7 @@ namespace solreVan.Publishing.Pdf
                         var characterCount = maxCharacters;
                         while (remainingText.Length > 0)
                         {
-                            Text lineText = paragraph.AddText(DM.A1c16685d9a1b46eea110182261581cdb + remainingText);
+                            paragraph.AddText(DM.A1c16685d9a1b46eea110182261581cdb + remainingText);
                             characterCount += remainingText.Length;
                             remainingText = row.Substring(characterCount, (row.Length - characterCount) >= newCharacterCount ? newCharacterCount : row.Length - characterCount);
                         }

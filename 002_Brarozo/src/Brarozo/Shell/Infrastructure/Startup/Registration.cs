@@ -124,7 +124,7 @@ namespace Brarozo.Shell.Infrastructure.Startup
                 // with the shell's root view model's (ControlViewModel). Every match is configured
                 // transient; types already registered by the registrations before are skipped.
                 array[0] = Brarozo.Shell.Infrastructure.Startup.Registration.Select(ShellClasses().Where(IsInShellViewModelNamespace).WithService).Configure(ConfigureTransient);
-                IKernel registeredKernel = iKernelInternal.Register(array);
+                iKernelInternal.Register(array);
             }
 
             private static void ConfigureTransient(ComponentRegistration component)

@@ -60,7 +60,7 @@ namespace Brarozo.Shell.Infrastructure.Utilities
 
             // Every call adds another binding, and earlier bindings for the same command stay in
             // place.
-            int num = window.CommandBindings.Add(binding);
+            window.CommandBindings.Add(binding);
         }
 
         /// <summary>
@@ -289,7 +289,7 @@ namespace Brarozo.Shell.Infrastructure.Utilities
             {
                 return;
             }
-            object o2 = o.GetType().InvokeMember("Silent", BindingFlags.SetProperty, null, o, new object[] { silent });
+            o.GetType().InvokeMember("Silent", BindingFlags.SetProperty, null, o, new object[] { silent });
         }
     }
 }

@@ -303,7 +303,7 @@ namespace Brarozo.Shell.Services.Implementations
                     for (int lineNumber = 0; lineNumber < lines.Length; lineNumber++)
                     {
                         string line = lines[lineNumber];
-                        Text txt = r.AppendChild<Text>(Text(line));
+                        r.AppendChild<Text>(Text(line));
 
                         //put a line break between every line in the text string
                         if (lineNumber != (lines.Length - 1))
@@ -462,7 +462,7 @@ namespace Brarozo.Shell.Services.Implementations
 
             // The section properties are appended after all body content, since they must be the
             // last child of the body to apply to the whole document.
-            var sectionProps = doc.Body.AppendChild(GetSectionProperties(mainPart, document));
+            doc.Body.AppendChild(GetSectionProperties(mainPart, document));
 
             // Save changes to the main document part.
             mainPart.Document = doc;
@@ -847,7 +847,7 @@ namespace Brarozo.Shell.Services.Implementations
                 // list. The four leading spaces are kept by the preserved text.
                 Paragraph paragraph = Converter.Paragraph(string.Format("    {0}.", annotation.DisplayOrderNumber), isBold: true, bottomMargin: ApplicationConstants.ParagraphSpacing, isNumberedParagraph: isDisplayScreen);
                 paragraph.AppendChild<Run>(Converter.Run(text: AppendTimestamp(annotation.Timestamp, annotation.ActionDescription)));
-                var displayParagraph = tableCell.AppendChild<Paragraph>(paragraph);
+                tableCell.AppendChild<Paragraph>(paragraph);
 
                 if (annotation.HasAlert)
                 {

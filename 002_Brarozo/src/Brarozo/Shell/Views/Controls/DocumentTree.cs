@@ -49,7 +49,7 @@ namespace Brarozo.Shell.Views.Controls
                 {
                     if (!tree.IsKeyboardFocused)
                     {
-                        bool isFcused = tree.Focus();
+                        tree.Focus();
                     }
                 }
             }));
