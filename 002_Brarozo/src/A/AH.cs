@@ -3,7 +3,7 @@ namespace A
     using System;
 
     /// <summary>
-    /// Says which properties of a class the change tracking (YG) watches: with
+    /// Says which properties of a class the change tracking (ChangeTrackingService) watches: with
     /// RequireExplicitMarking only those marked ControlledProperty (LF), and with
     /// IncludeBaseProperties also those its base classes declare.
     /// </summary>

@@ -36,7 +36,7 @@ namespace Brarozo.Shell.ViewModels
         /// <summary>
         /// The change tracking service that is surrounding over the app level settings.
         /// </summary>
-        private readonly A.YG _changeTrackingService;
+        private readonly A.ChangeTrackingService _changeTrackingService;
 
         /// <summary>
         /// The view model factory.
@@ -99,7 +99,7 @@ namespace Brarozo.Shell.ViewModels
         /// <param name="licensingService">
         /// The licensing Service.
         /// </param>
-        public SettingsViewModel(A.YG changeTrackingService,
+        public SettingsViewModel(A.ChangeTrackingService changeTrackingService,
             Brarozo.Shell.Infrastructure.CaliburnExtensions.IViewModelFactory viewModelFactory,
             A.AC publishingPluginHost,
             IDropboxHelper dropboxService,
@@ -119,7 +119,7 @@ namespace Brarozo.Shell.ViewModels
             LoadPublishersInfo();
 
             // Change tracking
-            A.YG trackingService = _changeTrackingService;
+            A.ChangeTrackingService trackingService = _changeTrackingService;
             if (serviceChangedHandler == null) {
                 serviceChangedHandler = delegate(object sender, Boolean change) {
                     NotifyOfPropertyChange(() => CanSave);
@@ -127,10 +127,10 @@ namespace Brarozo.Shell.ViewModels
             }
             // Any change reported by the tracking service re-raises CanSave, so the Save button
             // follows the edits.
-            trackingService.C += serviceChangedHandler;
+            trackingService.ChangeDetected += serviceChangedHandler;
             // The handler is attached before this call, so a change event raised while it runs
             // still reaches CanSave.
-            changeTrackingService.A(this);
+            changeTrackingService.Track(this);
         }
 
         #endregion
@@ -828,7 +828,7 @@ namespace Brarozo.Shell.ViewModels
         {
             get
             {
-                return _changeTrackingService.B;
+                return _changeTrackingService.IsChanged;
             }
         }
 

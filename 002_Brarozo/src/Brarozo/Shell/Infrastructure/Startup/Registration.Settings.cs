@@ -12,7 +12,7 @@ namespace Brarozo.Shell.Infrastructure.Startup
                 Component.For<IOptionSettingsService>().ImplementedBy<OptionSettingsService>().LifestyleSingleton(),
                 Component.For<IApplicationService>().ImplementedBy<ApplicationService>().LifestyleSingleton(),
                 // Each settings window tracks its own changes.
-                Component.For<global::A.YG>().LifestyleTransient());
+                Component.For<global::A.ChangeTrackingService>().LifestyleTransient());
         }
     }
 }

@@ -8,26 +8,26 @@ namespace A
     using System.Reflection;
 
     /// <summary>
-    /// Change tracking: A(model) starts watching the model's controlled properties (see AH and
+    /// Change tracking: Track(model) starts watching the model's controlled properties (see AH and
     /// ControlledPropertyAttribute), and through them every object and collection they hold. Any
-    /// change seen sets B and raises C.
+    /// change seen sets IsChanged and raises ChangeDetected.
     /// </summary>
-    internal class YG
+    internal class ChangeTrackingService
     {
         private readonly HashSet<object> _watched = new HashSet<object>();
         private readonly Dictionary<object, string[]> _trackedNames = new Dictionary<object, string[]>();
 
-        public event CH C;
+        public event CH ChangeDetected;
 
         /// <summary>
         /// Whether anything watched changed since tracking started.
         /// </summary>
-        public bool B { get; private set; }
+        public bool IsChanged { get; private set; }
 
         /// <summary>
         /// Starts tracking the model.
         /// </summary>
-        public void A(object model)
+        public void Track(object model)
         {
             var type = model.GetType();
             var marking = (AH)type.GetCustomAttributes(typeof(AH), true).FirstOrDefault() ?? new AH { IncludeBaseProperties = true };
@@ -97,8 +97,8 @@ namespace A
 
         private void Changed(object sender)
         {
-            B = true;
-            var handler = C;
+            IsChanged = true;
+            var handler = ChangeDetected;
             if (handler != null) handler(sender, true);
         }
     }
