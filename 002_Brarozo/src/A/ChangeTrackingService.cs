@@ -8,7 +8,7 @@ namespace A
     using System.Reflection;
 
     /// <summary>
-    /// Change tracking: Track(model) starts watching the model's controlled properties (see AH and
+    /// Change tracking: Track(model) starts watching the model's controlled properties (see ChangeTrackingAttribute and
     /// ControlledPropertyAttribute), and through them every object and collection they hold. Any
     /// change seen sets IsChanged and raises ChangeDetected.
     /// </summary>
@@ -30,7 +30,7 @@ namespace A
         public void Track(object model)
         {
             var type = model.GetType();
-            var marking = (AH)type.GetCustomAttributes(typeof(AH), true).FirstOrDefault() ?? new AH { IncludeBaseProperties = true };
+            var marking = (ChangeTrackingAttribute)type.GetCustomAttributes(typeof(ChangeTrackingAttribute), true).FirstOrDefault() ?? new ChangeTrackingAttribute { IncludeBaseProperties = true };
             var flags = BindingFlags.Public | BindingFlags.Instance | (marking.IncludeBaseProperties ? 0 : BindingFlags.DeclaredOnly);
             var properties = type.GetProperties(flags).Where(p => p.GetIndexParameters().Length == 0 && IsControlled(p, marking.RequireExplicitMarking)).ToArray();
             _trackedNames[model] = properties.Select(p => p.Name).ToArray();

@@ -27,7 +27,7 @@ namespace Brarozo.Shell.ViewModels
     /// <summary>
     /// The view model for the view setting application level configurations.
     /// </summary>
-    [A.AH(RequireExplicitMarking = true, IncludeBaseProperties = false)]
+    [A.ChangeTracking(RequireExplicitMarking = true, IncludeBaseProperties = false)]
     [Rescue("OnError")]
     internal class SettingsViewModel : BaseWindowViewModel<SettingsView>
     {
