@@ -43,7 +43,7 @@ namespace Brarozo.Shell
 				DispatcherUnhandledException += OnUnhandledException;
 
 				InitializeSettings();
-				_container.Resolve<AC>().Initialize();
+				_container.Resolve<IPublishingPluginHost>().Initialize();
 				ValidateLicense();
 				if (Global.ShouldShutdown) return;
 

@@ -28,8 +28,8 @@ namespace Brarozo.Tests
             Registration.ConfigureWindsor(container);
 
             Assert.NotNull(container.Resolve<IWindowManager>());
-            Assert.IsType<MEFLoader>(container.Resolve<AC>());
-            Assert.Same(container.Resolve<AC>(), container.Resolve<AC>());
+            Assert.IsType<MEFLoader>(container.Resolve<IPublishingPluginHost>());
+            Assert.Same(container.Resolve<IPublishingPluginHost>(), container.Resolve<IPublishingPluginHost>());
             var factory = container.Resolve<IViewModelFactory>();
             Assert.IsType<ViewModelFactory>(factory);
 

@@ -24,7 +24,7 @@ namespace Brarozo.Shell
     ///     Class containing the Managed Extensibility Framework. Loads the
     ///     publisher plugin libraries.
     /// </summary>
-    internal class MEFLoader : AC
+    internal class MEFLoader : IPublishingPluginHost
     {
         private static readonly ILog _log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
 

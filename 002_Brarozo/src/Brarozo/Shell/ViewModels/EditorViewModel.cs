@@ -56,13 +56,13 @@ namespace Brarozo.Shell.ViewModels
         private readonly IEventAggregationService _eventAggregationService;
         private readonly ICapturingService _capturingService;
         private readonly IViewModelFactory _viewModelFactory;
-        private readonly A.AC _publishingPluginHost;
+        private readonly A.IPublishingPluginHost _publishingPluginHost;
         private readonly ILicensingService _licensingService;
         private readonly IAdvertisementService _adsService;
        
         private DrawingTool _drawingTool;
 
-        public EditorViewModel(IEventAggregationService changeTrackingService, ICapturingService capturingService, IViewModelFactory viewModelFactory, IDocumentService documentService, A.AC publishingPluginHost, ILicensingService licensingService, IAdvertisementService adsService)
+        public EditorViewModel(IEventAggregationService changeTrackingService, ICapturingService capturingService, IViewModelFactory viewModelFactory, IDocumentService documentService, A.IPublishingPluginHost publishingPluginHost, ILicensingService licensingService, IAdvertisementService adsService)
         {
             DisplayName = Resources.TitleDefault;
             _capturingService = capturingService;

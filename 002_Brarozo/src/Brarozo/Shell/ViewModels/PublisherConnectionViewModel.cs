@@ -30,9 +30,9 @@ namespace Brarozo.Shell.ViewModels
     [Rescue("OnError")]
     internal class PublisherConnectionViewModel : BaseWindowViewModel<PublisherConnectionView>
     {
-        private readonly A.AC publisherPluginHost;
+        private readonly A.IPublishingPluginHost publisherPluginHost;
 
-        public PublisherConnectionViewModel(A.AC publisherPluginHost)
+        public PublisherConnectionViewModel(A.IPublishingPluginHost publisherPluginHost)
         {
             this.publisherPluginHost = publisherPluginHost;
         }

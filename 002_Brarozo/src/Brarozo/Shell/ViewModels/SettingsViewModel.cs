@@ -46,7 +46,7 @@ namespace Brarozo.Shell.ViewModels
         /// <summary>
         /// The publishing plugin host.
         /// </summary>
-        private readonly A.AC _publishingPluginHost;
+        private readonly A.IPublishingPluginHost _publishingPluginHost;
 
         /// <summary>
         /// The dropbox service.
@@ -101,7 +101,7 @@ namespace Brarozo.Shell.ViewModels
         /// </param>
         public SettingsViewModel(A.ChangeTrackingService changeTrackingService,
             Brarozo.Shell.Infrastructure.CaliburnExtensions.IViewModelFactory viewModelFactory,
-            A.AC publishingPluginHost,
+            A.IPublishingPluginHost publishingPluginHost,
             IDropboxHelper dropboxService,
             Services.Licensing.ILicensingService licensingService)
         {

@@ -24,7 +24,7 @@ namespace Brarozo.Shell.Infrastructure.Startup
                 // The file and folder dialogs and their view models.
                 ShellClasses().InSameNamespaceAs<IDialogFactory>()
                     .WithServiceSelf().WithService.Select().LifestyleTransient(),
-                Component.For<AC>().ImplementedBy<MEFLoader>().LifestyleSingleton(),
+                Component.For<IPublishingPluginHost>().ImplementedBy<MEFLoader>().LifestyleSingleton(),
                 Component.For<IDropboxHelper>().ImplementedBy<solreVan.DropboxHelper>().LifestyleTransient());
             RegisterSettings(container);
             RegisterLicensing(container);

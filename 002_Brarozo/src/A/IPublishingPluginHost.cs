@@ -7,7 +7,7 @@ namespace A
     /// The publisher plug-in host (MEFLoader): loads the plug-ins and hands out the publishers,
     /// sorted by name.
     /// </summary>
-    internal interface AC
+    internal interface IPublishingPluginHost
     {
         void Initialize();
 
