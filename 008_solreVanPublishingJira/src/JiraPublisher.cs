@@ -40,7 +40,7 @@ namespace solreVan.Publishing.Jira
                 // The progress indicator must be paired with the hide in finally, even when Verify
                 // throws.
                 Context.ShowProgressIndicator(Context.Owner, LocalizedRes.CheckingConnectionProgress + this.GetMetadata().DisplayName);
-                new BO(settings).Login();
+                new JiraAgent(settings).Login();
                 return new VerificationResult();
             }
             finally

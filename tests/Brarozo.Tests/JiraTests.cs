@@ -12,21 +12,21 @@ using Attachment = solreVan.Publishing.Contracts.Adapter.Attachment;
 
 namespace Brarozo.Tests
 {
-  /// <summary>The Jira plug-in's agent (BO) and settings store, called as JiraPublisher and its dialogs call them, against the tracker stand-in's SOAP service.</summary>
+  /// <summary>The Jira plug-in's agent (JiraAgent) and settings store, called as JiraPublisher and its dialogs call them, against the tracker stand-in's SOAP service.</summary>
   public class JiraTests : IDisposable
   {
     private readonly TrackerServer.Server _server = TrackerServer.Server.Start();
 
     public void Dispose() { _server.Dispose(); }
 
-    private BO LoggedIn(string password = "secret")
+    private JiraAgent LoggedIn(string password = "secret")
     {
-      var agent = new BO(new PublisherSettings { Url = _server.BaseUrl + "/jira", UserName = "reporter", Password = password, TimeoutInMillis = 20000 });
+      var agent = new JiraAgent(new PublisherSettings { Url = _server.BaseUrl + "/jira", UserName = "reporter", Password = password, TimeoutInMillis = 20000 });
       agent.Login();
       return agent;
     }
 
-    private static Project Demo(BO agent, Dictionary<string, string> store)
+    private static Project Demo(JiraAgent agent, Dictionary<string, string> store)
     {
       return agent.LoadProjectDetails("10000", "DEMO", "Demonstration", new ProjectDataAdapter(store));
     }
@@ -34,7 +34,7 @@ namespace Brarozo.Tests
     [Fact]
     public void VerifyLogsInWithGoodCredentialsAndRefusesBadOnes()
     {
-      // JiraPublisher.Verify is new BO(settings).Login().
+      // JiraPublisher.Verify is new JiraAgent(settings).Login().
       LoggedIn();
       var error = Assert.Throws<PublishingException>(() => LoggedIn("wrong"));
       Assert.Contains("Invalid username or password", error.Message);

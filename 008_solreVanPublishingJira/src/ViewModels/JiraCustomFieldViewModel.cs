@@ -24,7 +24,7 @@ namespace solreVan.Publishing.Jira.ViewModels
     internal class JiraCustomFieldViewModel : Screen, IDisposable
     {
         private Window w;
-        private BO agent;
+        private JiraAgent agent;
         private readonly object agentLock = new object();
         private bool hasError;
         private string errorMessage;
@@ -64,7 +64,7 @@ namespace solreVan.Publishing.Jira.ViewModels
             set { context = value; }
         }
 
-        public JiraCustomFieldViewModel(IPublishingContext context, BO agent, 
+        public JiraCustomFieldViewModel(IPublishingContext context, JiraAgent agent, 
             bool isNew, string projectKey, string issuTypeId, Dictionary<string, string> includedFieldIdNames)
         {
             DisplayName = !isNew ? Properties.Resources.FIELD_EDIT_DLG_TITLE : Properties.Resources.FIELD_NEW_DLG_TITLE;
@@ -85,7 +85,7 @@ namespace solreVan.Publishing.Jira.ViewModels
         /// Access to the agent is guarded by a lock because the save action reads it while running
         /// as a coroutine.
         /// </summary>
-        private BO Agent
+        private JiraAgent Agent
         {
             get
             {
@@ -282,7 +282,7 @@ namespace solreVan.Publishing.Jira.ViewModels
 
             // Names matching a standard tracker field are refused even when no custom field uses
             // them, and this runs only after the duplicate check passes.
-            if (BO.DefaultValues.Any(n => string.Equals(n, FieldName, StringComparison.InvariantCultureIgnoreCase)))
+            if (JiraAgent.DefaultValues.Any(n => string.Equals(n, FieldName, StringComparison.InvariantCultureIgnoreCase)))
             {
                 HasError = true;
                 ErrorMessage = string.Format(Properties.Resources.FIELD_RESERVED_ERROR, FieldName);

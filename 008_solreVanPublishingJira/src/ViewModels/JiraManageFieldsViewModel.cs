@@ -30,7 +30,7 @@ namespace solreVan.Publishing.Jira.ViewModels
 
         public JiraManageFieldsViewModel(
             IPublishingContext context,
-            BO agent,
+            JiraAgent agent,
             ProjectDataAdapter setting,
             Project project,
             IssueType issueType)
@@ -54,7 +54,7 @@ namespace solreVan.Publishing.Jira.ViewModels
         private Size originalWndHeaderSize;
         private Project project;
         private IssueType issueType;
-        private BO agent;
+        private JiraAgent agent;
         private ObservableCollection<FieldViewModel> fields;
         private ProjectDataAdapter setting;
         private IPublishingContext context;
@@ -118,7 +118,7 @@ namespace solreVan.Publishing.Jira.ViewModels
             }
         }
 
-        private BO Agent
+        private JiraAgent Agent
         {
             get
             {

@@ -46,7 +46,7 @@ namespace solreVan.Publishing.Jira.ViewModels
 
         #region Private properties
         ProjectDataAdapter JiraSetting { get; set; }
-        BO Agent { get; set; }
+        JiraAgent Agent { get; set; }
         #endregion
 
         #region mandatory constructor
@@ -65,7 +65,7 @@ namespace solreVan.Publishing.Jira.ViewModels
             JiraSetting = new ProjectDataAdapter(publisherSettings.AdditionalSettingsValues);
             JiraSetting.LoadProjects();
 
-            Agent = new BO(publisherSettings);
+            Agent = new JiraAgent(publisherSettings);
         }
 		static readonly ILog m_log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
 		#endregion

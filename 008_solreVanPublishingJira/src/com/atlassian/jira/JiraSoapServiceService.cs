@@ -1,5 +1,5 @@
 // SOAP proxy for the Jira RPC service (jirasoapservice-v2), rpc/encoded like the service's WSDL;
-// holds only the calls BO makes and the Remote* types they carry.
+// holds only the calls JiraAgent makes and the Remote* types they carry.
 using System;
 using System.Web.Services;
 using System.Web.Services.Protocols;

@@ -13,13 +13,13 @@ using solreVan.Publishing.Jira.Models;
 
 namespace solreVan.Publishing.Jira
 {
-    internal class BO : IDisposable
+    internal class JiraAgent : IDisposable
     {
         private readonly PublisherSettings connectionSettings;
         private volatile JiraSoapServiceService jiraService;
         private volatile string token;
 
-        public BO(PublisherSettings settings)
+        public JiraAgent(PublisherSettings settings)
         {
             connectionSettings = settings;
 
