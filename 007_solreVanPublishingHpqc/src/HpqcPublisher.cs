@@ -31,7 +31,7 @@ namespace solreVan.Publishing.Hpqc
             {
                 // Hidden again in finally, so a refused sign-in does not leave the indicator up.
                 Context.ShowProgressIndicator(Context.Owner, "Connecting to " + GetMetadata().DisplayName);
-                new A.EN(settings).Authenticate();
+                new A.HpqcAgent(settings).Authenticate();
                 return new VerificationResult();
             }
             finally

@@ -16,7 +16,7 @@ using Attachment = solreVan.Publishing.Contracts.Adapter.Attachment;
 namespace Brarozo.Tests
 {
   /// <summary>
-  /// The Quality Center plug-in's agent (A.EN), its settings (GlobalSettings) and field rules, called as
+  /// The Quality Center plug-in's agent (A.HpqcAgent), its settings (GlobalSettings) and field rules, called as
   /// HpqcPublisher and HpqcViewModel call them (the dialogs need WPF), against the tracker stand-in's REST routes.
   /// </summary>
   public class HpqcTests : IDisposable
@@ -26,16 +26,16 @@ namespace Brarozo.Tests
 
     public void Dispose() { _server.Dispose(); }
 
-    private A.EN Agent(string password = "secret")
+    private A.HpqcAgent Agent(string password = "secret")
     {
-      return new A.EN(new PublisherSettings { Url = _server.BaseUrl + "/qcbin", UserName = "alex", Password = password, TimeoutInMillis = 20000, AdditionalSettingsValues = _store });
+      return new A.HpqcAgent(new PublisherSettings { Url = _server.BaseUrl + "/qcbin", UserName = "alex", Password = password, TimeoutInMillis = 20000, AdditionalSettingsValues = _store });
     }
 
     /// <summary>The project as HpqcViewModel binds it: the agent's model copied into a ProjectViewModel.</summary>
     private ProjectViewModel Demo(GlobalSettings settings)
     {
       var project = new ProjectViewModel();
-      project.CopyFromModel(Agent().A("DEFAULT", "Demo", settings));
+      project.CopyFromModel(Agent().LoadProjectDetails("DEFAULT", "Demo", settings));
       return project;
     }
 
@@ -47,7 +47,7 @@ namespace Brarozo.Tests
     [Fact]
     public void VerifyAuthenticatesGoodCredentialsAndRefusesBadOnes()
     {
-      // HpqcPublisher.Verify is new A.EN(settings).Authenticate().
+      // HpqcPublisher.Verify is new A.HpqcAgent(settings).Authenticate().
       Agent().Authenticate();
       var error = Assert.Throws<PublishingException>(() => Agent("wrong").Authenticate());
       Assert.StartsWith("Authentication failed", error.Message);
@@ -56,7 +56,7 @@ namespace Brarozo.Tests
     [Fact]
     public void ListsDomainsAndProjectsThenOneProjectsFieldsWithTheirLists()
     {
-      var domains = Agent().A(new GlobalSettings(_store));
+      var domains = Agent().LoadDomains(new GlobalSettings(_store));
       var project = Demo(new GlobalSettings(_store));
       Func<string, IEnumerable<string>> values = name => project.DefectFields.Single(f => f.Name == name).AcceptedValues.Select(v => v.Name);
 
@@ -84,7 +84,7 @@ namespace Brarozo.Tests
       File.WriteAllBytes(Path.Combine(folder, "shot.png"), new byte[] { 1, 2, 3, 4, 5 });
       var attachments = new List<Attachment> { new Attachment(Path.Combine(folder, "shot.png")), new Attachment(Path.Combine(folder, "big.zip")) { AttachAsLink = true, Location = @"\\share\big.zip" } };
 
-      var result = Agent().A(new PublishingRecord { Title = "Crash on save", Description = Markers.Heading1 + "Steps", TraceSteps = "1. Save" }, "DEFAULT", project.ToModel(), attachments);
+      var result = Agent().Publish(new PublishingRecord { Title = "Crash on save", Description = Markers.Heading1 + "Steps", TraceSteps = "1. Save" }, "DEFAULT", project.ToModel(), attachments);
       var defect = Read("/defects/" + result.RecordId);
       var files = Read("/defects/" + result.RecordId + "/attachments");
 
@@ -98,7 +98,7 @@ namespace Brarozo.Tests
     [Fact]
     public void ASavedDependenceRuleComesBackWithTheProjectAndNarrowsTheDependentFieldsValues()
     {
-      var model = Agent().A("DEFAULT", "Demo", new GlobalSettings(_store));
+      var model = Agent().LoadProjectDetails("DEFAULT", "Demo", new GlobalSettings(_store));
       var lists = model.AvailableLists;
       model.DefectFields.Single(f => f.Name == "Component").Value = new NameIDValue { ID = "Database", Name = "Database" };
       model.DependenceRules.Add(new DependenceRule
@@ -134,7 +134,7 @@ namespace Brarozo.Tests
     [Fact]
     public void SettingsStoredInTheOldContractNamespaceAreRewrittenAndRead()
     {
-      var model = Agent().A("DEFAULT", "Demo", new GlobalSettings(_store));
+      var model = Agent().LoadProjectDetails("DEFAULT", "Demo", new GlobalSettings(_store));
       model.DefectFields.Single(f => f.Name == "Severity").Value = new NameIDValue { ID = "2-Medium", Name = "2-Medium" };
       new GlobalSettings(_store).SetProject(model);
       _store["HpqcProjects"] = _store["HpqcProjects"].Replace("\"solreVan.Publishing.Hpqc.Models\"", "\"http://schemas.datacontract.org/2004/07/solrevan.Publishing.Hpqc.Models\"");

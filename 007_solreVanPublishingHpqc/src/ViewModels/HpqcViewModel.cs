@@ -42,9 +42,9 @@ namespace solreVan.Publishing.Hpqc.ViewModels
 
         #region Hpqc API
 
-        private A.EN _hpqcAgent;
+        private A.HpqcAgent _hpqcAgent;
 
-        protected A.EN HpqcAgent
+        protected A.HpqcAgent HpqcAgent
         {
             get { return _hpqcAgent; }
             private set { _hpqcAgent = value; }
@@ -158,7 +158,7 @@ namespace solreVan.Publishing.Hpqc.ViewModels
             HpqcSetting = new solreVan.Publishing.Hpqc.GlobalSettings(publisherSettings.AdditionalSettingsValues);
             HpqcSetting.NormalizeComplexCacheValue();
 
-            HpqcAgent = new A.EN(publisherSettings);
+            HpqcAgent = new A.HpqcAgent(publisherSettings);
         }
 
         #endregion
@@ -214,7 +214,7 @@ namespace solreVan.Publishing.Hpqc.ViewModels
         {
             return context =>
             {
-                return HpqcAgent.A(HpqcSetting);
+                return HpqcAgent.LoadDomains(HpqcSetting);
             };
         }
 
@@ -239,7 +239,7 @@ namespace solreVan.Publishing.Hpqc.ViewModels
                                     // Only the preselected project gets its full details fetched
                                     // up front. The other projects get theirs later through
                                     // LoadProjectDetails when the user picks them.
-                                    var projectDetail = HpqcAgent.A(domain.Name, project.Name, HpqcSetting);
+                                    var projectDetail = HpqcAgent.LoadProjectDetails(domain.Name, project.Name, HpqcSetting);
 
                                     MappingUtils.Copy(project, projectDetail);
                                 }
@@ -381,7 +381,7 @@ namespace solreVan.Publishing.Hpqc.ViewModels
             var action = new ActionResult(
                 new Func<ResultExecutionContext, object>(ctx =>
                 {
-                    return HpqcAgent.A(SelectedDomain.Name, SelectedProject.Name, HpqcSetting);
+                    return HpqcAgent.LoadProjectDetails(SelectedDomain.Name, SelectedProject.Name, HpqcSetting);
                 }), true);
 
             yield return action;
@@ -438,7 +438,7 @@ namespace solreVan.Publishing.Hpqc.ViewModels
         {
             return context =>
                 {
-                    return HpqcAgent.A(
+                    return HpqcAgent.Publish(
                         PublishingRecord, SelectedDomain.Id, SelectedProject.ToModel(), Attachments);
                 };
         }

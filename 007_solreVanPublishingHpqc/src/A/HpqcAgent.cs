@@ -20,7 +20,7 @@ namespace A
     /// for the calls that follow. Domains are named by their name; a project's id is
     /// "domain/project", so the per-project settings of equally named projects stay apart.
     /// </summary>
-    internal class EN
+    internal class HpqcAgent
     {
         // The two fields the record itself fills; they are not offered among the defect fields.
         private const string SummaryField = "Summary";
@@ -30,7 +30,7 @@ namespace A
         private readonly CookieContainer _cookies = new CookieContainer();
         private bool _authenticated;
 
-        public EN(PublisherSettings settings)
+        public HpqcAgent(PublisherSettings settings)
         {
             _settings = settings;
         }
@@ -51,7 +51,7 @@ namespace A
         /// The domains the user sees, each with its projects (names only; details come from the
         /// project call).
         /// </summary>
-        public Collection<Domain> A(GlobalSettings settings)
+        public Collection<Domain> LoadDomains(GlobalSettings settings)
         {
             return new Collection<Domain>(Get("rest/domains?include=[projects]").Root.Elements("Domain").Select(d => new Domain
             {
@@ -69,7 +69,7 @@ namespace A
         /// A project's defect fields, lists, users, releases and cycles. The settings saved for the
         /// project give each field its visibility and value and the project its dependence rules.
         /// </summary>
-        public Project A(string domainName, string projectName, GlobalSettings settings)
+        public Project LoadProjectDetails(string domainName, string projectName, GlobalSettings settings)
         {
             var root = ProjectPath(domainName, projectName);
             var project = new Project { Id = domainName + "/" + projectName, Name = projectName };
@@ -116,7 +116,7 @@ namespace A
         /// Creates the defect from the record and every field holding a value, then uploads the
         /// files; attachments marked as links are listed in the description instead.
         /// </summary>
-        public PublishingResult A(PublishingRecord record, string domainId, Project project, List<Attachment> attachments)
+        public PublishingResult Publish(PublishingRecord record, string domainId, Project project, List<Attachment> attachments)
         {
             var root = ProjectPath(domainId, project.Name);
             var description = string.Join(Environment.NewLine,
