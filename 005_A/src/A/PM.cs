@@ -10,7 +10,7 @@ namespace A
         public PM()
         {
             this.ProjectOwners = new Dictionary<string, string>();
-            this.ProjectWorkflowRules = new Dictionary<string, List<UM>>();
+            this.ProjectWorkflowRules = new Dictionary<string, List<UserMapping>>();
             this.CategoryDefaultActiveStatuses = new Dictionary<string, string>();            
             // Project and Category are foundation fields with dependents, so they set no
             // ShowInSubmissionScreen flag; every other field takes it from
@@ -79,7 +79,7 @@ namespace A
         public Field Computer { get; set; }
         public Field ProjectBacklogOrder { get; set; }
         public Dictionary<string, string> ProjectOwners { get; set; }
-        public Dictionary<string, List<UM>> ProjectWorkflowRules { get; set; }
+        public Dictionary<string, List<UserMapping>> ProjectWorkflowRules { get; set; }
         public Dictionary<string, string> CategoryDefaultActiveStatuses { get; set; }
 
         /// <summary>

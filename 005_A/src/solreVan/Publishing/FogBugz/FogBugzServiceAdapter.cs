@@ -166,7 +166,7 @@ namespace solreVan.Publishing.FogBugz
             }
 
             // init accepted and compose { projectId => owner } dictionary
-            IDictionary<string, List<A.UM>> projectUserMappingDictionary = new Dictionary<string, List<A.UM>>();
+            IDictionary<string, List<A.UserMapping>> projectUserMappingDictionary = new Dictionary<string, List<A.UserMapping>>();
             foreach (XElement xnode in errorNode.Descendants("project"))
             {
                 fbInfo.Project.AcceptedValues.Add(new AcceptedValue
@@ -178,7 +178,7 @@ namespace solreVan.Publishing.FogBugz
                 // Dictionary.Add throws if the response lists the same project id twice.
                 fbInfo.ProjectOwners.Add(xnode.Element("ixProject").Value, xnode.Element("ixPersonOwner").Value);
                 // generate workflow[projectId] => WorkflowModel
-                List<A.UM> workflowModel = GetWorkflowModel(projectUserMappingDictionary, xnode.Element("ixWorkflow").Value,
+                List<A.UserMapping> workflowModel = GetWorkflowModel(projectUserMappingDictionary, xnode.Element("ixWorkflow").Value,
                     settings, token);
                 // Projects with no usable workflow get no rules entry.
                 // GetStatusMappingWorkflowInfo then returns null for them, and the assignee falls
@@ -200,7 +200,7 @@ namespace solreVan.Publishing.FogBugz
         /// <param name="token"></param>
         /// <param name="settings"></param>
         /// <returns></returns>
-        private List<A.UM> GetWorkflowModel(IDictionary<string, List<A.UM>> projectUserMappingDictionary,
+        private List<A.UserMapping> GetWorkflowModel(IDictionary<string, List<A.UserMapping>> projectUserMappingDictionary,
             string workflowId, PublisherSettings settings, string token)
         {
             int workflowIdValue = 0;
@@ -245,7 +245,7 @@ namespace solreVan.Publishing.FogBugz
                     var result =
                         errorNode.Descendants("rule").Select(
                             xml =>
-                            new A.UM
+                            new A.UserMapping
                                 {
                                     WorkflowRuleId = xml.Element("ixBugEventOrModification").Value,
                                     WorkflowId = xml.Element("ixWorkflow").Value,
@@ -456,7 +456,7 @@ namespace solreVan.Publishing.FogBugz
             return result;
         }
 
-        private A.UM GetStatusMappingWorkflowInfo(string projectId, string status)
+        private A.UserMapping GetStatusMappingWorkflowInfo(string projectId, string status)
         {
             if (!_incidentFields.ProjectWorkflowRules.ContainsKey(projectId))
                 return null;
@@ -475,7 +475,7 @@ namespace solreVan.Publishing.FogBugz
         /// rule, AssignTo is checked only for absence; a present AssignTo does not return here, so
         /// the code moves on to PersonAssignTo.
         /// </summary>
-        private string GetDefaultAssignToValue(A.UM incFbInfo, string projectId, Field field)
+        private string GetDefaultAssignToValue(A.UserMapping incFbInfo, string projectId, Field field)
         {
             var ownerId = _incidentFields.ProjectOwners.ContainsKey(projectId) ? _incidentFields.ProjectOwners[projectId] : string.Empty;
             if (incFbInfo != null)

@@ -4,7 +4,7 @@ namespace A
     /// One workflow rule of a FogBugz project (the adapter's UserMapping): for a status, whom a new
     /// case is assigned to, and whether that assignee is forced.
     /// </summary>
-    class UM
+    class UserMapping
     {
         public string WorkflowRuleId { get; set; }
         public string WorkflowId { get; set; }
