@@ -33,7 +33,7 @@ namespace solreVan.Publishing.FogBugz
         /// Filled by GetIndependentFields and read by GetDependentFields. While it is null,
         /// GetDependentFields returns null, so callers must ask for independent fields first.
         /// </summary>
-        private A.PM _incidentFields;
+        private A.FogBugzIncidentInfo _incidentFields;
         /// <summary>
         /// Project chosen by the last "ixProject" dependent-field call. The "ixCategory" branch
         /// uses it, so the project must be picked before the category.
@@ -90,7 +90,7 @@ namespace solreVan.Publishing.FogBugz
             settings = PrepareSettings(settings);
             // Starts a fresh set of fields for every call, which throws away any category, area or
             // assignee state left over from an earlier pass.
-            _incidentFields = new A.PM();
+            _incidentFields = new A.FogBugzIncidentInfo();
             // get FogBugz Authenticate token
             var token = GetAuthToken(settings);
             // This runs before the parallel tasks because it fills ProjectOwners and
@@ -151,7 +151,7 @@ namespace solreVan.Publishing.FogBugz
         /// <param name="settings"></param>
         /// <param name="token"></param>
         /// <returns></returns>
-        private void GetProjects(A.PM fbInfo, PublisherSettings settings, string token)
+        private void GetProjects(A.FogBugzIncidentInfo fbInfo, PublisherSettings settings, string token)
         {
             // fWrite=1 asks for only the projects this user can write cases to.
             var requestUri = new Uri(settings.Url + "/api.asp?token=" + token + "&cmd=listProjects&fWrite=1");

@@ -5,9 +5,9 @@ using solreVan.Publishing.Contracts.Adapter;
 
 namespace A
 {
-    class PM
+    class FogBugzIncidentInfo
     {
-        public PM()
+        public FogBugzIncidentInfo()
         {
             this.ProjectOwners = new Dictionary<string, string>();
             this.ProjectWorkflowRules = new Dictionary<string, List<UserMapping>>();
