@@ -33,7 +33,7 @@ namespace solreVan.Publishing.FogBugz
         /// Filled by GetIndependentFields and read by GetDependentFields. While it is null,
         /// GetDependentFields returns null, so callers must ask for independent fields first.
         /// </summary>
-        private A.PM _incidentFields;
+        private A.FogBugzIncidentInfo _incidentFields;
         /// <summary>
         /// Project chosen by the last "ixProject" dependent-field call. The "ixCategory" branch
         /// uses it, so the project must be picked before the category.
@@ -90,7 +90,7 @@ namespace solreVan.Publishing.FogBugz
             settings = PrepareSettings(settings);
             // Starts a fresh set of fields for every call, which throws away any category, area or
             // assignee state left over from an earlier pass.
-            _incidentFields = new A.PM();
+            _incidentFields = new A.FogBugzIncidentInfo();
             // get FogBugz Authenticate token
             var token = GetAuthToken(settings);
             // This runs before the parallel tasks because it fills ProjectOwners and
@@ -151,7 +151,7 @@ namespace solreVan.Publishing.FogBugz
         /// <param name="settings"></param>
         /// <param name="token"></param>
         /// <returns></returns>
-        private void GetProjects(A.PM fbInfo, PublisherSettings settings, string token)
+        private void GetProjects(A.FogBugzIncidentInfo fbInfo, PublisherSettings settings, string token)
         {
             // fWrite=1 asks for only the projects this user can write cases to.
             var requestUri = new Uri(settings.Url + "/api.asp?token=" + token + "&cmd=listProjects&fWrite=1");
@@ -166,7 +166,7 @@ namespace solreVan.Publishing.FogBugz
             }
 
             // init accepted and compose { projectId => owner } dictionary
-            IDictionary<string, List<A.UM>> projectUserMappingDictionary = new Dictionary<string, List<A.UM>>();
+            IDictionary<string, List<A.UserMapping>> projectUserMappingDictionary = new Dictionary<string, List<A.UserMapping>>();
             foreach (XElement xnode in errorNode.Descendants("project"))
             {
                 fbInfo.Project.AcceptedValues.Add(new AcceptedValue
@@ -178,7 +178,7 @@ namespace solreVan.Publishing.FogBugz
                 // Dictionary.Add throws if the response lists the same project id twice.
                 fbInfo.ProjectOwners.Add(xnode.Element("ixProject").Value, xnode.Element("ixPersonOwner").Value);
                 // generate workflow[projectId] => WorkflowModel
-                List<A.UM> workflowModel = GetWorkflowModel(projectUserMappingDictionary, xnode.Element("ixWorkflow").Value,
+                List<A.UserMapping> workflowModel = GetWorkflowModel(projectUserMappingDictionary, xnode.Element("ixWorkflow").Value,
                     settings, token);
                 // Projects with no usable workflow get no rules entry.
                 // GetStatusMappingWorkflowInfo then returns null for them, and the assignee falls
@@ -200,7 +200,7 @@ namespace solreVan.Publishing.FogBugz
         /// <param name="token"></param>
         /// <param name="settings"></param>
         /// <returns></returns>
-        private List<A.UM> GetWorkflowModel(IDictionary<string, List<A.UM>> projectUserMappingDictionary,
+        private List<A.UserMapping> GetWorkflowModel(IDictionary<string, List<A.UserMapping>> projectUserMappingDictionary,
             string workflowId, PublisherSettings settings, string token)
         {
             int workflowIdValue = 0;
@@ -245,7 +245,7 @@ namespace solreVan.Publishing.FogBugz
                     var result =
                         errorNode.Descendants("rule").Select(
                             xml =>
-                            new A.UM
+                            new A.UserMapping
                                 {
                                     WorkflowRuleId = xml.Element("ixBugEventOrModification").Value,
                                     WorkflowId = xml.Element("ixWorkflow").Value,
@@ -456,7 +456,7 @@ namespace solreVan.Publishing.FogBugz
             return result;
         }
 
-        private A.UM GetStatusMappingWorkflowInfo(string projectId, string status)
+        private A.UserMapping GetStatusMappingWorkflowInfo(string projectId, string status)
         {
             if (!_incidentFields.ProjectWorkflowRules.ContainsKey(projectId))
                 return null;
@@ -475,7 +475,7 @@ namespace solreVan.Publishing.FogBugz
         /// rule, AssignTo is checked only for absence; a present AssignTo does not return here, so
         /// the code moves on to PersonAssignTo.
         /// </summary>
-        private string GetDefaultAssignToValue(A.UM incFbInfo, string projectId, Field field)
+        private string GetDefaultAssignToValue(A.UserMapping incFbInfo, string projectId, Field field)
         {
             var ownerId = _incidentFields.ProjectOwners.ContainsKey(projectId) ? _incidentFields.ProjectOwners[projectId] : string.Empty;
             if (incFbInfo != null)
