@@ -103,7 +103,7 @@ namespace A
             }
             if (version > AssemblyUtils.Version)
             {
-                throw new ZE(DM.A(17697));
+                throw new UnsupportedDocumentVersionException(DM.A(17697));
             }
             try
             {
@@ -115,7 +115,7 @@ namespace A
             {
                 // Any migration failure surfaces as this one exception type, with the cause kept
                 // as the inner exception.
-                throw new ZE(DM.A(17863), exception);
+                throw new UnsupportedDocumentVersionException(DM.A(17863), exception);
             }
         }
 

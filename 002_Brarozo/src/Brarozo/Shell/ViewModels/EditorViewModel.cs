@@ -653,7 +653,7 @@ namespace Brarozo.Shell.ViewModels
             result.Completed += (sender, e) =>
             {
                 // Uses the same error wrapping as loading, applied here to the append step.
-                if (e.Error != null && !(e.Error is A.ZE))
+                if (e.Error != null && !(e.Error is A.UnsupportedDocumentVersionException))
                 {
                     e.Error = new FileFormatException(Resources.InvalidApiActiontrace4DoawtFile, e.Error);
                 }
@@ -669,7 +669,7 @@ namespace Brarozo.Shell.ViewModels
 
         /// <summary>
         /// Loading runs in two steps. The first builds the Document model and wraps any failure
-        /// other than A.ZE in a FileFormatException carrying the invalid-file
+        /// other than A.UnsupportedDocumentVersionException in a FileFormatException carrying the invalid-file
         /// message. The second maps the model to a view model and makes it current.
         /// </summary>
         private IEnumerable<IResult> GetOpenCoroutine(Func<Document> createDocument)
@@ -679,7 +679,7 @@ namespace Brarozo.Shell.ViewModels
             var surrounder = new ActionResult(ctx => createDocument(), true);
             surrounder.Completed += (s, args) =>
             {
-                if (args.Error != null && !(args.Error is A.ZE))
+                if (args.Error != null && !(args.Error is A.UnsupportedDocumentVersionException))
                 {
                     args.Error = new FileFormatException(Resources.InvalidApiActiontrace4DoawtFile, args.Error);
                 }
@@ -708,7 +708,7 @@ namespace Brarozo.Shell.ViewModels
             var surrounder = new ActionResult(ctx => createDocument(), true);
             surrounder.Completed += (s, args) =>
             {
-                if (args.Error != null && !(args.Error is A.ZE))
+                if (args.Error != null && !(args.Error is A.UnsupportedDocumentVersionException))
                 {
                     args.Error = new FileFormatException(Resources.InvalidApiActiontrace4DoawtFile, args.Error);
                 }
