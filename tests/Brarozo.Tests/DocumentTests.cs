@@ -109,10 +109,10 @@ namespace Brarozo.Tests
         {
             var service = new DocumentService(new ZipService());
             var folder = AppUtils.CreateTempFolder();
-            Assert.Throws<YE>(() => service.Open(Path.Combine(folder, "missing" + AppUtils.DocumentExtension)));
+            Assert.Throws<InvalidDocumentException>(() => service.Open(Path.Combine(folder, "missing" + AppUtils.DocumentExtension)));
             var zip = Path.Combine(folder, "screens.zip");
             File.WriteAllText(zip, "x");
-            Assert.Throws<YE>(() => service.Open(zip));
+            Assert.Throws<InvalidDocumentException>(() => service.Open(zip));
 
             // Not an archive: 7-Zip's fatal error comes back from ZipService.
             var notArchive = Path.Combine(folder, "text" + AppUtils.DocumentExtension);

@@ -33,11 +33,11 @@ namespace A
         {
             if (!File.Exists(path))
             {
-                throw new YE(String.Format(DM.A(17644), path));
+                throw new InvalidDocumentException(String.Format(DM.A(17644), path));
             }
             if (!AppUtils.IsSupportedFileExtension(path))
             {
-                throw new YE(String.Format(DM.A(598), path));
+                throw new InvalidDocumentException(String.Format(DM.A(598), path));
             }
 
             string tempFolder = AppUtils.CreateTempFolder();

@@ -5,8 +5,8 @@ namespace A
     /// <summary>
     /// A file that can't be opened as a document: missing, or not of the document type.
     /// </summary>
-    internal class YE : Exception
+    internal class InvalidDocumentException : Exception
     {
-        public YE(string message) : base(message) { }
+        public InvalidDocumentException(string message) : base(message) { }
     }
 }
