@@ -33,7 +33,7 @@ namespace A
 			
 			if(!result){
 				ResultCompletionEventArgs e = new ResultCompletionEventArgs();
-				e.Error = new MG(DM.A(23327));
+				e.Error = new MailClientException(DM.A(23327));
 				e.WasCancelled = true;
 				this.OnCompleted(e);
 				return;

@@ -5,8 +5,8 @@ namespace A
     /// <summary>
     /// The mail client could not take the message.
     /// </summary>
-    internal class MG : Exception
+    internal class MailClientException : Exception
     {
-        public MG(string message) : base(message) { }
+        public MailClientException(string message) : base(message) { }
     }
 }
