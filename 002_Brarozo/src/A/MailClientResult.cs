@@ -29,7 +29,7 @@ namespace A
         /// following steps do not run.
         /// </summary>
         public void Execute(ResultExecutionContext context){
-            Boolean result = new RE().A(this.recipient, this.subject, string.Empty, this.attachments, ShowError);
+            Boolean result = new MailClient().Send(this.recipient, this.subject, string.Empty, this.attachments, ShowError);
 			
 			if(!result){
 				ResultCompletionEventArgs e = new ResultCompletionEventArgs();

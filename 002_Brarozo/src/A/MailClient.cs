@@ -4,9 +4,9 @@ namespace A
     /// Opens the mail client's compose window through MapiMail. The window opens on a thread of
     /// its own, and errors from there reach onError; false means the mail could not be started.
     /// </summary>
-    internal class RE
+    internal class MailClient
     {
-        public bool A(string recipient, string subject, string body, string[] files, System.Action<string> onError)
+        public bool Send(string recipient, string subject, string body, string[] files, System.Action<string> onError)
         {
             try
             {
