@@ -143,7 +143,7 @@ namespace A
 
         public void Save(Document document, string path)
         {
-            EH.A();
+            DocumentSaveHooks.OnSaving();
             // Stamps the current version before writing, so reopening this file skips migration.
             document.Version = document.Environment.SystemInformation.solreVanVersion = AssemblyUtils.Version.ToString();
             string xml = MappingUtils.ToXml(document, AnnotationTypes);
@@ -152,7 +152,7 @@ namespace A
             File.WriteAllText(document.DocumentFullPath, xml);
             this.fileSystem.Zip(path, document.UnzipDocumentFolder);
             document.FullPathOfSavedLocation = path;
-            EH.A(path);
+            DocumentSaveHooks.OnSaved(path);
         }
     }
 }

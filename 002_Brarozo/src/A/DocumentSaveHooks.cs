@@ -3,20 +3,20 @@ namespace A
     using System;
 
     /// <summary>
-    /// Hooks around saving a document: A() before it is written, A(path) once it is saved there.
+    /// Hooks around saving a document: OnSaving() before it is written, OnSaved(path) once it is saved there.
     /// </summary>
-    internal static class EH
+    internal static class DocumentSaveHooks
     {
         public static event System.Action Saving;
 
         public static event Action<string> Saved;
 
-        public static void A()
+        public static void OnSaving()
         {
             Saving?.Invoke();
         }
 
-        public static void A(string path)
+        public static void OnSaved(string path)
         {
             Saved?.Invoke(path);
         }
