@@ -12,9 +12,9 @@ namespace
     /// step added after TfsV193Reconfigurer receives its one-entry result, not the legacy
     /// dictionary.
     /// </summary>
-    internal class TfsReconfigurer : JB
+    internal class TfsReconfigurer : PublisherSettingsUpgrade
     {
-        protected List<JB> _reconfigurers = new List<JB>
+        protected List<PublisherSettingsUpgrade> _reconfigurers = new List<PublisherSettingsUpgrade>
         {
 
             #region TFS Reconfigurer
@@ -36,7 +36,7 @@ namespace
         }
     }
 
-    internal class TfsV193Reconfigurer : JB
+    internal class TfsV193Reconfigurer : PublisherSettingsUpgrade
     {
         /// <summary>
         /// Turns legacy settings holding a "tfs" XML entry into a new dictionary with one entry,
@@ -107,9 +107,9 @@ namespace
         }
     }
 
-    internal class VersionOneReconfigurer : JB
+    internal class VersionOneReconfigurer : PublisherSettingsUpgrade
     {
-        protected List<JB> _reconfigurers = new List<JB>
+        protected List<PublisherSettingsUpgrade> _reconfigurers = new List<PublisherSettingsUpgrade>
         {
 
             #region VersionOne Reconfigurer
@@ -131,7 +131,7 @@ namespace
         }
     }
 
-    internal class VersionOneV193Reconfigurer : JB
+    internal class VersionOneV193Reconfigurer : PublisherSettingsUpgrade
     {
         /// <summary>
         /// Same steps as TfsV193Reconfigurer, but it reads the "VersionOne" entry and parses it as

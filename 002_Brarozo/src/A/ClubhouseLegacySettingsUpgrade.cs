@@ -6,7 +6,7 @@ using solreVan.Core.Utilities;
 
 namespace A
 {
-    class ClubhouseLegacySettingsUpgrade : JB
+    class ClubhouseLegacySettingsUpgrade : PublisherSettingsUpgrade
     {
         public override Dictionary<string, string> Upgrade(string publisherUniqueName, Dictionary<string, string> settings)
         {

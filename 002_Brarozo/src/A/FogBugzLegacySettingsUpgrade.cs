@@ -6,7 +6,7 @@ using solreVan.Core.Utilities;
 
 namespace A
 {
-    class FogBugzLegacySettingsUpgrade : JB
+    class FogBugzLegacySettingsUpgrade : PublisherSettingsUpgrade
     {
         private List<string> _foundationFields = new List<string>()
             {

@@ -2,16 +2,16 @@ using System.Collections.Generic;
 
 namespace A
 {
-    class JiraFormatUpgrade: JB
+    class JiraFormatUpgrade: PublisherSettingsUpgrade
     {
-        protected List<JB> _availableUpgrades = new List<JB>()
+        protected List<PublisherSettingsUpgrade> _availableUpgrades = new List<PublisherSettingsUpgrade>()
         {
             new JiraLegacySettingsUpgrade()
         };
 
         public override Dictionary<string, string> Upgrade(string publisherUniqueName, Dictionary<string, string> settings)
         {
-            foreach(JB upgrade in _availableUpgrades)
+            foreach(PublisherSettingsUpgrade upgrade in _availableUpgrades)
             {
                 settings = upgrade.Upgrade(publisherUniqueName, settings);
             }

@@ -7,7 +7,7 @@ using solreVan.Publishing.Generic;
 
 namespace A
 {
-    class JiraLegacySettingsUpgrade : JB
+    class JiraLegacySettingsUpgrade : PublisherSettingsUpgrade
     {
         public override Dictionary<string, string> Upgrade(string publisherUniqueName, Dictionary<string, string> settings)
         {

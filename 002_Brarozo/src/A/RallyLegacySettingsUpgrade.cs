@@ -5,7 +5,7 @@ using solreVan.Publishing.Generic;
 
 namespace A
 {
-    class RallyLegacySettingsUpgrade: JB
+    class RallyLegacySettingsUpgrade: PublisherSettingsUpgrade
     {
         public override Dictionary<string, string> Upgrade(string publisherUniqueName, Dictionary<string, string> settings)
         {

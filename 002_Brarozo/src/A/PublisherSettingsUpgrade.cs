@@ -7,7 +7,7 @@ namespace A
     /// connection's stored settings and returns them in the newer form; the base returns them
     /// unchanged.
     /// </summary>
-    internal class JB
+    internal class PublisherSettingsUpgrade
     {
         protected const string c_PublisherSettingsParameterName = "PublisherSettings";
         protected const string c_LastSelectedFoundationField = "ixProject";
