@@ -33,11 +33,11 @@ namespace A
         {
             if (!File.Exists(path))
             {
-                throw new YE(String.Format(DM.A(17644), path));
+                throw new InvalidDocumentException(String.Format(DM.A(17644), path));
             }
             if (!AppUtils.IsSupportedFileExtension(path))
             {
-                throw new YE(String.Format(DM.A(598), path));
+                throw new InvalidDocumentException(String.Format(DM.A(598), path));
             }
 
             string tempFolder = AppUtils.CreateTempFolder();
@@ -103,7 +103,7 @@ namespace A
             }
             if (version > AssemblyUtils.Version)
             {
-                throw new ZE(DM.A(17697));
+                throw new UnsupportedDocumentVersionException(DM.A(17697));
             }
             try
             {
@@ -115,7 +115,7 @@ namespace A
             {
                 // Any migration failure surfaces as this one exception type, with the cause kept
                 // as the inner exception.
-                throw new ZE(DM.A(17863), exception);
+                throw new UnsupportedDocumentVersionException(DM.A(17863), exception);
             }
         }
 
@@ -143,7 +143,7 @@ namespace A
 
         public void Save(Document document, string path)
         {
-            EH.A();
+            DocumentSaveHooks.OnSaving();
             // Stamps the current version before writing, so reopening this file skips migration.
             document.Version = document.Environment.SystemInformation.solreVanVersion = AssemblyUtils.Version.ToString();
             string xml = MappingUtils.ToXml(document, AnnotationTypes);
@@ -152,7 +152,7 @@ namespace A
             File.WriteAllText(document.DocumentFullPath, xml);
             this.fileSystem.Zip(path, document.UnzipDocumentFolder);
             document.FullPathOfSavedLocation = path;
-            EH.A(path);
+            DocumentSaveHooks.OnSaved(path);
         }
     }
 }

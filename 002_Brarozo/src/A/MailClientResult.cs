@@ -29,11 +29,11 @@ namespace A
         /// following steps do not run.
         /// </summary>
         public void Execute(ResultExecutionContext context){
-            Boolean result = new RE().A(this.recipient, this.subject, string.Empty, this.attachments, ShowError);
+            Boolean result = new MailClient().Send(this.recipient, this.subject, string.Empty, this.attachments, ShowError);
 			
 			if(!result){
 				ResultCompletionEventArgs e = new ResultCompletionEventArgs();
-				e.Error = new MG(DM.A(23327));
+				e.Error = new MailClientException(DM.A(23327));
 				e.WasCancelled = true;
 				this.OnCompleted(e);
 				return;
