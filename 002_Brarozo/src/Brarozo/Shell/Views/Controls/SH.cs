@@ -17,8 +17,8 @@ namespace Brarozo.Shell.Views.Controls
 {
     /// <summary>
     /// Drawing surface that shows the current screen's image with one CE per annotation, and
-    /// handles drawing, selection, z-order, deletion and cropping. It must be hosted directly in an
-    /// II.
+    /// handles drawing, selection, z-order, deletion and cropping. It must be hosted directly in a
+    /// ZoomControl.
     /// </summary>
     internal class SH : Canvas, ICroppable
     {
@@ -226,13 +226,13 @@ namespace Brarozo.Shell.Views.Controls
         /// Gets the private zoom control.
         /// </summary>
         /// <value>The _zoom control.</value>
-        private II _zoomControl
+        private ZoomControl _zoomControl
         {
             get
             {
                 // ViewportPoint, Zoom and C all go through this cast. They only work while the
-                // canvas's direct parent is an II; any other parent throws InvalidCastException.
-                return (II)this.Parent; 
+                // canvas's direct parent is a ZoomControl; any other parent throws InvalidCastException.
+                return (ZoomControl)this.Parent; 
             }
         }
 
@@ -683,7 +683,7 @@ namespace Brarozo.Shell.Views.Controls
         /// <param name="point">The point of capture.</param>
         public void Scroll(Point point)
         {
-            this._zoomControl.A(point);
+            this._zoomControl.KeepPointInView(point);
         }
 
         /// <summary>

@@ -7,14 +7,14 @@ namespace A
 {
     /// <summary>
     /// Scrolling host of the board (SH), which must be its direct content: Zoom scales the board,
-    /// and A keeps a board point under the mouse in view while drawing or cropping.
+    /// and KeepPointInView keeps a board point under the mouse in view while drawing or cropping.
     /// </summary>
-    internal class II : ScrollViewer
+    internal class ZoomControl : ScrollViewer
     {
         public static readonly DependencyProperty ZoomProperty = DependencyProperty.Register(
-            "Zoom", typeof(double), typeof(II), new UIPropertyMetadata(1.0, OnZoomChanged));
+            "Zoom", typeof(double), typeof(ZoomControl), new UIPropertyMetadata(1.0, OnZoomChanged));
 
-        public II()
+        public ZoomControl()
         {
             HorizontalScrollBarVisibility = ScrollBarVisibility.Auto;
             VerticalScrollBarVisibility = ScrollBarVisibility.Auto;
@@ -37,7 +37,7 @@ namespace A
         /// <summary>
         /// Scrolls just enough for the board point to be visible.
         /// </summary>
-        public void A(Point point)
+        public void KeepPointInView(Point point)
         {
             double x = point.X * Zoom, y = point.Y * Zoom;
             if (x < HorizontalOffset) ScrollToHorizontalOffset(x);
@@ -54,7 +54,7 @@ namespace A
 
         private static void OnZoomChanged(DependencyObject sender, DependencyPropertyChangedEventArgs e)
         {
-            ((II)sender).ApplyZoom();
+            ((ZoomControl)sender).ApplyZoom();
         }
 
         private void ApplyZoom()
