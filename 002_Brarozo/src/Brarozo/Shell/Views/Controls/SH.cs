@@ -924,7 +924,7 @@ namespace Brarozo.Shell.Views.Controls
         {
             // Only called from OnMouseMove after drawingOrigin.HasValue has been checked, so Value
             // does not throw here.
-            this.activeElement = JJ.A(this.CurrentDrawingTool, this, this.drawingOrigin.Value);
+            this.activeElement = AnnotationFactory.Create(this.CurrentDrawingTool, this, this.drawingOrigin.Value);
         }
 
         /// <summary>

@@ -9,13 +9,13 @@ namespace A
     /// <summary>
     /// Makes the annotations the drawing tools draw.
     /// </summary>
-    internal static class JJ
+    internal static class AnnotationFactory
     {
         /// <summary>
         /// Puts a new, empty annotation of the tool's kind on the board at the point where the
         /// drawing started; null for a tool that draws no annotation.
         /// </summary>
-        public static AnnotationView A(DrawingTool tool, SH board, Point origin)
+        public static AnnotationView Create(DrawingTool tool, SH board, Point origin)
         {
             AnnotationView view;
             switch (tool)
