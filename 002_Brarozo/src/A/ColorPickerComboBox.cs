@@ -5,7 +5,7 @@ using System.Windows.Media;
 
 namespace A
 {
-    internal class ColorPickerComboBox : ComboBox //uses ED object
+    internal class ColorPickerComboBox : ComboBox //uses ColorPickerItem object
     {
         public static readonly DependencyProperty SelectedColorProperty
             = DependencyProperty.Register("SelectedColor",
@@ -64,12 +64,12 @@ namespace A
         protected override DependencyObject GetContainerForItemOverride()
         {
             // Each container gets the PickerType in force when it is created.
-            return new ED(PickerType);
+            return new ColorPickerItem(PickerType);
         }
 
         protected override bool IsItemItsOwnContainerOverride(object item)
         {
-            return item is ED;
+            return item is ColorPickerItem;
         }
 
         protected override void OnSelectionChanged(System.Windows.Controls.SelectionChangedEventArgs e)

@@ -7,14 +7,14 @@ namespace A
     /// <summary>
     /// One colour in a colour picker's list, made for the picker's kind (fill, border or text).
     /// </summary>
-    internal class ED : ComboBoxItem
+    internal class ColorPickerItem : ComboBoxItem
     {
-        static ED()
+        static ColorPickerItem()
         {
-            DefaultStyleKeyProperty.OverrideMetadata(typeof(ED), new FrameworkPropertyMetadata(typeof(ED)));
+            DefaultStyleKeyProperty.OverrideMetadata(typeof(ColorPickerItem), new FrameworkPropertyMetadata(typeof(ColorPickerItem)));
         }
 
-        public ED(PickerType pickerType)
+        public ColorPickerItem(PickerType pickerType)
         {
             PickerType = pickerType;
         }
