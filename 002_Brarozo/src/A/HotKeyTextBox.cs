@@ -9,12 +9,12 @@ namespace A
     /// The box a hot key is typed into: the key pressed with its modifiers becomes the bound
     /// HotKey's keys, and the box shows them.
     /// </summary>
-    internal class DD : TextBox
+    internal class HotKeyTextBox : TextBox
     {
         public static readonly DependencyProperty HotKeyProperty = DependencyProperty.Register(
-            "HotKey", typeof(HotKeyViewModel), typeof(DD), new PropertyMetadata(null, (d, e) => ((DD)d).ShowKeys()));
+            "HotKey", typeof(HotKeyViewModel), typeof(HotKeyTextBox), new PropertyMetadata(null, (d, e) => ((HotKeyTextBox)d).ShowKeys()));
 
-        public DD()
+        public HotKeyTextBox()
         {
             IsReadOnly = true;
             IsReadOnlyCaretVisible = false;
