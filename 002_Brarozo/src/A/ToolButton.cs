@@ -7,33 +7,33 @@ namespace A
   /// Toolbar image button. Setting Path derives the pressed, disabled, hover and focused image
   /// paths from it, falling back to Path for each state with no image of its own.
   /// </summary>
-  internal class VH : Button
+  internal class ToolButton : Button
   {
-    public static readonly DependencyProperty PathProperty = DependencyProperty.Register(DM.A(9911), typeof (string), typeof (VH), (PropertyMetadata) new FrameworkPropertyMetadata((object) "", FrameworkPropertyMetadataOptions.AffectsRender, new PropertyChangedCallback(VH.PathPropertyChanged)));
-    public static readonly DependencyProperty IsSelectedProperty = DependencyProperty.Register(DM.A(10819), typeof (bool), typeof (VH), (PropertyMetadata) new UIPropertyMetadata((object) false));
-    public static readonly DependencyProperty ImageWidthProperty = DependencyProperty.Register(DM.A(27878), typeof (int), typeof (VH), (PropertyMetadata) new UIPropertyMetadata((object) 0));
-    public static readonly DependencyProperty ImageHeightProperty = DependencyProperty.Register(DM.A(27899), typeof (int), typeof (VH), (PropertyMetadata) new UIPropertyMetadata((object) 0));
-    public static readonly DependencyProperty CheckTransparentProperty = DependencyProperty.Register(DM.A(27922), typeof (bool), typeof (VH), (PropertyMetadata) new UIPropertyMetadata((object) false));
-    public static readonly DependencyProperty IsImageFullyShownProperty = DependencyProperty.Register(DM.A(27955), typeof (bool), typeof (VH), (PropertyMetadata) new UIPropertyMetadata((object) false));
+    public static readonly DependencyProperty PathProperty = DependencyProperty.Register(DM.A(9911), typeof (string), typeof (ToolButton), (PropertyMetadata) new FrameworkPropertyMetadata((object) "", FrameworkPropertyMetadataOptions.AffectsRender, new PropertyChangedCallback(ToolButton.PathPropertyChanged)));
+    public static readonly DependencyProperty IsSelectedProperty = DependencyProperty.Register(DM.A(10819), typeof (bool), typeof (ToolButton), (PropertyMetadata) new UIPropertyMetadata((object) false));
+    public static readonly DependencyProperty ImageWidthProperty = DependencyProperty.Register(DM.A(27878), typeof (int), typeof (ToolButton), (PropertyMetadata) new UIPropertyMetadata((object) 0));
+    public static readonly DependencyProperty ImageHeightProperty = DependencyProperty.Register(DM.A(27899), typeof (int), typeof (ToolButton), (PropertyMetadata) new UIPropertyMetadata((object) 0));
+    public static readonly DependencyProperty CheckTransparentProperty = DependencyProperty.Register(DM.A(27922), typeof (bool), typeof (ToolButton), (PropertyMetadata) new UIPropertyMetadata((object) false));
+    public static readonly DependencyProperty IsImageFullyShownProperty = DependencyProperty.Register(DM.A(27955), typeof (bool), typeof (ToolButton), (PropertyMetadata) new UIPropertyMetadata((object) false));
     private string mouseOverPath;
     private string pressedPath;
     private string disabledPath;
     private string focusedPath;
 
-    static VH()
+    static ToolButton()
     {
-      Control.DefaultStyleKeyProperty.OverrideMetadata(typeof (VH), (PropertyMetadata) new FrameworkPropertyMetadata((object) typeof (VH)));
+      Control.DefaultStyleKeyProperty.OverrideMetadata(typeof (ToolButton), (PropertyMetadata) new FrameworkPropertyMetadata((object) typeof (ToolButton)));
     }
 
     public string Path
     {
       get
       {
-        return (string) this.GetValue(VH.PathProperty);
+        return (string) this.GetValue(ToolButton.PathProperty);
       }
       set
       {
-        this.SetValue(VH.PathProperty, (object) value);
+        this.SetValue(ToolButton.PathProperty, (object) value);
       }
     }
 
@@ -46,11 +46,11 @@ namespace A
       string path = (string) e.NewValue;
       if (string.IsNullOrWhiteSpace(path))
         return;
-      VH vh = (VH) d;
-      vh.PressedPath = VH.GetStateImagePath(path, DM.A(27775));
-      vh.DisabledPath = VH.GetStateImagePath(path, DM.A(27788));
-      vh.MouseOverPath = VH.GetStateImagePath(path, DM.A(27807));
-      vh.FocusedPath = VH.GetStateImagePath(path, DM.A(27820));
+      ToolButton toolButton = (ToolButton) d;
+      toolButton.PressedPath = ToolButton.GetStateImagePath(path, DM.A(27775));
+      toolButton.DisabledPath = ToolButton.GetStateImagePath(path, DM.A(27788));
+      toolButton.MouseOverPath = ToolButton.GetStateImagePath(path, DM.A(27807));
+      toolButton.FocusedPath = ToolButton.GetStateImagePath(path, DM.A(27820));
     }
 
     /// <summary>
@@ -124,11 +124,11 @@ namespace A
     {
       get
       {
-        return (bool) this.GetValue(VH.IsSelectedProperty);
+        return (bool) this.GetValue(ToolButton.IsSelectedProperty);
       }
       set
       {
-        this.SetValue(VH.IsSelectedProperty, (object) value);
+        this.SetValue(ToolButton.IsSelectedProperty, (object) value);
       }
     }
 
@@ -136,11 +136,11 @@ namespace A
     {
       get
       {
-        return (int) this.GetValue(VH.ImageWidthProperty);
+        return (int) this.GetValue(ToolButton.ImageWidthProperty);
       }
       set
       {
-        this.SetValue(VH.ImageWidthProperty, (object) value);
+        this.SetValue(ToolButton.ImageWidthProperty, (object) value);
       }
     }
 
@@ -148,11 +148,11 @@ namespace A
     {
       get
       {
-        return (int) this.GetValue(VH.ImageHeightProperty);
+        return (int) this.GetValue(ToolButton.ImageHeightProperty);
       }
       set
       {
-        this.SetValue(VH.ImageHeightProperty, (object) value);
+        this.SetValue(ToolButton.ImageHeightProperty, (object) value);
       }
     }
 
@@ -160,11 +160,11 @@ namespace A
     {
       get
       {
-        return (bool) this.GetValue(VH.CheckTransparentProperty);
+        return (bool) this.GetValue(ToolButton.CheckTransparentProperty);
       }
       set
       {
-        this.SetValue(VH.CheckTransparentProperty, (object) value);
+        this.SetValue(ToolButton.CheckTransparentProperty, (object) value);
       }
     }
 
@@ -172,11 +172,11 @@ namespace A
     {
       get
       {
-        return (bool) this.GetValue(VH.IsImageFullyShownProperty);
+        return (bool) this.GetValue(ToolButton.IsImageFullyShownProperty);
       }
       set
       {
-        this.SetValue(VH.IsImageFullyShownProperty, (object) value);
+        this.SetValue(ToolButton.IsImageFullyShownProperty, (object) value);
       }
     }
 
