@@ -8,29 +8,29 @@ namespace A
   /// Drop-down button. Clicking the border runs Command with null, and choosing a list entry runs
   /// it with that entry.
   /// </summary>
-  internal class XH : ComboBox
+  internal class DropDownButton : ComboBox
   {
-    public static readonly DependencyProperty TextProperty = DependencyProperty.Register(DM.A(28125), typeof (string), typeof (XH), (PropertyMetadata) new UIPropertyMetadata((object) ""));
-    public static readonly DependencyProperty CommandProperty = DependencyProperty.Register(DM.A(9163), typeof (ICommand), typeof (XH), (PropertyMetadata) new UIPropertyMetadata((PropertyChangedCallback) null));
-    public static readonly DependencyProperty IconProperty = DependencyProperty.Register(DM.A(28134), typeof (string), typeof (XH), (PropertyMetadata) new FrameworkPropertyMetadata((object) "", FrameworkPropertyMetadataOptions.AffectsRender, new PropertyChangedCallback(XH.IconPropertyChanged)));
-    public static readonly DependencyProperty DisabledIconProperty = DependencyProperty.Register(DM.A(28143), typeof (string), typeof (XH), (PropertyMetadata) new UIPropertyMetadata((object) ""));
-    public static readonly DependencyProperty IsPressedProperty = DependencyProperty.Register(DM.A(28168), typeof (bool), typeof (XH), (PropertyMetadata) new UIPropertyMetadata((object) false));
+    public static readonly DependencyProperty TextProperty = DependencyProperty.Register(DM.A(28125), typeof (string), typeof (DropDownButton), (PropertyMetadata) new UIPropertyMetadata((object) ""));
+    public static readonly DependencyProperty CommandProperty = DependencyProperty.Register(DM.A(9163), typeof (ICommand), typeof (DropDownButton), (PropertyMetadata) new UIPropertyMetadata((PropertyChangedCallback) null));
+    public static readonly DependencyProperty IconProperty = DependencyProperty.Register(DM.A(28134), typeof (string), typeof (DropDownButton), (PropertyMetadata) new FrameworkPropertyMetadata((object) "", FrameworkPropertyMetadataOptions.AffectsRender, new PropertyChangedCallback(DropDownButton.IconPropertyChanged)));
+    public static readonly DependencyProperty DisabledIconProperty = DependencyProperty.Register(DM.A(28143), typeof (string), typeof (DropDownButton), (PropertyMetadata) new UIPropertyMetadata((object) ""));
+    public static readonly DependencyProperty IsPressedProperty = DependencyProperty.Register(DM.A(28168), typeof (bool), typeof (DropDownButton), (PropertyMetadata) new UIPropertyMetadata((object) false));
     private Border buttonBorder;
 
-    static XH()
+    static DropDownButton()
     {
-      Control.DefaultStyleKeyProperty.OverrideMetadata(typeof (XH), (PropertyMetadata) new FrameworkPropertyMetadata((object) typeof (XH)));
+      Control.DefaultStyleKeyProperty.OverrideMetadata(typeof (DropDownButton), (PropertyMetadata) new FrameworkPropertyMetadata((object) typeof (DropDownButton)));
     }
 
     public string Text
     {
       get
       {
-        return (string) this.GetValue(XH.TextProperty);
+        return (string) this.GetValue(DropDownButton.TextProperty);
       }
       set
       {
-        this.SetValue(XH.TextProperty, (object) value);
+        this.SetValue(DropDownButton.TextProperty, (object) value);
       }
     }
 
@@ -38,11 +38,11 @@ namespace A
     {
       get
       {
-        return (ICommand) this.GetValue(XH.CommandProperty);
+        return (ICommand) this.GetValue(DropDownButton.CommandProperty);
       }
       set
       {
-        this.SetValue(XH.CommandProperty, (object) value);
+        this.SetValue(DropDownButton.CommandProperty, (object) value);
       }
     }
 
@@ -50,11 +50,11 @@ namespace A
     {
       get
       {
-        return (string) this.GetValue(XH.IconProperty);
+        return (string) this.GetValue(DropDownButton.IconProperty);
       }
       set
       {
-        this.SetValue(XH.IconProperty, (object) value);
+        this.SetValue(DropDownButton.IconProperty, (object) value);
       }
     }
 
@@ -67,8 +67,8 @@ namespace A
       string icon = (string) e.NewValue;
       if (string.IsNullOrWhiteSpace(icon))
         return;
-      XH xh = (XH) d;
-      xh.DisabledIcon = XH.GetStateImagePath(icon, DM.A(27788));
+      DropDownButton dropDownButton = (DropDownButton) d;
+      dropDownButton.DisabledIcon = DropDownButton.GetStateImagePath(icon, DM.A(27788));
     }
 
     /// <summary>
@@ -93,11 +93,11 @@ namespace A
     {
       get
       {
-        return (string) this.GetValue(XH.DisabledIconProperty);
+        return (string) this.GetValue(DropDownButton.DisabledIconProperty);
       }
       set
       {
-        this.SetValue(XH.DisabledIconProperty, (object) value);
+        this.SetValue(DropDownButton.DisabledIconProperty, (object) value);
       }
     }
 
@@ -105,11 +105,11 @@ namespace A
     {
       get
       {
-        return (bool) this.GetValue(XH.IsPressedProperty);
+        return (bool) this.GetValue(DropDownButton.IsPressedProperty);
       }
       set
       {
-        this.SetValue(XH.IsPressedProperty, (object) value);
+        this.SetValue(DropDownButton.IsPressedProperty, (object) value);
       }
     }
 
