@@ -15,7 +15,7 @@ namespace A
         /// Puts a new, empty annotation of the tool's kind on the board at the point where the
         /// drawing started; null for a tool that draws no annotation.
         /// </summary>
-        public static AnnotationView Create(DrawingTool tool, SH board, Point origin)
+        public static AnnotationView Create(DrawingTool tool, EditorBoard board, Point origin)
         {
             AnnotationView view;
             switch (tool)

@@ -6,7 +6,7 @@ using System.Windows.Media;
 namespace A
 {
     /// <summary>
-    /// Scrolling host of the board (SH), which must be its direct content: Zoom scales the board,
+    /// Scrolling host of the board (EditorBoard), which must be its direct content: Zoom scales the board,
     /// and KeepPointInView keeps a board point under the mouse in view while drawing or cropping.
     /// </summary>
     internal class ZoomControl : ScrollViewer

@@ -19,15 +19,15 @@ namespace Brarozo.Shell.Views
             InitializeComponent();
 
             // The board's properties are bound here, through their property objects.
-            Board.SetBinding(SH.CurrentScreenProperty, new MultiBinding
+            Board.SetBinding(EditorBoard.CurrentScreenProperty, new MultiBinding
             {
                 Bindings = { new Binding("CurrentDocument"), new Binding("CurrentDocument.SelectedObject") },
                 Converter = new SelectedScreenConverter()
             });
-            Board.SetBinding(SH.CurrentDrawingToolProperty, new Binding("SelectedDrawingTool") { Mode = BindingMode.TwoWay });
-            Board.SetBinding(SH.WindowLeftProperty, new Binding("WindowLeft"));
-            Board.SetBinding(SH.WindowTopProperty, new Binding("WindowTop"));
-            Board.SetBinding(SH.IsFreeVersionProperty, new Binding("IsFreeVersion"));
+            Board.SetBinding(EditorBoard.CurrentDrawingToolProperty, new Binding("SelectedDrawingTool") { Mode = BindingMode.TwoWay });
+            Board.SetBinding(EditorBoard.WindowLeftProperty, new Binding("WindowLeft"));
+            Board.SetBinding(EditorBoard.WindowTopProperty, new Binding("WindowTop"));
+            Board.SetBinding(EditorBoard.IsFreeVersionProperty, new Binding("IsFreeVersion"));
         }
 
         /// <summary>

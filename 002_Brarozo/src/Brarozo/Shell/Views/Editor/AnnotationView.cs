@@ -10,7 +10,7 @@ using Brarozo.Shell.Views.Controls;
 namespace Brarozo.Shell.Views.Editor
 {
     /// <summary>
-    /// The control of one annotation on the board (SH): it sits on the board's canvas, mirrors its
+    /// The control of one annotation on the board (EditorBoard): it sits on the board's canvas, mirrors its
     /// position and size into the annotation's view model (relative to the screenshot), and is
     /// selected, moved, resized and deleted through the board. Its template's proxy thumbs drive
     /// the moves and resizes; a part named PART_Border shows while it is selected.
@@ -45,9 +45,9 @@ namespace Brarozo.Shell.Views.Editor
         /// <summary>
         /// The board this annotation is drawn on, or null while it is on no board.
         /// </summary>
-        public SH EditorBoard
+        public EditorBoard EditorBoard
         {
-            get { return Parent as SH; }
+            get { return Parent as EditorBoard; }
         }
 
         public bool IsSelected
@@ -209,7 +209,7 @@ namespace Brarozo.Shell.Views.Editor
         /// </summary>
         public void AnnotationSelected()
         {
-            if (EditorBoard != null) EditorBoard.F(this);
+            if (EditorBoard != null) EditorBoard.SelectAnnotation(this);
             else IsSelected = true;
         }
 
@@ -223,7 +223,7 @@ namespace Brarozo.Shell.Views.Editor
         /// </summary>
         public virtual void OnDelete()
         {
-            if (EditorBoard != null) EditorBoard.G(this);
+            if (EditorBoard != null) EditorBoard.RemoveAnnotation(this);
         }
 
         /// <summary>

@@ -16,11 +16,11 @@ using Brarozo.Shell.Views.Editor;
 namespace Brarozo.Shell.Views.Controls
 {
     /// <summary>
-    /// Drawing surface that shows the current screen's image with one CE per annotation, and
+    /// Drawing surface that shows the current screen's image with one AnnotationView per annotation, and
     /// handles drawing, selection, z-order, deletion and cropping. It must be hosted directly in a
     /// ZoomControl.
     /// </summary>
-    internal class SH : Canvas, ICroppable
+    internal class EditorBoard : Canvas, ICroppable
     {
         /// <summary>
         /// The point from which the drawing will originate.
@@ -53,7 +53,7 @@ namespace Brarozo.Shell.Views.Controls
         public static readonly DependencyProperty CurrentScreenProperty = DependencyProperty.Register(
             DM.A(27520),
             typeof(ScreenViewModel),
-            typeof(SH),
+            typeof(EditorBoard),
             new UIPropertyMetadata(null, CurrentScreenChanged));
 
         /// <summary>
@@ -62,7 +62,7 @@ namespace Brarozo.Shell.Views.Controls
         public static readonly DependencyProperty CurrentDrawingToolProperty = DependencyProperty.Register(
             DM.A(27547), 
             typeof(DrawingTool), 
-            typeof(SH), 
+            typeof(EditorBoard), 
             new UIPropertyMetadata(DrawingTool.None, CurrentDrawingToolChanged));
 
         /// <summary>
@@ -71,7 +71,7 @@ namespace Brarozo.Shell.Views.Controls
         public static readonly DependencyProperty WindowLeftProperty = DependencyProperty.Register(
             DM.A(27584), 
             typeof(double), 
-            typeof(SH), 
+            typeof(EditorBoard), 
             new UIPropertyMetadata(0.0, OnWindowLeftChanged));
 
         /// <summary>
@@ -80,13 +80,13 @@ namespace Brarozo.Shell.Views.Controls
         public static readonly DependencyProperty WindowTopProperty = DependencyProperty.Register(
             DM.A(27605),
             typeof(double),
-            typeof(SH), 
+            typeof(EditorBoard), 
             new UIPropertyMetadata(0.0, OnWindowTopChanged));
 
         /// <summary>
         /// The backing store for the free version flag.
         /// </summary>
-        public static readonly DependencyProperty IsFreeVersionProperty = DependencyProperty.Register(DM.A(27624), typeof(bool), typeof(SH), 
+        public static readonly DependencyProperty IsFreeVersionProperty = DependencyProperty.Register(DM.A(27624), typeof(bool), typeof(EditorBoard), 
             new UIPropertyMetadata(true, OnIsFreeVersionChanged));
 
         /// <summary>
@@ -100,9 +100,9 @@ namespace Brarozo.Shell.Views.Controls
         private Point screenPosition;
 
         /// <summary>
-        /// Initializes a new instance of the <see cref="SH"/> class.
+        /// Initializes a new instance of the <see cref="EditorBoard"/> class.
         /// </summary>
-        public SH()
+        public EditorBoard()
         {
             this.annotationElements = new List<AnnotationView>();
 
@@ -230,7 +230,7 @@ namespace Brarozo.Shell.Views.Controls
         {
             get
             {
-                // ViewportPoint, Zoom and C all go through this cast. They only work while the
+                // ViewportPoint, Zoom and Scroll all go through this cast. They only work while the
                 // canvas's direct parent is a ZoomControl; any other parent throws InvalidCastException.
                 return (ZoomControl)this.Parent; 
             }
@@ -357,7 +357,7 @@ namespace Brarozo.Shell.Views.Controls
                     // Store the origional properties on the undo stack.
                     App.Global.Undo.RegisterChange(this.CurrentScreen, () =>
                         this.CurrentScreen.ScreenShotFileName);
-                    // Each property is recorded with Undo.B before it is assigned. Keep that order
+                    // Each property is recorded with Undo.RegisterChange before it is assigned. Keep that order
                     // for any property added here, or undo will capture the new value instead of
                     // the old one.
                     this.CurrentScreen.ScreenShotFileName = guid;
@@ -442,7 +442,7 @@ namespace Brarozo.Shell.Views.Controls
 
             // The view is rebuilt from CurrentScreen, so the new file and the moved annotations
             // are drawn.
-            this.I();
+            this.Redraw();
         }
 
         /// <summary>
@@ -454,7 +454,7 @@ namespace Brarozo.Shell.Views.Controls
             {
                 this.cropAdorner.RemoveSelf();
                 // The adorner is cleared before the tool is reset because setting
-                // CurrentDrawingTool calls ApplyDrawingTool, which calls B again; with the field
+                // CurrentDrawingTool calls ApplyDrawingTool, which calls UnselectElements again; with the field
                 // already null, that nested call returns at once instead of removing the adorner
                 // twice.
                 this.cropAdorner = null;
@@ -474,12 +474,12 @@ namespace Brarozo.Shell.Views.Controls
         /// <param name="e">The event arguments.</param>
         public static void CurrentScreenChanged(DependencyObject depObj, DependencyPropertyChangedEventArgs e)
         {
-            SH panel = (SH)depObj;
+            EditorBoard panel = (EditorBoard)depObj;
 
             // The old crop adorner is dropped and the view is rebuilt before events are rewired.
             // Unsubscribing the old screen stops its ScreenChanged from redrawing this canvas.
             panel.UnselectElements();
-            panel.I();
+            panel.Redraw();
 
             if (e.OldValue != null)
             {
@@ -499,7 +499,7 @@ namespace Brarozo.Shell.Views.Controls
         /// <param name="e">The event arguments.</param>
         public static void CurrentDrawingToolChanged(DependencyObject depObj, DependencyPropertyChangedEventArgs e)
         {
-            ((SH)depObj).ApplyDrawingTool();
+            ((EditorBoard)depObj).ApplyDrawingTool();
         }
 
         /// <summary>
@@ -508,7 +508,7 @@ namespace Brarozo.Shell.Views.Controls
         private void ApplyDrawingTool()
         {
             // Changing the tool always drops the crop adorner. A Crop tool that is still set is
-            // reset to None by B.
+            // reset to None by UnselectElements.
             this.UnselectElements();
 
             // Update the cursor.
@@ -523,7 +523,7 @@ namespace Brarozo.Shell.Views.Controls
         /// <summary>
         /// Raises the screen draw event.
         /// </summary>
-        public void E()
+        public void RaiseScreenDrawn()
         {
             if (this.ScreenDrawn != null)
             {
@@ -538,7 +538,7 @@ namespace Brarozo.Shell.Views.Controls
         /// <param name="e">The event agruments.</param>
         private void OnCurrentScreenChanged(object sender, EventArgs e)
         {
-            this.I();
+            this.Redraw();
         }
          
         /// <summary>
@@ -690,9 +690,9 @@ namespace Brarozo.Shell.Views.Controls
         /// Raises an element to the top of the z-index.
         /// </summary>
         /// <param name="element">The element to be raised.</param>
-        public void D(AnnotationView element)
+        public void BringToFront(AnnotationView element)
         {
-            // Z-indices among non-CJ elements run from 1 to their count. Raising from 2 of 4 moves
+            // Z-indices among non-BlackoutView elements run from 1 to their count. Raising from 2 of 4 moves
             // 3 and 4 down to 2 and 3, and the element becomes 4. An element already at the top is
             // left alone.
             List<AnnotationView> elements = this.annotationElements
@@ -726,9 +726,9 @@ namespace Brarozo.Shell.Views.Controls
         /// Sinks an element to the bottom of the z-index.
         /// </summary>
         /// <param name="element">The element to be sunk.</param>
-        public void E(AnnotationView element)
+        public void SendToBack(AnnotationView element)
         {
-            // CJ elements are left out of the ordering, as in D. Sinking from 3 of 4 moves 1 and 2
+            // BlackoutView elements are left out of the ordering, as in BringToFront. Sinking from 3 of 4 moves 1 and 2
             // up to 2 and 3, and the element becomes 1.
             List<AnnotationView> elements = this.annotationElements
                 .Where(o => !(o is BlackoutView))
@@ -804,7 +804,7 @@ namespace Brarozo.Shell.Views.Controls
         private void DeleteSelectedElements()
         {
             // The selection is copied first, so the loop does not enumerate annotationElements
-            // while deletions may remove entries from it, as G on this class does.
+            // while deletions may remove entries from it, as RemoveAnnotation on this class does.
             IList<AnnotationView> selectedItems = this.annotationElements
                 .Where(item => item.IsSelected)
                 .ToList();
@@ -818,7 +818,7 @@ namespace Brarozo.Shell.Views.Controls
         /// <summary>
         /// Handles scenario where shape is selected.
         /// </summary>
-        public void F(AnnotationView element)
+        public void SelectAnnotation(AnnotationView element)
         {
             // An element that is already selected leaves the other selections alone. Only a newly
             // selected element clears the rest first.
@@ -833,9 +833,9 @@ namespace Brarozo.Shell.Views.Controls
         /// Removes an annotation.
         /// </summary>
         /// <param name="annotation">The annotation to remove.</param>
-        public void G(AnnotationView annotation)
+        public void RemoveAnnotation(AnnotationView annotation)
         {
-            // The removal is recorded for undo before the model removal. Afterwards the non-CJ
+            // The removal is recorded for undo before the model removal. Afterwards the non-BlackoutView
             // indices above the removed one close the gap: removing 2 of 4 turns 3 and 4 into 2
             // and 3.
             App.Global.Undo.ExecuteCheckpoint(() =>
@@ -859,7 +859,7 @@ namespace Brarozo.Shell.Views.Controls
         /// <summary>
         /// Leaves edit mode for all annotations.
         /// </summary>
-        public void H()
+        public void EndEdit()
         {
             // Only the first selected element leaves edit mode; the crop adorner is told as well.
             AnnotationView selectedItem = this.SelectedItem;
@@ -878,9 +878,9 @@ namespace Brarozo.Shell.Views.Controls
         /// <summary>
         /// Displays the current annotations.
         /// </summary>
-        public void I()
+        public void Redraw()
         {
-            // Both lists are emptied before CF.A rebuilds the background and fills
+            // Both lists are emptied before GenerateImageAndSetSize rebuilds the background and fills
             // annotationElements, so elements are never doubled after a redraw.
             this.Children.Clear();
             this.annotationElements.Clear();
@@ -889,11 +889,11 @@ namespace Brarozo.Shell.Views.Controls
             {
                 // Add the background image to the canvas.
                 this.BackgroundImage = this.GenerateImageAndSetSize(this.CurrentScreen, this.annotationElements, this.IsFreeVersion);
-                // ScreenPosition is read back from where CF.A placed the image; crop clamping and
+                // ScreenPosition is read back from where GenerateImageAndSetSize placed the image; crop clamping and
                 // annotation offsets depend on it.
                 this.ScreenPosition = new Point(Canvas.GetLeft(this.BackgroundImage), Canvas.GetTop(this.BackgroundImage));
                 // ScreenDrawn is raised only after the image and annotations are in place.
-                this.E();
+                this.RaiseScreenDrawn();
             }
             else
             {
@@ -934,7 +934,7 @@ namespace Brarozo.Shell.Views.Controls
         /// <param name="e">The event arguments.</param>
         private static void OnWindowLeftChanged(DependencyObject sender, DependencyPropertyChangedEventArgs e)
         {
-            ((SH)sender).H();
+            ((EditorBoard)sender).EndEdit();
         }
 
         /// <summary>
@@ -944,7 +944,7 @@ namespace Brarozo.Shell.Views.Controls
         /// <param name="e">The event arguments.</param>
         private static void OnWindowTopChanged(DependencyObject sender, DependencyPropertyChangedEventArgs e)
         {
-            ((SH)sender).H();
+            ((EditorBoard)sender).EndEdit();
         }
 
         /// <summary>
@@ -954,12 +954,12 @@ namespace Brarozo.Shell.Views.Controls
         /// <param name="e">The event arguments.</param>
         private static void OnIsFreeVersionChanged(DependencyObject sender, DependencyPropertyChangedEventArgs e)
         {
-            SH panel = (SH)sender;
+            EditorBoard panel = (EditorBoard)sender;
 
             // Without a screen there is nothing to redraw for the new flag.
             if (panel.CurrentScreen != null)
             {
-                panel.I();
+                panel.Redraw();
             }
         }
     }
