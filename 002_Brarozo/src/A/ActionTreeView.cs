@@ -31,7 +31,7 @@ namespace A
 		{
 			if (headerTextBox != null)
 			{
-                // The description goes to Undo before base.D(), and only when A is set.
+                // The description goes to Undo before base.OnTextChanged(), and only when headerTextBox is set.
                 Brarozo.Shell.App.Global.Undo.RegisterChange(Action, () => Action.ActionDescription);
 			    base.OnTextChanged();
 			}
