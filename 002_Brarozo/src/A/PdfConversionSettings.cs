@@ -2,7 +2,6 @@ using Brarozo.Shell.ViewModels;
 using System.Windows;
 using Brarozo.Shell.Models;
 using Brarozo.Shell.Services.Export;
-using Brarozo.Shell.Services.Export;
 
 namespace A
 {
