@@ -802,11 +802,11 @@ namespace Brarozo.Shell.ViewModels
                 openFolderDialog.InitialDirectory = AppSettings.DefaultSaveLocation;
                 openFolderDialog.Description = global::A.DM.A(26285);
                 WindowUtils.ShowDialog(openFolderDialog);
-                bool? obj2 = openFolderDialog.Result;
+                bool? result = openFolderDialog.Result;
                 // A null Result counts as false, so only an explicit true changes the folder. The
                 // path is written straight to AppSettings, not staged like the hot keys and proxy
                 // values.
-                if ( obj2.GetValueOrDefault(false) && obj2.HasValue) {
+                if ( result.GetValueOrDefault(false) && result.HasValue) {
                     AppSettings.DefaultSaveLocation = openFolderDialog.SelectedPath;
                 }
             }
@@ -847,7 +847,7 @@ namespace Brarozo.Shell.ViewModels
 
             string text = ProxySetting.Validate();
             if (!string.IsNullOrEmpty(text)) {
-                var w = WindowUtils.ShowMessage(text);
+                WindowUtils.ShowMessage(text);
                 return;
             }
 
@@ -939,22 +939,19 @@ namespace Brarozo.Shell.ViewModels
             // The class-level Rescue attribute names this method, so exceptions thrown by the
             // view's actions are routed here.
             WindowUtils.ResetMouseCursorToDefault(View);
-            var flag2 = exception is DropboxException;
-            if (flag2) {
+            if (exception is DropboxException) {
                 var dropboxException = (DropboxException)exception;
-                var flag3 = !String.IsNullOrEmpty(dropboxException.Response.Content);
-                if (flag3) {
+                if (!String.IsNullOrEmpty(dropboxException.Response.Content)) {
                     var item =
                         JsonConvert.DeserializeObject<Dictionary<string, object>>
                                 (dropboxException.Response.Content);
-                    var w =
-                        WindowUtils.ShowMessage(
+                    WindowUtils.ShowMessage(
                             (string)item[global::A.DM.A(26346)]);
                 }
-                var w2 = WindowUtils.ShowMessage(global::A.DM.A(26357));
+                WindowUtils.ShowMessage(global::A.DM.A(26357));
             }
             else {
-                var w3 = WindowUtils.ShowMessage(exception.Message);
+                WindowUtils.ShowMessage(exception.Message);
             }
             Log.Error(exception.Message, exception);
         }
@@ -977,9 +974,7 @@ namespace Brarozo.Shell.ViewModels
             publisherConnectionViewModel.EditMode = EditMode.Add;
 
             // A null dialog result counts as cancelled, and nothing is added.
-            var flag =
-                WindowUtils.ShowDialog(publisherConnectionViewModel).GetValueOrDefault();
-            if (flag) {
+            if (WindowUtils.ShowDialog(publisherConnectionViewModel).GetValueOrDefault()) {
                 var publisherConnectionSettingViewModel = new PublisherConnectionSettingViewModel
                 {
                     PublisherName = publisherConnectionViewModel.SelectedPublisherInfo.DisplayName,
@@ -1089,9 +1084,7 @@ namespace Brarozo.Shell.ViewModels
             publisherConnectionViewModel.UserName = connection.UserName;
             publisherConnectionViewModel.Password = connection.Password;
 
-            var flag =
-                WindowUtils.ShowDialog(publisherConnectionViewModel).GetValueOrDefault();
-            if (flag) {
+            if (WindowUtils.ShowDialog(publisherConnectionViewModel).GetValueOrDefault()) {
                 connectionModel.PublisherName = publisherConnectionViewModel.SelectedPublisherInfo.DisplayName;
                 connectionModel.Url = publisherConnectionViewModel.Url;
                 connectionModel.ConnectionName = publisherConnectionViewModel.ConnectionName;
@@ -1101,7 +1094,7 @@ namespace Brarozo.Shell.ViewModels
                 connectionModel.CustomSettingFields = new ObservableCollection<CustomSettingFieldViewModel>(
                                             publisherConnectionViewModel.SelectedPublisherInfo.CustomSettingsFields);
 
-                // connection.PublisherName was already overwritten at 1034 on this same object, so
+                // connection.PublisherName was already overwritten above on this same object, so
                 // the icon lookup uses the newly selected publisher.
                 connectionModel.SmallIconUri = _publishingPluginHost.Publishers.Select(p => p.GetMetadata()).FirstOrDefault(p => p.DisplayName == connection.PublisherName).SmallIconUri;
                 // Names may have changed in the edit, so the list is re-sorted and the collection
@@ -1390,16 +1383,16 @@ namespace Brarozo.Shell.ViewModels
                         var error =
                             JsonConvert.DeserializeObject<Dictionary<string, object>>
                                     (dropboxException.Response.Content);
-                        var w = WindowUtils.ShowMessage(
+                        WindowUtils.ShowMessage(
                             (string)error[global::A.DM.A(26346)],
                             caption);
                     }
                     catch {
-                        var w2 = WindowUtils.ShowMessage(global::A.DM.A(26608), caption);
+                        WindowUtils.ShowMessage(global::A.DM.A(26608), caption);
                     }
                 }
                 else {
-                    var w3 = WindowUtils.ShowMessage(global::A.DM.A(26608), caption);
+                    WindowUtils.ShowMessage(global::A.DM.A(26608), caption);
                 }
             }
             else {

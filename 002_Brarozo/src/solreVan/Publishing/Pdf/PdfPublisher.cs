@@ -781,12 +781,12 @@ namespace solreVan.Publishing.Pdf
                     var maxCharacters = isFirstRow ? initialCharacterCount : newCharacterCount;
                     if (row.Length <= maxCharacters)
                     {
-                        var text1 = paragraph.AddText(isFirstRow ? row : DM.A1c16685d9a1b46eea110182261581cdb + row);
+                        paragraph.AddText(isFirstRow ? row : DM.A1c16685d9a1b46eea110182261581cdb + row);
                     }
                     else
                     {
                         var firstText = row.Substring(0, maxCharacters);
-                        Text text1 = paragraph.AddText(isFirstRow ? firstText : DM.A1c16685d9a1b46eea110182261581cdb + firstText);
+                        paragraph.AddText(isFirstRow ? firstText : DM.A1c16685d9a1b46eea110182261581cdb + firstText);
                         var remainingText = row.Replace(firstText, string.Empty);
                         if (remainingText.Length < newCharacterCount)
                         {

@@ -118,13 +118,12 @@ namespace Brarozo.Shell.Infrastructure.Startup
         {
             public void Register(IKernelInternal kernel)
             {
-                IKernelInternal iKernelInternal = kernel;
-                IRegistration[] array = new IRegistration[1];
+                IRegistration[] registrations = new IRegistration[1];
                 // Scans every type in this assembly, non-public included, whose namespace starts
                 // with the shell's root view model's (ControlViewModel). Every match is configured
                 // transient; types already registered by the registrations before are skipped.
-                array[0] = Brarozo.Shell.Infrastructure.Startup.Registration.Select(ShellClasses().Where(IsInShellViewModelNamespace).WithService).Configure(ConfigureTransient);
-                iKernelInternal.Register(array);
+                registrations[0] = Brarozo.Shell.Infrastructure.Startup.Registration.Select(ShellClasses().Where(IsInShellViewModelNamespace).WithService).Configure(ConfigureTransient);
+                kernel.Register(registrations);
             }
 
             private static void ConfigureTransient(ComponentRegistration component)

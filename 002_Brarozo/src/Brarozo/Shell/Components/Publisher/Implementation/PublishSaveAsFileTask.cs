@@ -24,24 +24,22 @@ namespace Brarozo.Shell.Components.Publisher.Implementation
 			// Runs before the record is built, so the publisher always receives settings stamped
 			// with the current assembly version.
 			EnsureSettingStorage(publisher, settings);
-			IPublisher publisher2 = publisher;
-			PublisherSettings settings2 = settings;
 			PublishingRecord publishingRecord = new PublishingRecord();
 			publishingRecord.Title = viewModel.Title;
 			publishingRecord.Description = viewModel.Description;
 			publishingRecord.TraceSteps = viewModel.GetTraceSteps();
 			publishingRecord.EnvironmentInformation = viewModel.GetEnvironmentInformation();
 			publishingRecord.Summary = viewModel.GetDocumentSummary();
-			return publisher2.Publish(settings2, publishingRecord, stepAttachmentFunc);
+			return publisher.Publish(settings, publishingRecord, stepAttachmentFunc);
 		}
 
 		private void EnsureSettingStorage(IPublisher publisher, PublisherSettings settings)
 		{
 			// Only these publishers get their storage checked; the display name is lower-cased
 			// before comparison.
-			string[] array = new string[6] { "file", "outlook", "clipboard", "json export", "visio", "word" };
+			string[] checkedPublishers = new string[6] { "file", "outlook", "clipboard", "json export", "visio", "word" };
 			PublisherInfo metadata = publisher.GetMetadata();
-			if (!array.Contains(metadata.DisplayName.ToLower()))
+			if (!checkedPublishers.Contains(metadata.DisplayName.ToLower()))
 			{
 				return;
 			}
