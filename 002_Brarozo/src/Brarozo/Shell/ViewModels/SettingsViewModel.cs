@@ -837,11 +837,11 @@ namespace Brarozo.Shell.ViewModels
         /// </summary>
         public void Save()
         {
-            // Validation comes before any copying. A hot key clash moves the view to tab index 3,
+            // Validation comes before any copying. A hot key clash moves the view to the hot keys tab,
             // and a non-empty proxy message is shown; either one returns before AppSettings is
             // touched.
             if (HasHotKeyError) {
-                TabIndex = 3;
+                TabIndex = SelectionModes.Hotkeys;
                 return;
             }
 
