@@ -17,7 +17,7 @@ namespace A
         private readonly HashSet<object> _watched = new HashSet<object>();
         private readonly Dictionary<object, string[]> _trackedNames = new Dictionary<object, string[]>();
 
-        public event CH ChangeDetected;
+        public event ChangeHandler ChangeDetected;
 
         /// <summary>
         /// Whether anything watched changed since tracking started.

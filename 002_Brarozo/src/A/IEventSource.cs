@@ -11,6 +11,6 @@ namespace A {
         /// </summary>
         void Raise(params object[] args);
         bool IsEnabled { get; set; }
-        event CH Raised;
+        event ChangeHandler Raised;
     }
 }

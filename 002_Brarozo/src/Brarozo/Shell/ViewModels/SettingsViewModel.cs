@@ -105,7 +105,7 @@ namespace Brarozo.Shell.ViewModels
             IDropboxHelper dropboxService,
             Services.Licensing.ILicensingService licensingService)
         {
-            A.CH serviceChangedHandler = null;
+            A.ChangeHandler serviceChangedHandler = null;
             DisplayName = global::A.DM.A(26820);
             
             _viewModelFactory = viewModelFactory;

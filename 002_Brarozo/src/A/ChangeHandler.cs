@@ -4,5 +4,5 @@ namespace A
     /// A change was seen on sender; changed tells whether the tracked object now differs from
     /// where tracking started.
     /// </summary>
-    internal delegate void CH(object sender, bool changed);
+    internal delegate void ChangeHandler(object sender, bool changed);
 }
