@@ -10,16 +10,16 @@ namespace A
   /// </summary>
   internal class DropDownButton : ComboBox
   {
-    public static readonly DependencyProperty TextProperty = DependencyProperty.Register(DM.A(28125), typeof (string), typeof (DropDownButton), (PropertyMetadata) new UIPropertyMetadata((object) ""));
-    public static readonly DependencyProperty CommandProperty = DependencyProperty.Register(DM.A(9163), typeof (ICommand), typeof (DropDownButton), (PropertyMetadata) new UIPropertyMetadata((PropertyChangedCallback) null));
-    public static readonly DependencyProperty IconProperty = DependencyProperty.Register(DM.A(28134), typeof (string), typeof (DropDownButton), (PropertyMetadata) new FrameworkPropertyMetadata((object) "", FrameworkPropertyMetadataOptions.AffectsRender, new PropertyChangedCallback(DropDownButton.IconPropertyChanged)));
-    public static readonly DependencyProperty DisabledIconProperty = DependencyProperty.Register(DM.A(28143), typeof (string), typeof (DropDownButton), (PropertyMetadata) new UIPropertyMetadata((object) ""));
-    public static readonly DependencyProperty IsPressedProperty = DependencyProperty.Register(DM.A(28168), typeof (bool), typeof (DropDownButton), (PropertyMetadata) new UIPropertyMetadata((object) false));
+    public static readonly DependencyProperty TextProperty = DependencyProperty.Register(DM.A(28125), typeof (string), typeof (DropDownButton), new UIPropertyMetadata(""));
+    public static readonly DependencyProperty CommandProperty = DependencyProperty.Register(DM.A(9163), typeof (ICommand), typeof (DropDownButton), new UIPropertyMetadata((PropertyChangedCallback) null));
+    public static readonly DependencyProperty IconProperty = DependencyProperty.Register(DM.A(28134), typeof (string), typeof (DropDownButton), new FrameworkPropertyMetadata("", FrameworkPropertyMetadataOptions.AffectsRender, new PropertyChangedCallback(DropDownButton.IconPropertyChanged)));
+    public static readonly DependencyProperty DisabledIconProperty = DependencyProperty.Register(DM.A(28143), typeof (string), typeof (DropDownButton), new UIPropertyMetadata(""));
+    public static readonly DependencyProperty IsPressedProperty = DependencyProperty.Register(DM.A(28168), typeof (bool), typeof (DropDownButton), new UIPropertyMetadata(false));
     private Border buttonBorder;
 
     static DropDownButton()
     {
-      Control.DefaultStyleKeyProperty.OverrideMetadata(typeof (DropDownButton), (PropertyMetadata) new FrameworkPropertyMetadata((object) typeof (DropDownButton)));
+      Control.DefaultStyleKeyProperty.OverrideMetadata(typeof (DropDownButton), new FrameworkPropertyMetadata(typeof (DropDownButton)));
     }
 
     public string Text
@@ -30,7 +30,7 @@ namespace A
       }
       set
       {
-        this.SetValue(DropDownButton.TextProperty, (object) value);
+        this.SetValue(DropDownButton.TextProperty, value);
       }
     }
 
@@ -42,7 +42,7 @@ namespace A
       }
       set
       {
-        this.SetValue(DropDownButton.CommandProperty, (object) value);
+        this.SetValue(DropDownButton.CommandProperty, value);
       }
     }
 
@@ -54,7 +54,7 @@ namespace A
       }
       set
       {
-        this.SetValue(DropDownButton.IconProperty, (object) value);
+        this.SetValue(DropDownButton.IconProperty, value);
       }
     }
 
@@ -97,7 +97,7 @@ namespace A
       }
       set
       {
-        this.SetValue(DropDownButton.DisabledIconProperty, (object) value);
+        this.SetValue(DropDownButton.DisabledIconProperty, value);
       }
     }
 
@@ -109,7 +109,7 @@ namespace A
       }
       set
       {
-        this.SetValue(DropDownButton.IsPressedProperty, (object) value);
+        this.SetValue(DropDownButton.IsPressedProperty, value);
       }
     }
 
@@ -129,9 +129,9 @@ namespace A
       // Setting SelectedItem to null re-enters this method, and the null check stops that pass
       // from running the command again. Clearing the selection lets the same entry be chosen twice
       // in a row.
-      if (this.SelectedItem != null && this.Command != null && this.Command.CanExecute((object) null))
-        this.Command.Execute((object) this.SelectedItem);
-      this.SelectedItem = (object) null;
+      if (this.SelectedItem != null && this.Command != null && this.Command.CanExecute(null))
+        this.Command.Execute(this.SelectedItem);
+      this.SelectedItem = null;
     }
 
     protected override void OnKeyDown(KeyEventArgs e)
@@ -160,9 +160,9 @@ namespace A
         this.buttonBorder.ReleaseMouseCapture();
       this.IsPressed = false;
       // A release outside the border clears the pressed state without running the command.
-      if (!this.buttonBorder.IsMouseOver || this.Command == null || !this.Command.CanExecute((object) null))
+      if (!this.buttonBorder.IsMouseOver || this.Command == null || !this.Command.CanExecute(null))
         return;
-      this.Command.Execute((object) null);
+      this.Command.Execute(null);
     }
   }
 }

@@ -9,12 +9,12 @@ namespace A
   /// </summary>
   internal class ToolButton : Button
   {
-    public static readonly DependencyProperty PathProperty = DependencyProperty.Register(DM.A(9911), typeof (string), typeof (ToolButton), (PropertyMetadata) new FrameworkPropertyMetadata((object) "", FrameworkPropertyMetadataOptions.AffectsRender, new PropertyChangedCallback(ToolButton.PathPropertyChanged)));
-    public static readonly DependencyProperty IsSelectedProperty = DependencyProperty.Register(DM.A(10819), typeof (bool), typeof (ToolButton), (PropertyMetadata) new UIPropertyMetadata((object) false));
-    public static readonly DependencyProperty ImageWidthProperty = DependencyProperty.Register(DM.A(27878), typeof (int), typeof (ToolButton), (PropertyMetadata) new UIPropertyMetadata((object) 0));
-    public static readonly DependencyProperty ImageHeightProperty = DependencyProperty.Register(DM.A(27899), typeof (int), typeof (ToolButton), (PropertyMetadata) new UIPropertyMetadata((object) 0));
-    public static readonly DependencyProperty CheckTransparentProperty = DependencyProperty.Register(DM.A(27922), typeof (bool), typeof (ToolButton), (PropertyMetadata) new UIPropertyMetadata((object) false));
-    public static readonly DependencyProperty IsImageFullyShownProperty = DependencyProperty.Register(DM.A(27955), typeof (bool), typeof (ToolButton), (PropertyMetadata) new UIPropertyMetadata((object) false));
+    public static readonly DependencyProperty PathProperty = DependencyProperty.Register(DM.A(9911), typeof (string), typeof (ToolButton), new FrameworkPropertyMetadata("", FrameworkPropertyMetadataOptions.AffectsRender, new PropertyChangedCallback(ToolButton.PathPropertyChanged)));
+    public static readonly DependencyProperty IsSelectedProperty = DependencyProperty.Register(DM.A(10819), typeof (bool), typeof (ToolButton), new UIPropertyMetadata(false));
+    public static readonly DependencyProperty ImageWidthProperty = DependencyProperty.Register(DM.A(27878), typeof (int), typeof (ToolButton), new UIPropertyMetadata(0));
+    public static readonly DependencyProperty ImageHeightProperty = DependencyProperty.Register(DM.A(27899), typeof (int), typeof (ToolButton), new UIPropertyMetadata(0));
+    public static readonly DependencyProperty CheckTransparentProperty = DependencyProperty.Register(DM.A(27922), typeof (bool), typeof (ToolButton), new UIPropertyMetadata(false));
+    public static readonly DependencyProperty IsImageFullyShownProperty = DependencyProperty.Register(DM.A(27955), typeof (bool), typeof (ToolButton), new UIPropertyMetadata(false));
     private string mouseOverPath;
     private string pressedPath;
     private string disabledPath;
@@ -22,7 +22,7 @@ namespace A
 
     static ToolButton()
     {
-      Control.DefaultStyleKeyProperty.OverrideMetadata(typeof (ToolButton), (PropertyMetadata) new FrameworkPropertyMetadata((object) typeof (ToolButton)));
+      Control.DefaultStyleKeyProperty.OverrideMetadata(typeof (ToolButton), new FrameworkPropertyMetadata(typeof (ToolButton)));
     }
 
     public string Path
@@ -33,7 +33,7 @@ namespace A
       }
       set
       {
-        this.SetValue(ToolButton.PathProperty, (object) value);
+        this.SetValue(ToolButton.PathProperty, value);
       }
     }
 
@@ -128,7 +128,7 @@ namespace A
       }
       set
       {
-        this.SetValue(ToolButton.IsSelectedProperty, (object) value);
+        this.SetValue(ToolButton.IsSelectedProperty, value);
       }
     }
 
@@ -140,7 +140,7 @@ namespace A
       }
       set
       {
-        this.SetValue(ToolButton.ImageWidthProperty, (object) value);
+        this.SetValue(ToolButton.ImageWidthProperty, value);
       }
     }
 
@@ -152,7 +152,7 @@ namespace A
       }
       set
       {
-        this.SetValue(ToolButton.ImageHeightProperty, (object) value);
+        this.SetValue(ToolButton.ImageHeightProperty, value);
       }
     }
 
@@ -164,7 +164,7 @@ namespace A
       }
       set
       {
-        this.SetValue(ToolButton.CheckTransparentProperty, (object) value);
+        this.SetValue(ToolButton.CheckTransparentProperty, value);
       }
     }
 
@@ -176,7 +176,7 @@ namespace A
       }
       set
       {
-        this.SetValue(ToolButton.IsImageFullyShownProperty, (object) value);
+        this.SetValue(ToolButton.IsImageFullyShownProperty, value);
       }
     }
 

@@ -44,7 +44,7 @@ namespace Brarozo.Shell.Views.Controls
             // another true works.
             IsHadFocusProperty = DependencyProperty.Register("IsHadFocus", typeof(bool), typeof(DocumentTree), new UIPropertyMetadata(false, delegate(DependencyObject sender, DependencyPropertyChangedEventArgs e)
             {
-                DocumentTree tree =(DocumentTree)(object) sender;
+                DocumentTree tree =(DocumentTree) sender;
                 if ((bool)e.NewValue)
                 {
                     if (!tree.IsKeyboardFocused)
