@@ -54,13 +54,13 @@ namespace solreVan.Publishing.Pdf
         protected override string[] Export()
         {
             //MigraDoc document
-            var proz = CreateDocument(Service.Document);
+            var document = CreateDocument(Service.Document);
 
             // persist tmp doc for debugging
-            DdlWriter.WriteToFile(proz, Path.Combine(solreVan.Core.AppContext.TempFolder, DM.Added6b0efbf08642dcac5aa3d745e86954));
+            DdlWriter.WriteToFile(document, Path.Combine(solreVan.Core.AppContext.TempFolder, DM.Added6b0efbf08642dcac5aa3d745e86954));
 
             //create the renderer
-            var renderer = new PdfDocumentRenderer(true) { Document = proz };
+            var renderer = new PdfDocumentRenderer(true) { Document = document };
 
             //render the document
             renderer.RenderDocument();
@@ -81,32 +81,32 @@ namespace solreVan.Publishing.Pdf
         private Document CreateDocument(DocumentViewModel artifact)
         {
             // The subject repeats the title. The author is the user account running the export.
-            var proz = new Document();
-            proz.Info.Title = artifact.Title;
-            proz.Info.Subject = artifact.Title;
-            proz.Info.Author = Environment.UserName;
+            var document = new Document();
+            document.Info.Title = artifact.Title;
+            document.Info.Subject = artifact.Title;
+            document.Info.Author = Environment.UserName;
 
             // set the page size and margins to be consistent for pdf size
-            proz.DefaultPageSetup.PageFormat = PageFormat.Letter;
+            document.DefaultPageSetup.PageFormat = PageFormat.Letter;
             // With Landscape orientation the 11-inch side runs across the page. The text width is
             // then 11 − 0.5 − 0.5 = 10 inches. The header, footer, properties and screen tables
             // all use column pairs that add up to exactly 10 inches.
-            proz.DefaultPageSetup.PageWidth = new Unit(PageWidthInches, UnitType.Inch);
-            proz.DefaultPageSetup.PageHeight = new Unit(PageHeightInches, UnitType.Inch);
-            proz.DefaultPageSetup.LeftMargin = new Unit(LeftMarginInches, UnitType.Inch);
-            proz.DefaultPageSetup.RightMargin = new Unit(RightMarginInches, UnitType.Inch);
-            proz.DefaultPageSetup.Orientation = PageOrientation.Landscape;
+            document.DefaultPageSetup.PageWidth = new Unit(PageWidthInches, UnitType.Inch);
+            document.DefaultPageSetup.PageHeight = new Unit(PageHeightInches, UnitType.Inch);
+            document.DefaultPageSetup.LeftMargin = new Unit(LeftMarginInches, UnitType.Inch);
+            document.DefaultPageSetup.RightMargin = new Unit(RightMarginInches, UnitType.Inch);
+            document.DefaultPageSetup.Orientation = PageOrientation.Landscape;
 
-            PDFColorPicker.Set(proz);
+            PDFColorPicker.Set(document);
 
             // add document title
-            var headingParagraph = AddTitle(proz, artifact);
+            var headingParagraph = AddTitle(document, artifact);
 
             //add properties table
-            AddPropertiesTable(proz, artifact);
+            AddPropertiesTable(document, artifact);
 
             // start new section for pdf screen pages
-            var section = proz.LastSection;
+            var section = document.LastSection;
             // The title, properties and screens all live in this one section. Page numbers and the
             // footer's page count therefore run from 1 across the whole report, title page
             // included.
@@ -118,13 +118,13 @@ namespace solreVan.Publishing.Pdf
                 // AddHeader and AddFooter attach to LastSection, so they must run after AddTitle
                 // has created the section. Because it is the only section, its primary header and
                 // footer appear on every page.
-                AddHeader(proz, artifact);
+                AddHeader(document, artifact);
             }
 
             // add the footer if specified
             if (Service.IncludeFooter)
             {
-                AddFooter(proz);
+                AddFooter(document);
             }
 
             // loop through all the state (screen) object
@@ -143,13 +143,13 @@ namespace solreVan.Publishing.Pdf
                 section.AddPageBreak();
 
                 // add the screen
-                Table screenTable = AddScreenTable(proz, screen, pageNo);
+                Table screenTable = AddScreenTable(document, screen, pageNo);
                 // pageNo counts screens, not rendered pages. A screen whose table runs over more
                 // than one page still moves it on by one.
                 pageNo++;
             }
 
-            return proz;
+            return document;
         }
 
         /// <summary>
