@@ -719,8 +719,7 @@ namespace solreVan.Publishing.Generic
             }
             // Settings are kept as XML per connection name. A missing, empty, or unparsable entry
             // yields fresh storage.
-            if (PublisherSettings.AdditionalSettingsValues == null ||
-                PublisherSettings.AdditionalSettingsValues.Keys.Count == 0 ||
+            if (PublisherSettings.AdditionalSettingsValues.Keys.Count == 0 ||
                 (!PublisherSettings.AdditionalSettingsValues.ContainsKey(
                      PublisherSettings.ConnectionName)) ||
                 (!PublisherSettings.AdditionalSettingsValues[PublisherSettings.ConnectionName].TryToObject(out result)))
