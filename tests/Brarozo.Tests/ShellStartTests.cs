@@ -102,6 +102,11 @@ namespace Brarozo.Tests
             File.Copy(Path.Combine(folder, "solreVan.Publishing.Bugzilla.dll"), Path.Combine(folder, "copy", "solreVan.Publishing.Bugzilla.dll"));
             Assert.Equal("PublisherInitializationException", InProgramFolder(bin));
             Directory.Delete(folder, true);
+
+            // With no plug-in folder there are no publishers, rather than a reader that waits.
+            var noFolder = System.Threading.Tasks.Task.Run(() => InProgramFolder(bin));
+            Assert.True(noFolder.Wait(TimeSpan.FromSeconds(60)));
+            Assert.Equal("", noFolder.Result);
         }
 
         /// <summary>

@@ -56,11 +56,12 @@ namespace Brarozo.Shell
 
             _log.Info("Initializing MEF for Publisher Plugins under ......");
 
-            // Returning here leaves Publishers unset, so any reader of Publishers or the indexer
-            // blocks until a later Initialize sets it.
+            // With no folder there are no publishers: readers get an empty list (the indexer null),
+            // and a later Initialize tries the folder again.
             if (!Directory.Exists(AppContext.PublisherPluginsFolder))
             {
                 _log.Debug("Folder " + AppContext.PublisherPluginsFolder + " isn't existed.");
+                Publishers = new List<IPublisher>();
                 return;
             }
 
