@@ -94,7 +94,7 @@ namespace Caliburn.PresentationFramework.Screens
 
         protected virtual void OnViewClosing(object sender, CancelEventArgs e)
         {
-            e.Cancel = !CanClose();
+            if (!CanClose()) e.Cancel = true;
         }
 
         protected virtual void OnViewClosed(object sender, EventArgs e)
