@@ -170,6 +170,8 @@ namespace solreVan.Publishing.Rally
                 // The content has to be created first, because the Attachment record points to it
                 // through its reference.
                 CreateResult createResult = api.Create("AttachmentContent", attachmentContent);
+                if (!createResult.Success)
+                    throw new PublishingException(String.Join(".", createResult.Errors));
 
                 var attachmentObj = new DynamicJsonObject();
                 attachmentObj["Content"] = createResult.Reference;
@@ -182,7 +184,9 @@ namespace solreVan.Publishing.Rally
                 attachmentObj["Artifact"] = defectRef;
                 attachmentObj["Workspace"] = workspaceRef;
 
-                api.Create("Attachment", attachmentObj);
+                createResult = api.Create("Attachment", attachmentObj);
+                if (!createResult.Success)
+                    throw new PublishingException(String.Join(".", createResult.Errors));
             }
         }
 

@@ -96,6 +96,9 @@ namespace Brarozo.Tests
       Assert.Equal(new object[] { "steps.txt", "application/octet-stream", 7L }, new object[] { attachment["Name"], attachment["ContentType"], attachment["Size"] });
       Assert.Equal("1. Save", System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(api.GetByReference(attachment["Content"]["_ref"])["Content"])));
 
+      // A refused attachment is reported, not dropped (here its workspace is gone).
+      Assert.Contains("could not resolve reference", Assert.Throws<PublishingException>(() => adapter.Publish(record, workspace.Ref.Replace("workspace/2", "workspace/99"), project, attachments)).Message);
+
       // A refused create reports the tracker's errors.
       fields["Severity"].Value = "Huge";
       Assert.Contains("not an allowed value for Severity", Assert.Throws<PublishingException>(() => adapter.Publish(record, workspace.Ref, project, new List<Attachment>())).Message);
