@@ -1029,6 +1029,8 @@ namespace Brarozo.Shell.ViewModels
                 var exportResult = new AsyncResult(exporter);
                 exportResult.Completed += (sender, args) =>
                 {
+                    // A failed or empty export has no file to report; its error goes on to OnError.
+                    if (exporter.OutputFiles.Length == 0) return;
                     var extension = Path.GetExtension(exporter.OutputFiles[0]);
                     TrackUsage(Resources.ActiontraceMenuAndPublisherActionsFileTypeSelected + Path.GetExtension(exporter.OutputFiles[0]) + Resources.ActiontraceViaEmail
                               , extension == Resources.JpgExtension
