@@ -7,6 +7,7 @@ namespace solreVan.Publishing.Bugzilla
   using System.Linq;
   using System.Net;
   using System.Text;
+  using System.Web;
   using System.Xml.Linq;
 
   using Newtonsoft.Json;
@@ -211,8 +212,8 @@ namespace solreVan.Publishing.Bugzilla
         string loginUrl = String.Format(
             BugzillaMetadata.BugUrl,
             settings.Url.Trim(),
-            settings.UserName.Trim(),
-            settings.Password);
+            HttpUtility.UrlEncode(settings.UserName.Trim()),
+            HttpUtility.UrlEncode(settings.Password));
 
         // Heading3 markers are removed. A Note becomes a heading line followed by CRLF.
         string summary = record.Summary.Replace(Markers.Heading1, "h1. ")
@@ -330,7 +331,7 @@ namespace solreVan.Publishing.Bugzilla
           byte[] content = attachment.Content;
           loginUrl = String.Format(
             BugzillaMetadata.RestUrl + "/bug/{1}/attachment?login={2}&password={3}"
-            , settings.Url.Trim(), result.RecordId, settings.UserName.Trim(), settings.Password);
+            , settings.Url.Trim(), result.RecordId, HttpUtility.UrlEncode(settings.UserName.Trim()), HttpUtility.UrlEncode(settings.Password));
           string headerValue = NetUtils.GetMimeType(path);
           var xAttachment =
             new XDocument(
@@ -369,8 +370,8 @@ namespace solreVan.Publishing.Bugzilla
       string loginUrl = string.Format(
             BugzillaMetadata.LoginUrl,
             settings.Url.Trim(),
-            settings.UserName.Trim(),
-            settings.Password);
+            HttpUtility.UrlEncode(settings.UserName.Trim()),
+            HttpUtility.UrlEncode(settings.Password));
 
       var loginRequest = NetUtils.CreateHttpWebRequest(new Uri(loginUrl), WebRequestMethods.Http.Get, "application/json", "application/json", settings.TimeoutInMillis);
 
@@ -408,8 +409,8 @@ namespace solreVan.Publishing.Bugzilla
         string url = String.Format(
           BugzillaMetadata.BuildConfigUrl,
           this.settings.Url.Trim(),
-          this.settings.UserName.Trim(),
-          this.settings.Password);
+          HttpUtility.UrlEncode(this.settings.UserName.Trim()),
+          HttpUtility.UrlEncode(this.settings.Password));
         var request = NetUtils.CreateHttpWebRequest(new Uri(url), WebRequestMethods.Http.Get, "application/json", "application/json", this.settings.TimeoutInMillis);
         return NetUtils.GetStringResponse(request);
       }

@@ -36,7 +36,7 @@ namespace Brarozo.Tests
     }
 
     [Theory]
-    [InlineData("bugzilla", "secret")]
+    [InlineData("bugzilla", "s3cret&+#")]
     [InlineData("fogbugz", "s3cret&+")]
     public void VerifyAcceptsGoodCredentialsAndRefusesBadOnes(string tracker, string password)
     {
@@ -50,7 +50,7 @@ namespace Brarozo.Tests
     public void BugzillaOffersProductFieldsAndPublishesBugWithFiles()
     {
       var adapter = new BugzillaServiceAdapter();
-      var settings = Settings("bugzilla", "secret");
+      var settings = Settings("bugzilla", "s3cret&+#");
 
       var product = adapter.GetIndependentFields(settings).Single();
       var fields = adapter.GetDependentFields(settings, "product", "1").ToDictionary(f => f.Name);

@@ -66,7 +66,7 @@ namespace Brarozo.Tests
         var publisher = new AdapterPublisher();
         Func<string, PublisherSettings> settings = password => new PublisherSettings { ConnectionName = "b", Url = server.BaseUrl + "/bugzilla", UserName = "tester@example.com", Password = password, TimeoutInMillis = 20000 };
 
-        var good = new PublishVerifyTask(publisher, settings("secret"));
+        var good = new PublishVerifyTask(publisher, settings("s3cret&+#"));
         Assert.Null(Run(good).Error);
         Assert.NotNull(good.Value);
 
@@ -114,7 +114,7 @@ namespace Brarozo.Tests
 
         // As the connection view checks a connection; its handler fails once (off the UI thread
         // it would fail at its brushes every time).
-        var task = new PublishVerifyTask(new AdapterPublisher(), new PublisherSettings { ConnectionName = "b", Url = server.BaseUrl + "/bugzilla", UserName = "tester@example.com", Password = "secret", TimeoutInMillis = 20000 });
+        var task = new PublishVerifyTask(new AdapterPublisher(), new PublisherSettings { ConnectionName = "b", Url = server.BaseUrl + "/bugzilla", UserName = "tester@example.com", Password = "s3cret&+#", TimeoutInMillis = 20000 });
         var check = new AsyncResult(task);
         var calls = new List<Thread>();
         var taskDone = new ManualResetEventSlim();
