@@ -220,7 +220,7 @@ namespace solreVan.Publishing.Bugzilla
             .Replace(Markers.Heading2, "h2. ")
             .Replace(Markers.Heading3, string.Empty)
             .Replace(Markers.Note, "h1. Notes\r\n")
-            .Replace(Markers.NewLine, "\\r\\n");
+            .Replace(Markers.NewLine, "\r\n");
 
         // These swap an en dash, bullet, curly apostrophe and no-break space for plain ASCII.
         summary = summary
@@ -234,7 +234,7 @@ namespace solreVan.Publishing.Bugzilla
             .Replace(Markers.Heading2, "h2. ")
             .Replace(Markers.Heading3, string.Empty)
             .Replace(Markers.Note, "h1. Notes\r\n")
-            .Replace(Markers.NewLine, "\\r\\n");
+            .Replace(Markers.NewLine, "\r\n");
 
         XNamespace xsi = "http://www.w3.org/2001/XMLSchema-instance";
 

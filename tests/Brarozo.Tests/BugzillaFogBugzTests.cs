@@ -68,14 +68,14 @@ namespace Brarozo.Tests
         { "cf_found_in", new[] { "QA" } }, { "cf_browsers", new[] { "Chrome", "Edge" } }
       };
       string linked;
-      var result = adapter.Publish(settings, new PublishingRecord { Title = "Crash on save", Summary = "Press save" }, values, Attachments(out linked));
+      var result = adapter.Publish(settings, new PublishingRecord { Title = "Crash on save", Summary = "Press save" + Markers.NewLine + "See log" }, values, Attachments(out linked));
       // A fresh adapter fetches the fields itself to map the chosen ids.
       var second = new BugzillaServiceAdapter().Publish(settings, new PublishingRecord { Title = "Again", Summary = "" }, values, new List<Attachment>());
 
       Assert.Equal(("1", "2"), (result.RecordId, second.RecordId));
       var page = new WebClient().DownloadString(_server.BaseUrl + "/bugzilla/show_bug.cgi?id=" + result.RecordId);
       Assert.Contains("<title>Bug 1 - Crash on save</title>", page);
-      foreach (var text in new[] { "<td>Brarozo</td>", "<td>Publishing</td>", "<td>Chrome, Edge</td>", "Press save", linked, "steps.txt (application/octet-stream, 7 bytes)", "shot.jpg (image/jpeg, 5 bytes)" })
+      foreach (var text in new[] { "<td>Brarozo</td>", "<td>Publishing</td>", "<td>Chrome, Edge</td>", "Press save\r\nSee log", linked, "steps.txt (application/octet-stream, 7 bytes)", "shot.jpg (image/jpeg, 5 bytes)" })
         Assert.Contains(text, page);
       Assert.DoesNotContain("log.txt (", page);
     }
