@@ -96,7 +96,7 @@ namespace solreVan.Publishing.Rally
                 _publisherSettings.UserName,
                 _publisherSettings.Password,
                 url,
-                "x",
+                "1.43",
                 (WebProxy)null);
             // These headers identify the calling product to the service on every request.
             api.Headers[RallyRestApi.HeaderType.Vendor] = AssemblyUtils.ProductName;

@@ -41,6 +41,8 @@ namespace Brarozo.Tests
     {
       var workspaces = Adapter().GetWorkspaces();
       Assert.Equal(new[] { "Alpha Workspace", "Beta Workspace" }, workspaces.Select(w => w.Name));
+      // The calls go to a web-service version that exists (1.x, whose objects hold their collections).
+      Assert.StartsWith(_server.BaseUrl + "/slm/webservice/1.43/workspace/", workspaces[0].Ref);
       Assert.Equal(new[] { "Desktop App", "Mobile App" }, workspaces[0].Projects.Select(p => p.Name));
 
       var detail = Adapter().GetProjectDetail(workspaces[0].Ref, workspaces[0].Projects[1].Ref);
@@ -84,7 +86,7 @@ namespace Brarozo.Tests
       var result = adapter.Publish(record, workspace.Ref, project, attachments);
 
       Assert.Equal("DE1", result.RecordId);
-      var api = new RallyRestApi("jdoe@example.com", "secret", _server.BaseUrl, "x", null);
+      var api = new RallyRestApi("jdoe@example.com", "secret", _server.BaseUrl, "1.43", null);
       dynamic defect = api.Query(new Request("Defect") { Query = new Query("FormattedID", Query.Operator.Equals, "DE1") }).Results.Single();
       Assert.Equal("Crash on \"save\"", defect["Name"]);
       Assert.StartsWith("* Steps<br/>Press save<br/><br/>* ", (string)defect["Description"]);
